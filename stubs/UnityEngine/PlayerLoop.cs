@@ -29,8 +29,8 @@ namespace UnityEngine
 			if (!ReferenceEquals(obj, null)) pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
 		}
 		internal static void DestroyNow(Object obj) {
-			if (ReferenceEquals(obj, null) || obj.destroyed) return;
 			if (obj is Transform) obj = ((Transform)obj).gameObject;
+			if (ReferenceEquals(obj, null) || obj.destroyed) return;
 			obj.destroyed = true;
 			obj.OnDestroyed();
 		}
