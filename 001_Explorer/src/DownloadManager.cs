@@ -374,8 +374,8 @@ public class DownloadManager
 			if ( value == null ) return;
 			
 			string newCache = value;
-			// Forward slashes become backslashes before the existence check.
-			newCache = newCache.Replace('/', '\\');
+			// Forward slashes become the platform separator before the existence check.
+			newCache = newCache.Replace('/', Path.DirectorySeparatorChar);
 			
 			_cache = newCache;
 			

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Explorer;
-using Explorer.Scripting;
 
 using System.Collections;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Explorer.Document.Content;
-using Explorer.Scripting;
 
 using System.Collections;
 using System.Collections.Generic;

@@ -33,6 +33,7 @@ namespace Explorer
 			return instance;
 		}
 
+		[EcmaScript.ExposedFunction]
 		public void Write(string text, bool isError = false)
 		{
 			string line = isError ? "Error: " + text : text;

@@ -39,7 +39,7 @@ namespace Common.Xml
 
 		public static string ParseUrlAttribute(string name, XmlElement elem, string defaultValue)
 		{
-			return ParseStringAttribute(name, elem, defaultValue);
+			return Explorer.Application.Get().ProcessUrl(ParseStringAttribute(name, elem, defaultValue));
 		}
 
 		/// <summary>

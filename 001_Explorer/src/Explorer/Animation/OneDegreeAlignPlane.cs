@@ -71,7 +71,7 @@ namespace Explorer.Animation
 			{
 				// The target is looked up again each frame until it exists, so it may be created
 				// after this source.
-				_lookTarget = (WeakSystemObject)Application.Get().GetObjectById(lookTargetId);
+				_lookTarget = (WeakSystemObject)Explorer.Application.Get().GetObjectById(lookTargetId);
 			}
 
 			if(lookTarget != null)

@@ -129,7 +129,7 @@ namespace Explorer.Animation
 		{
 			if (this.lookTarget == null)
 			{
-				_lookTarget = (WeakSystemObject)Application.Get().GetObjectById(lookTargetId);
+				_lookTarget = (WeakSystemObject)Explorer.Application.Get().GetObjectById(lookTargetId);
 			}
 
 			if(this.lookTarget != null)

@@ -112,11 +112,11 @@ namespace Explorer.Animation
 				// Unfound targets are searched for and reported every frame until they appear.
 				if(action.targetId != string.Empty && action.target == null)
 				{
-					action.target = Application.Get().GetObjectById(action.targetId);
+					action.target = Explorer.Application.Get().GetObjectById(action.targetId);
 
 					if(action.target == null)
 					{
-						Console.Get().Write("Object '" + action.targetId + "' not found for Orient action for object '" + parent.id + "'.", false);
+						Explorer.Console.Get().Write("Object '" + action.targetId + "' not found for Orient action for object '" + parent.id + "'.", false);
 					}
 				}
 

@@ -68,13 +68,13 @@ namespace Explorer.Animation
 			if(parent == null) throw new System.ApplicationException("Animation source lost parent!");
 
 			// The frame pose data is transferred before reading, every frame.
-			Application.Get().preciseApplication.TransferExplorerAnimationFramePoseDatabase();
+			Explorer.Application.Get().preciseApplication.TransferExplorerAnimationFramePoseDatabase();
 
 			if(unityObject == null)
 			{
 				// Without a break the last object with a matching name wins; the search repeats
 				// each frame until one is found.
-				foreach(UnityObject uo in Application.Get().preciseApplication.world.unityObjects)
+				foreach(UnityObject uo in Explorer.Application.Get().preciseApplication.world.unityObjects)
 				{
 					if(uo.name == unityObjectName)
 					{

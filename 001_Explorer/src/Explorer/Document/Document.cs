@@ -7,7 +7,6 @@ using EcmaScript;
 using Explorer.Downloads;
 using Explorer.Document.Content;
 using Common.Animation;
-using P = Common.Profiler;
 using W = Common.WeakReferences;
 using Explorer.Document.Interface;
 using Explorer.Document.Data;

@@ -173,7 +173,7 @@ namespace Explorer.Environment
             public void Enable()
             {
                 _enabled = true;
-                foreach (Renderer r in renderers)
+                foreach (UnityEngine.Renderer r in renderers)
                 {
                     r.enabled = _enabled;
                 }
@@ -183,7 +183,7 @@ namespace Explorer.Environment
             public void Disable()
             {
                 _enabled = false;
-                foreach (Renderer r in renderers)
+                foreach (UnityEngine.Renderer r in renderers)
                 {
                     r.enabled = _enabled;
                 }

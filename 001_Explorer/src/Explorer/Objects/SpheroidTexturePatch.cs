@@ -5,7 +5,6 @@ using Explorer.Document;
 using Common.Xml;
 using UnityEngine;
 using EcmaScript;
-using StringExtensions = ExtensionsDotNet.StringExtensions;
 using Explorer.Camera;
 
 namespace Explorer.Objects
@@ -22,7 +21,7 @@ namespace Explorer.Objects
 		private GameObject gameObject = null;
 		public ShaderDefinition _shaderDefinition = null;
 		
-		private Renderer renderer = null;
+		private UnityEngine.Renderer renderer = null;
 		private MeshFilter meshFilter = null;
 		
 		public float latmin = -90f;

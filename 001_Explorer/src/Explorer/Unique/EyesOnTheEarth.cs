@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Explorer.Document;
-using Explorer.Document.Content.Animation;
 using Explorer.Document.Content;
 using Explorer.Document.Interface.Custom;
 

@@ -1,4 +1,5 @@
 using System.Xml;
+using XmlElement = Common.Xml.XmlElement;
 using UnityEngine;
 using Common.Xml;
 using EcmaScript;

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using XmlElement = Common.Xml.XmlElement;
 using UnityEngine;
 using Common.Xml;
 using EcmaScript;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
+using XmlElement = Common.Xml.XmlElement;
 using UnityEngine;
 using Common.Xml;
 using EcmaScript;

@@ -1,6 +1,8 @@
 namespace Explorer.Document.Interface {
 	using System;
 	using UnityEngine;
+	using Component = Explorer.Document.Component;
+	using Application = Explorer.Application;
 	using EcmaScript;
 	using Common.Xml;
 	using Common.Animation;

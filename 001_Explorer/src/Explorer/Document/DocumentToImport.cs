@@ -1,0 +1,20 @@
+namespace Explorer.Document
+{
+	/// <summary>
+	/// A document a document imports: its URL, and whether its download was asked for yet.
+	/// </summary>
+	public class DocumentToImport
+	{
+		public string url;
+		public bool alreadyRequested;
+
+		public DocumentToImport(string url)
+		{
+			this.url = url;
+			alreadyRequested = false;
+		}
+	}
+}
+
+// Document.cs imports this namespace; the download classes it uses live in the global namespace.
+namespace Explorer.Downloads { }

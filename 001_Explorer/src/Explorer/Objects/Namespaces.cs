@@ -1,0 +1,3 @@
+// Namespaces the scene's files import and that hold nothing the project uses yet.
+namespace Explorer.Renderer { }
+namespace Explorer.ResourceLoader { }
