@@ -7,8 +7,11 @@ using System.Globalization;
 /// </summary>
 public struct Vector3d
 {
+	[EcmaScript.ExposedMember]
 	public double x;
+	[EcmaScript.ExposedMember]
 	public double y;
+	[EcmaScript.ExposedMember]
 	public double z;
 
 	public Vector3d(double x, double y, double z)
@@ -25,6 +28,7 @@ public struct Vector3d
 
 	public double sqrMagnitude { get { return x * x + y * y + z * z; } }
 
+	[EcmaScript.ExposedMember]
 	public double magnitude { get { return Math.Sqrt(sqrMagnitude); } }
 
 	/// <summary>

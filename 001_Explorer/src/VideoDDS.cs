@@ -141,8 +141,9 @@ public class VideoDDS : VideoBase
 	{
 		get
 		{
-			// Example: 3.7 s at 5 fps shows frame 18.
-			return (int)Mathf.Floor(timeLooped * _fps);
+			// Example: 3.7 s at 5 fps shows frame 18; the clip's end (PINGPONG's turn, a clamped
+			// end) shows the last frame.
+			return Mathf.Min((int)Mathf.Floor(timeLooped * _fps), durationFrames - 1);
 		}
 	}
 	
@@ -349,7 +350,7 @@ private int lastFrameIndex = -1;
 					}
 					audioSource = AudioExtensions.mainAudioListenerGameObject.AddComponent<AudioSource>();
 				}
-				if (hasAudio)
+				if (audioSource)
 				{
 					audioSource.playOnAwake = false;
 					

@@ -1,9 +1,10 @@
 // The host's part: starts the viewer the way the engine and its launching page would.
-//   dotnet run --project examples/Host -- [--SetXxx value]... [--frames N] [--press text] [--key name]
+//   dotnet run --project examples/Host -- [--SetXxx value]... [--frames N] [--press text] [--key name] [--click x,y]
 // Every --SetXxx option is sent to ApplicationAgent by name, in order, as the page did; then
 // InitializationDone. The player loop runs N frames, or until every document is done (at most
 // --max-frames, 3000 by default). --press clicks the GUI control with that text and --key presses a
-// key, once the documents are open. The console is printed, then the program quits.
+// key, once the documents are open; each --click x,y (screen pixels, origin bottom left) then moves the
+// mouse there, presses the left button for a frame and releases it. The console is printed, then the program quits.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -17,6 +18,7 @@ static class Program
 		var messages = new List<KeyValuePair<string, string>>();
 		var presses = new List<string>();
 		var keys = new List<string>();
+		var clicks = new List<Vector3>();
 		for (int i = 0; i < args.Length; i++) {
 			string name = args[i].TrimStart('-');
 			string value = i + 1 < args.Length && !args[i + 1].StartsWith("--") ? args[++i] : "";
@@ -24,17 +26,20 @@ static class Program
 			else if (name == "max-frames") maxFrames = int.Parse(value);
 			else if (name == "press") presses.Add(value);
 			else if (name == "key") keys.Add(value);
+			else if (name == "click") { string[] xy = value.Split(','); clicks.Add(new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0f)); }
 			else messages.Add(new KeyValuePair<string, string>(name, value));
 		}
 
 		GameObject go = new GameObject("Application");
 		go.AddComponent<ApplicationAgent>();
+		new GameObject("Audio Listener").AddComponent<AudioListener>(); // the engine's scene holds the one listener
 		PlayerLoop.RunFrame();
 		foreach (KeyValuePair<string, string> message in messages) go.SendMessage(message.Key, message.Value);
 		go.SendMessage("InitializationDone", "");
 
 		int frame = 0;
 		bool inputSent = false;
+		int clickStep = 0;
 		while (frames < 0 ? frame < maxFrames : frame < frames) {
 			PlayerLoop.RunFrame();
 			frame++;
@@ -46,6 +51,10 @@ static class Program
 				foreach (string k in keys) Input.SetKey(k, true);
 			} else if (inputSent) {
 				foreach (string k in keys) Input.SetKey(k, false);
+			}
+			if (inputSent && clickStep < clicks.Count * 2) {
+				Input.mousePosition = clicks[clickStep / 2];
+				Input.SetMouseButton(0, clickStep++ % 2 == 0);
 			}
 			if (frames < 0 && documents.activeDocuments.Length == 0 && documents.queuedDocuments.Length == 0 && frame > 1) break;
 		}

@@ -87,7 +87,7 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(string className) {
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
-				Type t = a.GetType(className, false);
+				Type t = a.GetType(className, false) ?? a.GetType("UnityEngine." + className, false);
 				if (t != null && typeof(Component).IsAssignableFrom(t)) return AddComponent(t);
 			}
 			Debug.LogError("AddComponent: no component class named " + className);
@@ -138,10 +138,10 @@ namespace UnityEngine
 			return all.ToArray();
 		}
 
-		/// <summary>Calls the named method on every behaviour of this object, with the argument when it takes one.</summary>
+		/// <summary>Calls the named method on every behaviour of this object, with the argument when it takes one; an exception is logged, as in Unity.</summary>
 		public void SendMessage(string methodName, object value = null) {
 			foreach (Component c in components.ToArray())
-				if (c is MonoBehaviour && !c.destroyed) PlayerLoop.Call(c, methodName, value);
+				if (c is MonoBehaviour && !c.destroyed) PlayerLoop.Run(() => PlayerLoop.Call(c, methodName, value));
 		}
 
 		public static GameObject Find(string name) {

@@ -75,7 +75,7 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in list) if (!b.destroyed) Run(() => Call(b, method));
 		}
 
-		static void Run(Action a) {
+		internal static void Run(Action a) {
 			try { a(); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 			catch (Exception e) { Debug.LogException(e); }
@@ -84,8 +84,12 @@ namespace UnityEngine
 		/// <summary>One frame of the engine.</summary>
 		public static void RunFrame() {
 			Time.Advance(frameTime);
-			foreach (MonoBehaviour b in Behaviours()) {
-				if (!b.started && !b.destroyed) { b.started = true; Run(() => Call(b, "Start")); }
+			// Behaviours added by a Start are started too, before any of them updates.
+			for (List<MonoBehaviour> fresh = Behaviours().FindAll(b => !b.started); fresh.Count > 0; fresh = Behaviours().FindAll(b => !b.started)) {
+				foreach (MonoBehaviour b in fresh) {
+					b.started = true;
+					if (!b.destroyed) Run(() => Call(b, "Start"));
+				}
 			}
 			List<MonoBehaviour> list = Behaviours();
 			Each(list, "Update");
@@ -101,7 +105,7 @@ namespace UnityEngine
 			Each(list, "LateUpdate");
 			foreach (EventType e in GUIEvents.PendingFrameEvents()) {
 				GUIEvents.Begin(e);
-				foreach (MonoBehaviour b in Behaviours()) if (!b.destroyed) Run(() => Call(b, "OnGUI"));
+				foreach (MonoBehaviour b in Behaviours()) if (!b.destroyed && b.started) Run(() => Call(b, "OnGUI"));
 				GUIEvents.End();
 			}
 			foreach (KeyValuePair<Object, float> d in pendingDestroys.ToArray()) {

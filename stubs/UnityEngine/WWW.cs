@@ -51,6 +51,8 @@ namespace UnityEngine
 
 		static string LocalPath(string u) {
 			if (!u.StartsWith("file:", StringComparison.OrdinalIgnoreCase)) return u;
+			// "file:///" + an absolute Unix path gives four slashes; the engine reads it as that path.
+			if (u.StartsWith("file:////", StringComparison.OrdinalIgnoreCase)) u = "file:///" + u.Substring(9);
 			return Uri.UnescapeDataString(new Uri(u).LocalPath);
 		}
 

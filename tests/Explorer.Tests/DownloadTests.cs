@@ -10,20 +10,18 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// The download queue through DownloadManager, with its agents built as the program builds them
-	// and frames driven by the player loop. HTTP goes to the blob store stand-in on 127.0.0.1.
+	// The download queue through DownloadManager, with its agents joined by the program's start and
+	// frames driven by the player loop. HTTP goes to the blob store stand-in on 127.0.0.1.
 	public class DownloadTests : IDisposable
 	{
 		readonly string dir = Directory.CreateTempSubdirectory("downloads").FullName;
-		readonly GameObject agents = new GameObject("Downloads");
 		readonly BlobStore.Server store;
 		readonly string http;
 		readonly DownloadManager manager = DownloadManager.Get();
 
 		public DownloadTests()
 		{
-			agents.AddComponent<DownloadManagerAgent>();
-			agents.AddComponent<DownloadManagerDebug>();
+			TestProgram.Start();
 
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -38,7 +36,6 @@ namespace Explorer.Tests
 
 		public void Dispose()
 		{
-			UnityEngine.Object.DestroyImmediate(agents);
 			store.Dispose();
 			Directory.Delete(dir, true);
 		}
@@ -106,11 +103,9 @@ namespace Explorer.Tests
 			Write("d.txt", "delta");
 			Write("e.txt", "epsilon");
 			string cache = Directory.CreateDirectory(Path.Combine(dir, "cache")).FullName;
-			// What ApplicationAgent.SetCache(cache), SetBlob(http + "files/~" + http) and
-			// SetBlob("blob://127.0.0.1:<port>/~" + http) call.
-			manager.cache = cache;
-			manager.AddBlobHandler(http + "files/", http);
-			manager.AddBlobHandler(http.Replace("http://", "blob://"), http);
+			TestProgram.agent.SetCache(cache);
+			TestProgram.agent.SetBlob(http + "files/~" + http);
+			TestProgram.agent.SetBlob(http.Replace("http://", "blob://") + "~" + http);
 
 			var got = new List<BlobDownload>();
 			var bodies = new List<string>();
@@ -133,13 +128,8 @@ namespace Explorer.Tests
 		[Fact]
 		public void SetMaxDownloadsTakesANumberOnly()
 		{
-			foreach (string value in new[] { "3", "x" })
-			{
-				// What ApplicationAgent.SetMaxDownloads(value) does.
-				int val;
-				if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out val))
-					manager.maxDownloads = val;
-			}
+			TestProgram.agent.SetMaxDownloads("3");
+			TestProgram.agent.SetMaxDownloads("x");
 			Assert.Equal(3, manager.maxDownloads);
 
 			for (int i = 0; i < 5; i++)

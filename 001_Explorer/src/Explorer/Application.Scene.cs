@@ -180,10 +180,70 @@ namespace Explorer
 					case "camera":
 						this.PlaceCamera(child);
 						break;
+					case "animatedFrame":
+						this.LoadAnimatedFrame(child);
+						break;
 					default:
 						Console.Get().Write("Unknown scene element <" + child.tag + ">.", false);
 						break;
 				}
+			}
+		}
+
+		/// <summary>
+		/// &lt;animatedFrame name= parent= positions= rotations=&gt;: a frame of the pose database
+		/// (see PoseDBPosition) animated by the position and rotation blobs at the urls, and the
+		/// precise world's object of the same name.
+		/// </summary>
+		private void LoadAnimatedFrame(XmlElement frameElem)
+		{
+			Precise.AnimatedFrame frame = new Precise.AnimatedFrame(XmlParser.ParseStringAttribute("name", frameElem, string.Empty), XmlParser.ParseStringAttribute("parent", frameElem, string.Empty), null, null);
+			this.preciseApplication.world.AddUnityObject(frame.name);
+			List<string> pending = new List<string>();
+			foreach (string attribute in new string[] { "positions", "rotations" })
+			{
+				if (frameElem.HasAttr(attribute))
+				{
+					pending.Add(attribute);
+				}
+			}
+			if (pending.Count == 0)
+			{
+				this.preciseApplication.AddAnimatedFrame(frame);
+			}
+			// The frame joins the pose database when all its blobs have arrived.
+			foreach (string attribute in pending.ToArray())
+			{
+				string url = XmlParser.ParseUrlAttribute(attribute, frameElem, string.Empty);
+				DownloadManager.Get().AddDownload(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, url, null,
+					delegate(Download download, WWW webObject)
+					{
+						try
+						{
+							System.IO.MemoryStream stream = new System.IO.MemoryStream(webObject.bytes);
+							if (attribute == "positions")
+							{
+								frame.positions = new Precise.Animation.PositionVelocityAnimationBlob(stream);
+							}
+							else
+							{
+								frame.rotations = new Precise.Animation.QuaternionAnimationBlob(stream);
+							}
+							pending.Remove(attribute);
+							if (pending.Count == 0)
+							{
+								this.preciseApplication.AddAnimatedFrame(frame);
+							}
+						}
+						catch (Exception exc)
+						{
+							Console.Get().Write("Animation blob " + url + " could not be read: " + exc.Message, true);
+						}
+					},
+					delegate(Download download)
+					{
+						Console.Get().Write("Animation blob " + url + " could not be loaded.", true);
+					}, 3);
 			}
 		}
 

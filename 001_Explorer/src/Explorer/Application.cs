@@ -103,6 +103,7 @@ namespace Explorer
 			environment.AddSingleton(Unique.DsnSync.Get());
 			VideoBase.replaceFilenameFunction = ProcessUrl;
 			BaseImageCollection.Build();
+			StartScene();
 			StartParts();
 		}
 
@@ -115,6 +116,7 @@ namespace Explorer
 			clock.Update(Time.deltaTime);
 			TimeManager.Get().Update(clock.time);
 			InputManager.Get().Update();
+			UpdateScene();
 			if (init == InitializationState.RUNNING)
 			{
 				DocumentManager.Get().Update();

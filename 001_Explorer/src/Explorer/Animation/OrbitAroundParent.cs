@@ -54,8 +54,8 @@ namespace Explorer.Animation
 
 			this.v1 = (Vector3d)UnityEngine.Random.onUnitSphere;
 			this.v2 = (Vector3d)UnityEngine.Random.onUnitSphere;
-			// v2 becomes perpendicular to v1 but is not normalized, so the path may be an ellipse.
-			this.v2 = Vector3d.Cross(this.v1, this.v2);
+			// v2 becomes a unit vector perpendicular to v1, so the path is a circle.
+			this.v2 = Vector3d.Cross(this.v1, this.v2).normalized;
 		}
 
 		public static OrbitAroundParent Parse(XmlElement rootElem, SystemObject parentSystemObject)

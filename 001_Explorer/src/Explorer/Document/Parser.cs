@@ -127,6 +127,9 @@ namespace Explorer.Document
 				case "documentObject":
 					AddContent(DocumentObject.Parse(elem, document), elem, document, sourceLabel);
 					return;
+				case "metaDatabase":
+					AddContent(Explorer.Utility.MetaDatabase.Parse(elem, document), elem, document, sourceLabel);
+					return;
 			}
 
 			// Event children of the document element were read as its events.

@@ -68,6 +68,23 @@ namespace Explorer.Utility {
 		public string id { get { return _id; } }
 		public string url { get { return _url; } }
 
+		/// <summary>
+		/// &lt;metaDatabase id="stars" url="$SERVERURL/stars.db" ignoredValues="..." /&gt; starts the
+		/// download and puts the database among the document's identifiers under its id; null
+		/// without an id or a url.
+		/// </summary>
+		public static MetaDatabase Parse(Common.Xml.XmlElement elem, Explorer.Document.Document document) {
+			string id = Common.Xml.XmlParser.ParseStringAttribute("id", elem, string.Empty);
+			string url = Common.Xml.XmlParser.ParseStringAttribute("url", elem, string.Empty);
+			if (id == string.Empty || url == string.Empty)
+				return null;
+			MetaDatabase database = new MetaDatabase(id, Application.Get().ProcessUrl(url));
+			database.databaseDoc = document;
+			database.ignoredValues = Common.Xml.XmlParser.ParseStringAttribute("ignoredValues", elem, string.Empty);
+			document.PutIdentifier(id, database);
+			return database;
+		}
+
 		[ExposedFunction]
 		public int ObjectCount() {
 			return items.Count;

@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using EcmaScript;
+using Explorer.Animation;
+using Explorer.Objects;
+using UnityEngine;
+using Xunit;
+
+namespace Explorer.Tests
+{
+	using Document = Explorer.Document.Document;
+
+	/// <summary>
+	/// Starts the application the way the host does, once per process; builds scenes from
+	/// scene definitions and drives frames with the clock stopped at a chosen time.
+	/// </summary>
+	static class AnimationStart
+	{
+		public static void Ensure()
+		{
+			if (ApplicationAgent.socketApplication == null)
+			{
+				GameObject go = new GameObject("Application");
+				go.AddComponent<ApplicationAgent>();
+				PlayerLoop.RunFrame();
+				go.SendMessage("InitializationDone", "");
+			}
+		}
+
+		public static void Frames(Func<bool> done)
+		{
+			for (int i = 0; i < 500 && !done(); i++)
+			{
+				PlayerLoop.RunFrame();
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		/// <summary>
+		/// Loads the scene as the host option --SetSceneDefinition does, stops the clock at time
+		/// and runs frames until the object lastId is built (and a few more).
+		/// </summary>
+		public static void Scene(string name, string sceneXml, double time, string lastId)
+		{
+			Ensure();
+			string path = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(path, "<scene>" + sceneXml + "</scene>");
+			Application.Get().clock.timeRate = 0;
+			Application.Get().clock.time = time;
+			Application.Get().SetSceneDefinition(path);
+			Frames(() => Application.Get().GetObjectById(lastId) != null);
+			for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
+		}
+
+		public static SystemObject Get(string id) { return Application.Get().GetObjectById(id); }
+	}
+
+	public class AnimationTests
+	{
+		[Fact]
+		public void KeplerianOrbitPutsBodyOnItsEllipseAtTheClocksTime()
+		{
+			AnimationStart.Scene("kepler", "<systemObject id='animK-sun'><systemObject id='animK-comet'>"
+				+ "<keplerianOrbit tJD='2451545.0' aAU='1' e='0.5' iDeg='10' nodeDeg='30' periDeg='45' nDegDay='1'/></systemObject></systemObject>", 0, "animK-comet");
+			SystemObject comet = AnimationStart.Get("animK-comet");
+			KeplerianOrbit orbit = (KeplerianOrbit)comet.animationSources[0];
+			double a = 1.49598e8, e = 0.5;
+			// Periapsis at the epoch: a(1 - e) from the focus, where CalculatePositionAtTime puts it.
+			Assert.Equal(a * (1 - e), comet.localPosition.magnitude, 1e-6 * a);
+			Assert.Equal(0d, (orbit.CalculatePositionAtTime(0) - comet.localPosition).magnitude, 1e-3);
+			// Later, on the ellipse: r = a(1 - e^2) / (1 + e cos(true anomaly)).
+			Application.Get().clock.time = 20000;
+			AnimationStart.Frames(() => TimeManager.Get().time == 20000);
+			PlayerLoop.RunFrame();
+			Assert.Equal(0d, (orbit.CalculatePositionAtTime(20000) - comet.localPosition).magnitude, 1e-3);
+			Assert.NotEqual(0d, orbit.trueAnomaly);
+			Assert.Equal(a * (1 - e * e) / (1 + e * Math.Cos(orbit.trueAnomaly)), comet.localPosition.magnitude, 1e-6 * a);
+		}
+
+		[Fact]
+		public void AlignmentSourcesTurnTheirBodies()
+		{
+			AnimationStart.Scene("align", "<systemObject id='animR-root'>"
+				+ "<systemObject id='animR-comet'><keplerianOrbit tJD='2451545.0' aAU='1' e='0.3' iDeg='20' nDegDay='1'/><orbitAlignment/></systemObject>"
+				+ "<systemObject id='animR-look'><oneDegreeFreedomLook target='animR-target'/></systemObject>"
+				+ "<systemObject id='animR-plane'><oneDegreeAlignPlane target='animR-target2'/></systemObject>"
+				+ "<systemObject id='animR-orient'><orient><pointAtObject localVector='0,0,1' target='animR-target'/></orient></systemObject>"
+				+ "</systemObject>"
+				+ "<systemObject id='animR-target' position='10,5,0'/><systemObject id='animR-target2' position='3,4,0'/>"
+				+ "<systemObject id='animR-t2' rotation='0,90,0'/>", 5000, "animR-t2");
+			SystemObject comet = AnimationStart.Get("animR-comet");
+			Assert.True(Vector3.Angle(comet.transform.forward, (Vector3)comet.localVelocity) < 0.1f);
+			// About its parent's up axis only: facing the target's direction flattened onto the plane.
+			Assert.True(Vector3.Angle(AnimationStart.Get("animR-look").transform.forward, Vector3.right) < 0.1f);
+			// About its forward axis, until the plane across its right axis holds the target.
+			SystemObject plane = AnimationStart.Get("animR-plane");
+			AnimationStart.Frames(() => Math.Abs(Vector3.Dot(plane.transform.right, new Vector3(0.6f, 0.8f, 0f))) < 1e-3f);
+			Assert.True(Math.Abs(Vector3.Dot(plane.transform.right, new Vector3(0.6f, 0.8f, 0f))) < 1e-3f);
+			Assert.True(Vector3.Angle(plane.transform.forward, Vector3.forward) < 0.1f);
+			// Orient: its point action, then one a script adds (later actions win).
+			SystemObject oriented = AnimationStart.Get("animR-orient");
+			Assert.True(Vector3.Angle(oriented.transform.forward, new Vector3(10f, 5f, 0f)) < 0.1f);
+			Document document = new Document("animR-doc", "animR-doc.xml");
+			document.AddToDocument(new Script("add", "var z = application.GetObjectById('animR-plane').animationSources[0].rotationAxisVector;"
+				+ " orient.AddAction('alignToObject', z, 'animR-t2', z);"));
+			Explorer.Document.Helper.ExecuteScriptWithVariable("add", document, "orient", oriented.animationSources[0]);
+			PlayerLoop.RunFrame();
+			Assert.True(Vector3.Angle(oriented.transform.forward, AnimationStart.Get("animR-t2").transform.forward) < 0.1f);
+		}
+
+		[Fact]
+		public void OrbitAroundParentKeepsItsRadius()
+		{
+			AnimationStart.Scene("circle", "<systemObject id='animC-planet'><systemObject id='animC-moon'><orbitAroundParent radius='2' rotationPeriod='10'/></systemObject></systemObject>", 0, "animC-moon");
+			SystemObject moon = AnimationStart.Get("animC-moon");
+			foreach (double time in new double[] { 1, 2.5, 4, 7 })
+			{
+				Application.Get().clock.time = time;
+				PlayerLoop.RunFrame();
+				Assert.Equal(2d, moon.localPosition.magnitude, 1e-5);
+			}
+		}
+
+		[Fact]
+		public void LightTimeServerPlacesBodyFromTheServiceAnswer()
+		{
+			// The machine points the service's host name at 127.0.0.1 (/etc/hosts); the stand-in answers there.
+			using (LightTimeServer.Server service = new LightTimeServer.Server(80))
+			{
+				service.Start();
+				AnimationStart.Scene("ltd", "<systemObject id='earth' position='1,2,3'/>"
+					+ "<systemObject id='animL-probe'><lightTimeServer objectName='Moon'/></systemObject>"
+					+ "<systemObject id='animL-lost'><lightTimeServer objectName='NoSuchCraft'/></systemObject>", 0, "animL-lost");
+				SystemObject probe = AnimationStart.Get("animL-probe"), lost = AnimationStart.Get("animL-lost");
+				Vector3d earth = AnimationStart.Get("earth").worldPosition;
+				AnimationStart.Frames(() => (probe.localPosition - earth).magnitude > 1);
+				AnimationStart.Frames(() => false);
+				Vector3d offset = probe.localPosition - earth;
+				Assert.Equal(384400d, offset.magnitude, 1e-3);
+				// The declination along the celestial pole.
+				Vector3d pole = new Vector3d(-0.3977769956231563d, 0.9174821315715176d, 0d);
+				Assert.Equal(384400d * Math.Sin(-5 * Math.PI / 180), Vector3d.Dot(offset, pole), 1e-3);
+				// An "Error" reply leaves the body where it was (at the Earth, with no offset yet).
+				Assert.Equal(0d, (lost.localPosition - earth).magnitude, 1e-9);
+			}
+		}
+
+		[Fact]
+		public void PoseDBPositionTakesItsFramesPoseFromAnimationBlob()
+		{
+			string blob = Path.Combine(Path.GetTempPath(), "animP-" + Guid.NewGuid().ToString("N") + ".blob");
+			using (BinaryWriter writer = new BinaryWriter(File.Create(blob)))
+			{
+				writer.Write(System.Text.Encoding.UTF8.GetBytes("'naif_id',-77\n'frame',J2000\n'data_point_count',2\n'start_time_j2000',-100\n'end_time_j2000',100\n\n"));
+				foreach (double value in new double[] { -100, 1000, 500, 0, 10, 0, 0, 100, 3000, 500, 0, 10, 0, 0 }) writer.Write(value);
+			}
+			AnimationStart.Scene("posedb", "<animatedFrame name='-77' positions='" + blob + "'/>"
+				+ "<systemObject id='animP-probe'><poseDBPosition unityObjectName='-77' r='' x='-77'/></systemObject>", 0, "animP-probe");
+			SystemObject probe = AnimationStart.Get("animP-probe");
+			AnimationStart.Frames(() => probe.localPosition.magnitude > 0);
+			// (2000, 500, 0) km equatorial at the time 0, in the viewer's axes.
+			Vector3d expected = new Vector3d(-0.9174821315715176d * 500, -0.3977769956231563d * 500, 2000d);
+			Assert.Equal(0d, (probe.localPosition - expected).magnitude, 1e-6);
+		}
+	}
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Explorer;
+using Explorer.Document.Interface;
+using UnityEngine;
+using Xunit;
+
+namespace Explorer.Tests
+{
+	/// <summary>The dome projection as the program joins it: Application.StartDome on the main camera, F12 to reload.</summary>
+	public class DomeTests
+	{
+		static class DomeStart
+		{
+			public static void Application()
+			{
+				if (ApplicationAgent.socketApplication != null) return;
+				var go = new GameObject("Application");
+				go.AddComponent<ApplicationAgent>();
+				PlayerLoop.RunFrame();
+				go.SendMessage("InitializationDone", "");
+			}
+		}
+
+		static void Frames(Func<bool> done, int max = 500)
+		{
+			for (int i = 0; i < max && !done(); i++) { PlayerLoop.RunFrame(); Thread.Sleep(1); }
+		}
+
+		/// <summary>Turns the dome on through the program and lets the new components start.</summary>
+		static Omnity DomeOn()
+		{
+			DomeStart.Application();
+			Explorer.Application.Get().StartDome();
+			PlayerLoop.RunFrame();
+			return Omnity.anOmnity;
+		}
+
+		/// <summary>Turns it off again so other tests see the plain screen and network.</summary>
+		static void DomeOff()
+		{
+			SettingsManager.useOmnity = false;
+			if (Omnity.anOmnity != null) UnityEngine.Object.DestroyImmediate(Omnity.anOmnity);
+		}
+
+		/// <summary>Presses the reload key as the host would and runs frames until the reload is over.</summary>
+		static void PressReload(Func<bool> done)
+		{
+			Input.SetKey(Explorer.Application.omnityReloadKey, true);
+			PlayerLoop.RunFrame();
+			Input.SetKey(Explorer.Application.omnityReloadKey, false);
+			Frames(done, 20);
+		}
+
+		static string CaptureStdout(Action action)
+		{
+			TextWriter old = System.Console.Out;
+			var writer = new StringWriter();
+			System.Console.SetOut(writer);
+			try { action(); } finally { System.Console.SetOut(old); }
+			return writer.ToString();
+		}
+
+		[Fact]
+		public void GUIPositionerMovesDomeWindowToViewportHintAfterReloadAndRemovesItself()
+		{
+			try
+			{
+				Omnity omnity = DomeOn();
+				Assert.NotNull(omnity);
+				Assert.Null(omnity.GetComponent<GUIPositioner>());
+				Screen.width = 1024; Screen.height = 768;
+				omnity.windowInfo.GUIViewportPositionHint = new Rect(0.5f, 0.5f, 0.5f, 0.5f);
+				omnity.myOmnityGUI.windowRect = new Rect(1, 2, 3, 4);
+				Rect expected = new Rect(512, 0, 512, 384);
+				PressReload(() => omnity.myOmnityGUI.windowRect == expected);
+				Assert.Equal(expected, omnity.myOmnityGUI.windowRect);
+			}
+			finally { DomeOff(); }
+		}
+
+		[Fact]
+		public void EventCallbackExampleHearsReloadStartConfigLoadResizeAndEnd()
+		{
+			try
+			{
+				Omnity omnity = DomeOn();
+				string output = CaptureStdout(() => PressReload(() => false));
+				int start = output.IndexOf("StartCallback\n", StringComparison.Ordinal);
+				int config = output.IndexOf("OnLoadInMemoryConfigStartCallback", StringComparison.Ordinal);
+				int resize = output.IndexOf("Warning Use easyMultiDisplay", StringComparison.Ordinal);
+				int end = output.IndexOf("EndCallback", StringComparison.Ordinal);
+				Assert.True(start >= 0 && config > start && resize > config && end > resize, output);
+				Assert.Contains("OnGUIEnd", output);
+			}
+			finally { DomeOff(); }
+		}
+
+		[Fact]
+		public void ScreenElementReportsDomeSubwindowSize()
+		{
+			try
+			{
+				Omnity omnity = DomeOn();
+				omnity.windowInfo.subwindowWidthPixels = 640;
+				omnity.windowInfo.subwindowHeightPixels = 360;
+				Screen.height = 768;
+				Assert.Equal(640f, ScreenElement.Get().width);
+				Assert.Equal(360f, ScreenElement.Get().height);
+				SettingsManager.useOmnity = false;
+				Assert.Equal(768f, ScreenElement.Get().height);
+			}
+			finally { DomeOff(); }
+		}
+
+		[Fact]
+		public void ExternalCallUnderDomeSucceedsWithoutNetworkAndLogsUnlessBenchmarkOrAnalytics()
+		{
+			string id = Guid.NewGuid().ToString("N");
+			var sent = new List<string>();
+			NetworkManager network = NetworkManager.Get();
+			Action<string, string> oldPage = network.page;
+			network.page = (name, argument) => sent.Add(name);
+			try
+			{
+				DomeOn();
+				ApplicationAgent agent = ApplicationAgent.socketApplication;
+				Assert.True(agent.ExternalCall("openPage" + id, "arg"));
+				Assert.True(agent.ExternalCall("BenchmarkFrame" + id, "a"));
+				Assert.True(agent.ExternalCall("sendAnalytics" + id, "b"));
+				PlayerLoop.RunFrame();
+				Assert.DoesNotContain(sent, name => name.Contains(id));
+				string[] lines = Explorer.Console.Get().lines.ToArray();
+				Assert.Contains(lines, l => l.Contains("lets skip all external calls") && l.Contains("openPage" + id + " : arg"));
+				Assert.DoesNotContain(lines, l => l.Contains("BenchmarkFrame" + id) || l.Contains("sendAnalytics" + id));
+
+				SettingsManager.useOmnity = false;
+				agent.ExternalCall("pageCall" + id, "c");
+				PlayerLoop.RunFrame();
+				Assert.Contains("pageCall" + id, sent);
+			}
+			finally { network.page = oldPage; DomeOff(); }
+		}
+	}
+}

@@ -1,0 +1,262 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Explorer.Camera;
+using Explorer.Objects;
+using Xunit;
+
+namespace Explorer.Tests
+{
+	// Starts the program once per test process, as the host does, and drives its frames.
+	static class SceneStart
+	{
+		public static void Start()
+		{
+			if (ApplicationAgent.socketApplication == null)
+			{
+				GameObject go = new GameObject("Application");
+				go.AddComponent<ApplicationAgent>();
+				PlayerLoop.RunFrame();
+				go.SendMessage("InitializationDone", "");
+			}
+		}
+
+		public static void Frames(Func<bool> until)
+		{
+			for (int i = 0; i < 500 && !until(); i++)
+			{
+				PlayerLoop.RunFrame();
+				Thread.Sleep(1);
+			}
+		}
+
+		public static string Unique(string name)
+		{
+			return name + Guid.NewGuid().ToString("N").Substring(0, 8);
+		}
+
+		public static string WriteFile(string name, string text)
+		{
+			string path = Path.Combine(Path.GetTempPath(), "explorer-scene-tests", name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		// Opens a document as the page does and waits until it is active.
+		public static Document.Document Open(string xml)
+		{
+			string id = Unique("sceneDoc");
+			Application.Get().AddDocument(id, WriteFile(id + ".xml", xml));
+			Frames(() => DocumentManager.Get().activeDocuments.Any(d => d.id == id));
+			return DocumentManager.Get().GetDocumentById(id);
+		}
+
+		// Moves the mouse to the screen point, then presses and releases the left button.
+		public static void Click(float x, float y)
+		{
+			Input.mousePosition = new Vector3(x, y, 0f);
+			PlayerLoop.RunFrame();
+			Input.SetMouseButton(0, true);
+			PlayerLoop.RunFrame();
+			Input.SetMouseButton(0, false);
+			PlayerLoop.RunFrame();
+		}
+	}
+
+	public class SceneTests
+	{
+		public SceneTests()
+		{
+			SceneStart.Start();
+		}
+
+		[Fact]
+		public void SceneDefinitionBuildsParentedObjectsReachableFromScripts()
+		{
+			string body = SceneStart.Unique("body"), moon = SceneStart.Unique("moon"), probe = SceneStart.Unique("probe");
+			string scene = SceneStart.WriteFile(body + ".xml",
+				"<scene><systemObject id='" + body + "' radius='10'><systemObject id='" + moon + "' position='100,0,0'/></systemObject>"
+				+ "<systemObject id='" + probe + "' parent='" + moon + "' position='0,5,0'/></scene>");
+			ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", scene);
+			SceneStart.Frames(() => Application.Get().GetObjectById(probe) != null);
+
+			SystemObject moonObject = Application.Get().GetObjectById(moon);
+			Assert.Same(Application.Get().GetObjectById(body), moonObject.parent);
+			Assert.Same(moonObject, Application.Get().GetObjectById(probe).parent);
+			Assert.Equal(0.0, (Application.Get().GetObjectById(probe).worldPosition - new Vector3d(100, 5, 0)).magnitude, 9);
+
+			Document.Document document = SceneStart.Open("<document onStart=\"document.PutIdentifier('seen', application.GetObjectById('"
+				+ probe + "').parent.parent.id + ' ' + application.GetObjectById('" + body + "').children.length);\"/>");
+			Assert.Equal(body + " 1", document.GetIdentifier("seen"));
+			document.Close();
+		}
+
+		[Fact]
+		public void TransitionsEndAtTheTargetPoseOverTheirDuration()
+		{
+			Camera.Camera camera = new Camera.Camera(SceneStart.Unique("transitionCamera"));
+			SystemObject center = new SystemObject(SceneStart.Unique("center"));
+			try
+			{
+				foreach (bool greatCircle in new[] { false, true })
+				{
+					camera.SetState(new DummyCamera(camera, new Vector3d(10, 0, 0), Quaternion.identity));
+					Quaternion endOrientation = Quaternion.Euler(0, 90, 0);
+					CameraTransitionParameters parameters = new CameraTransitionParameters();
+					if (greatCircle)
+					{
+						parameters.SetGreatCircleTransitionAround(center);
+					}
+					camera.TransitionTo(new DummyCamera(camera, new Vector3d(0, 10, 0), endOrientation), parameters);
+
+					camera.UpdateCamera(1.0); // half of the two seconds at speed 1
+					Assert.True(camera.isTransitioning);
+					// Traditional cuts straight across (radius about 7.07), great circle arcs at 10.
+					Assert.Equal(greatCircle ? 10.0 : Math.Sqrt(50), camera.position.magnitude, 3);
+
+					camera.UpdateCamera(1.0);
+					Assert.False(camera.isTransitioning);
+					Assert.Equal(0.0, (camera.position - new Vector3d(0, 10, 0)).magnitude, 6);
+					Assert.True(Quaternion.Angle(endOrientation, camera.orientation) < 0.01f);
+				}
+			}
+			finally
+			{
+				camera.Dispose();
+				center.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ContextCameraPlacesItselfAboveItsSubject()
+		{
+			Camera.Camera subject = new Camera.Camera(SceneStart.Unique("subject"));
+			Camera.Camera overview = new Camera.Camera(SceneStart.Unique("overview"));
+			try
+			{
+				subject.fieldOfView = 60f;
+				subject.SetState(new DummyCamera(subject, new Vector3d(6, 0, 8), Quaternion.identity));
+				overview.SetState(new ContextCamera(overview, subject));
+
+				Assert.Equal(6.0, overview.position.x, 6);
+				Assert.Equal(8.0, overview.position.z, 6);
+				Assert.Equal(10.0 / Math.Tan(Math.PI / 6) * 1.25, overview.position.y, 3);
+				Assert.True(Vector3.Angle(Vector3.down, overview.transform.forward) < 0.01f);
+			}
+			finally
+			{
+				subject.Dispose();
+				overview.Dispose();
+			}
+		}
+
+		[Fact]
+		public void SigmoidAndCubicConstraintsPushTheCameraOutOfTheBody()
+		{
+			SystemObject body = new SystemObject(SceneStart.Unique("constrainedBody"));
+			SystemObject surface = new SystemObject(SceneStart.Unique("surface"));
+			surface.localPosition = new Vector3d(0, 100, 0);
+			Camera.Camera camera = new Camera.Camera(SceneStart.Unique("constrainedCamera"));
+			try
+			{
+				foreach (ICameraConstraint constraint in new ICameraConstraint[] {
+					new RadialSigmoidConstraint(body, surface, 100, 200, 0.5), new RadialCubicConstraint(body, surface, 100, 200, 0.5) })
+				{
+					camera.ClearConstraints();
+					camera.AddConstraint(constraint);
+					camera.SetState(new DummyCamera(camera, new Vector3d(0, 20, 0), Quaternion.identity));
+					camera.UpdateCamera(0.0);
+					Assert.InRange(camera.position.y, 100.0, 100.01);
+				}
+			}
+			finally
+			{
+				camera.Dispose();
+				body.Dispose();
+				surface.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ClicksReachDocumentsWithoutAModalElement()
+		{
+			string target = SceneStart.Unique("clickTarget");
+			string handlers = " onObjectLeftClicked=\"document.PutIdentifier('clicked', clickedObject.id + ' ' + camera.id);\""
+				+ " onBackgroundLeftClicked=\"document.PutIdentifier('sky', 'yes');\"";
+			Document.Document plain = SceneStart.Open("<document" + handlers + "><documentObject id='" + target + "' radius='1000' position='5e8,0,0'/></document>");
+			Document.Document modal = SceneStart.Open("<document onStart=\"document.modalElementId = 'dialog';\"" + handlers + "/>");
+			Camera.Camera main = Application.Get().mainCamera;
+			main.SetState(new OrbitCamera(main, Application.Get().GetObjectById(target), 3, Quaternion.identity));
+
+			SceneStart.Click(Screen.width / 2f, Screen.height / 2f);
+			Assert.Equal(target + " main", plain.GetIdentifier("clicked"));
+			SceneStart.Click(1f, 1f);
+			Assert.Equal("yes", plain.GetIdentifier("sky"));
+			Assert.Null(modal.GetIdentifier("clicked"));
+			Assert.Null(modal.GetIdentifier("sky"));
+			plain.Close();
+			modal.Close();
+		}
+
+		[Fact]
+		public void DocumentObjectsAddReplaceKeepingChildrenAndDestroy()
+		{
+			string id = SceneStart.Unique("docObject"), child = SceneStart.Unique("docChild");
+			Document.Document first = SceneStart.Open("<document><documentObject id='" + id + "' radius='5'><systemObject id='" + child + "'/></documentObject></document>");
+			SystemObject original = Application.Get().GetObjectById(id);
+			Assert.Same(original, Application.Get().GetObjectById(child).parent);
+
+			Document.Document second = SceneStart.Open("<document><documentObject id='" + id + "' radius='7' replace='true' keepChildren='true'/></document>");
+			SystemObject replacement = Application.Get().GetObjectById(id);
+			Assert.True(original.isDisposed);
+			Assert.Equal(7f, replacement.objectRadius);
+			Assert.Same(replacement, Application.Get().GetObjectById(child).parent);
+
+			second.Close();
+			SceneStart.Frames(() => replacement.isDisposed);
+			Assert.Null(Application.Get().GetObjectById(id));
+			first.Close();
+		}
+
+		[Fact]
+		public void RulerAndAngleRulerMeasureTwoPicks()
+		{
+			SystemObject a = new SystemObject(SceneStart.Unique("pickA")), b = new SystemObject(SceneStart.Unique("pickB"));
+			a.localPosition = new Vector3d(3, 0, 0);
+			b.localPosition = new Vector3d(0, 4, 0);
+			ToolsManager tools = ToolsManager.Get();
+			Camera.Camera main = Application.Get().mainCamera;
+			try
+			{
+				tools.ActivateTool("ruler");
+				Assert.Equal(2, tools.numOfSelectionsExpected);
+				tools.ForceSelect(a);
+				tools.ForceSelect(b);
+				tools.ForceSelect(a); // the stack is empty: ignored
+				Assert.Equal(5.0, ((Tools.Ruler)tools.currentActiveTool).distance, 9);
+				Assert.Same(a, ((Tools.Ruler)tools.currentActiveTool).firstObject);
+
+				main.SetState(new DummyCamera(main, Vector3d.zero, Quaternion.identity));
+				tools.ActivateTool("angleruler");
+				tools.ForceSelect(a);
+				tools.ActivateTool("angleruler"); // activating again clears the pending pick
+				Assert.Equal(2, tools.numOfSelectionsExpected);
+				tools.ForceSelect(a);
+				tools.ForceSelect(b);
+				Assert.Equal(90.0, ((Tools.AngleRuler)tools.currentActiveTool).angle, 3);
+
+				tools.DeactivateTool();
+				Assert.False(tools.isWaitingForSelection);
+			}
+			finally
+			{
+				tools.DeactivateTool();
+				a.Dispose();
+				b.Dispose();
+			}
+		}
+	}
+}
