@@ -94,8 +94,6 @@ namespace Explorer
 				try
 				{
 					listener = new TcpListener(IPAddress.Loopback, port);
-					// Lets a restarted program listen again while closed links still linger on the port.
-					listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 					listener.Start();
 				}
 				catch (SocketException e)

@@ -1,0 +1,311 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+namespace Explorer.Tests
+{
+	using Document = Explorer.Document.Document;
+	using Video = Explorer.Document.Content.Video;
+
+	/// <summary>Starts the application once per process, the way the host does.</summary>
+	static class VideoStart
+	{
+		public static void Ensure()
+		{
+			if (Resources.root == null) Resources.root = Path.Combine(VideoMedia.Root(), "..", "..", "..", "001_Explorer", "Resources");
+			// The engine's scene holds the one audio listener the soundtracks play on.
+			if (UnityEngine.Object.FindObjectOfType(typeof(AudioListener)) == null) new GameObject("Audio Listener").AddComponent<AudioListener>();
+			if (ApplicationAgent.socketApplication == null)
+			{
+				var go = new GameObject("Application");
+				go.AddComponent<ApplicationAgent>();
+				PlayerLoop.RunFrame();
+				go.SendMessage("InitializationDone", "");
+			}
+			Frames(3);
+		}
+
+		public static void Frames(int n)
+		{
+			for (int i = 0; i < n; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
+		}
+
+		public static bool Until(Func<bool> cond)
+		{
+			for (int i = 0; i < 500 && !cond(); i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
+			return cond();
+		}
+
+		/// <summary>Writes the document to a fresh folder and opens it through the application; waits until it is ready.</summary>
+		public static Document Open(string id, string xml)
+		{
+			Ensure();
+			string dir = Path.Combine(Path.GetTempPath(), "videotests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			string file = Path.Combine(dir, id + ".xml");
+			File.WriteAllText(file, xml);
+			Application.Get().AddDocument(id, file);
+			Assert.True(Until(() => DocumentManager.Get().GetDocumentById(id) != null && DocumentManager.Get().GetDocumentById(id).isReady));
+			return DocumentManager.Get().GetDocumentById(id);
+		}
+	}
+
+	/// <summary>Makes tiny media files: DDS frames, a WAV soundtrack, an Ogg Theora and an MP4 header.</summary>
+	static class VideoMedia
+	{
+		public static string Root([CallerFilePath] string here = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "examples", "video", "media"));
+		}
+
+		/// <summary>A DDS file of width x height, DXT1, with one blank 4x4 block a 4x4 area.</summary>
+		public static byte[] Dds(int width, int height)
+		{
+			int blocks = Math.Max(1, width / 4) * Math.Max(1, height / 4);
+			byte[] d = new byte[128 + blocks * 8];
+			Encoding.ASCII.GetBytes("DDS ").CopyTo(d, 0);
+			BitConverter.GetBytes(124).CopyTo(d, 4);
+			BitConverter.GetBytes(0x1007).CopyTo(d, 8);
+			BitConverter.GetBytes(height).CopyTo(d, 12);
+			BitConverter.GetBytes(width).CopyTo(d, 16);
+			BitConverter.GetBytes(32).CopyTo(d, 76);
+			BitConverter.GetBytes(4).CopyTo(d, 80);
+			Encoding.ASCII.GetBytes("DXT1").CopyTo(d, 84);
+			return d;
+		}
+
+		/// <summary>8-bit mono WAV at 1000 bytes a second: seconds long.</summary>
+		public static byte[] Wav(int seconds)
+		{
+			int n = 1000 * seconds;
+			var m = new MemoryStream();
+			var w = new BinaryWriter(m);
+			w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + n); w.Write(Encoding.ASCII.GetBytes("WAVE"));
+			w.Write(Encoding.ASCII.GetBytes("fmt ")); w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(1000); w.Write(1000); w.Write((short)1); w.Write((short)8);
+			w.Write(Encoding.ASCII.GetBytes("data")); w.Write(n); w.Write(new byte[n]);
+			return m.ToArray();
+		}
+
+		/// <summary>A folder of n DDS frames (frame000.dds ...), with a soundtrack when soundSeconds > 0.</summary>
+		public static string Frames(string folder, int n, int width, int height, int soundSeconds)
+		{
+			Directory.CreateDirectory(folder);
+			foreach (string old in Directory.GetFiles(folder)) File.Delete(old);
+			for (int i = 0; i < n; i++) File.WriteAllBytes(Path.Combine(folder, "frame" + i.ToString("000") + ".dds"), Dds(width + 4 * i, height));
+			if (soundSeconds > 0) File.WriteAllBytes(Path.Combine(folder, "sound.wav"), Wav(soundSeconds));
+			return folder;
+		}
+
+		static byte[] OggPage(byte flags, long granule, int serial, int seq, byte[] body)
+		{
+			var m = new MemoryStream();
+			m.Write(Encoding.ASCII.GetBytes("OggS"));
+			m.WriteByte(0); m.WriteByte(flags);
+			m.Write(BitConverter.GetBytes(granule)); m.Write(BitConverter.GetBytes(serial)); m.Write(BitConverter.GetBytes(seq)); m.Write(new byte[4]);
+			m.WriteByte(1); m.WriteByte((byte)body.Length);
+			m.Write(body);
+			return m.ToArray();
+		}
+
+		/// <summary>An Ogg file with a Theora stream of width x height, frames at fps (granule shift 6).</summary>
+		public static byte[] Ogv(int width, int height, int fps, int frames)
+		{
+			byte[] id = new byte[42];
+			id[0] = 0x80; Encoding.ASCII.GetBytes("theora").CopyTo(id, 1);
+			id[7] = 3; id[8] = 2;
+			id[14] = (byte)(width >> 16); id[15] = (byte)(width >> 8); id[16] = (byte)width;
+			id[17] = (byte)(height >> 16); id[18] = (byte)(height >> 8); id[19] = (byte)height;
+			id[25] = (byte)fps; id[29] = 1;
+			id[41] = 6 << 5;
+			var m = new MemoryStream();
+			m.Write(OggPage(2, 0, 7, 0, id));
+			m.Write(OggPage(4, (long)frames << 6, 7, 1, new byte[] { 0 }));
+			return m.ToArray();
+		}
+
+		static byte[] Box(string type, params byte[][] parts)
+		{
+			int size = 8 + parts.Sum(p => p.Length);
+			var m = new MemoryStream();
+			m.Write(BE(size)); m.Write(Encoding.ASCII.GetBytes(type));
+			foreach (byte[] p in parts) m.Write(p);
+			return m.ToArray();
+		}
+		static byte[] BE(int v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
+		static byte[] Z(int n) { return new byte[n]; }
+
+		/// <summary>An MP4 header (moov only): one video track of width x height, frames over seconds.</summary>
+		public static byte[] Mp4(int width, int height, int frames, int seconds)
+		{
+			byte[] tkhd = Box("tkhd", Z(76), BE(width << 16), BE(height << 16));
+			byte[] mdhd = Box("mdhd", Z(12), BE(1000), BE(1000 * seconds), Z(4));
+			byte[] hdlr = Box("hdlr", Z(8), Encoding.ASCII.GetBytes("vide"), Z(12));
+			byte[] stts = Box("stts", Z(4), BE(1), BE(frames), BE(1000 * seconds / frames));
+			byte[] trak = Box("trak", tkhd, Box("mdia", mdhd, hdlr, Box("minf", Box("stbl", stts))));
+			return Box("moov", Box("mvhd", Z(12), BE(1000), BE(1000 * seconds), Z(80)), trak);
+		}
+
+		/// <summary>Writes every example's media under examples/video/media.</summary>
+		public static string WriteExamples()
+		{
+			string root = Root();
+			Frames(Path.Combine(root, "playlist", "clipA"), 4, 8, 4, 2);
+			Frames(Path.Combine(root, "playlist", "clipB"), 3, 16, 8, 0);
+			File.WriteAllBytes(Path.Combine(root, "clip.ogv"), Ogv(32, 16, 4, 8));
+			File.WriteAllBytes(Path.Combine(root, "clip.mp4"), Mp4(64, 32, 50, 2));
+			return root;
+		}
+	}
+
+	public class VideoTests
+	{
+		static string Esc(string s) { return System.Security.SecurityElement.Escape(s); }
+
+		[Fact]
+		public void FactoryPicksEngineFromFolderTypeAndExtension()
+		{
+			string root = VideoMedia.WriteExamples();
+			string folder = Path.Combine(root, "playlist", "clipB");
+			Document document = VideoStart.Open("videoFactory", "<document>"
+				+ "<video id='vfFolder' url='" + Esc(folder) + "'/>"
+				+ "<video id='vfTyped' video.type='dds' url='" + Esc(folder + ".dds") + "'/>"
+				+ "<video id='vfOgg' url='" + Esc(Path.Combine(root, "clip.ogv")) + "'/>"
+				+ "<video id='vfMp4' url='" + Esc(Path.Combine(root, "clip.mp4")) + "'/>"
+				+ "</document>");
+
+			Assert.IsType<VideoDDS>(document.GetVideoById("vfFolder").videoBase);
+			Assert.IsType<VideoDDS>(document.GetVideoById("vfTyped").videoBase);
+			Assert.IsType<VideoOGV>(document.GetVideoById("vfOgg").videoBase);
+			Assert.IsType<VideoAVPRO>(document.GetVideoById("vfMp4").videoBase);
+			Assert.Equal(3, document.GetVideoById("vfTyped").videoBase.durationFrames);
+			document.Close();
+		}
+
+		[Fact]
+		public void DdsFolderPlaysFrameByFrameLoopsAndStopsAtTheEnd()
+		{
+			string root = VideoMedia.WriteExamples();
+			string folder = Path.Combine(root, "playlist", "clipA");
+			Document document = VideoStart.Open("videoDdsPlay", "<document>"
+				+ "<video id='ddsOnce' url='" + Esc(folder) + "' baseFPS='20' video.loop='false' video.state='Playing'/>"
+				+ "<video id='ddsPing' url='" + Esc(folder) + "' baseFPS='20' video.state='Playing'/>"
+				+ "</document>");
+			VideoDDS once = (VideoDDS)document.GetVideoById("ddsOnce").videoBase;
+			VideoDDS ping = (VideoDDS)document.GetVideoById("ddsPing").videoBase;
+			ping.loopMode = VideoDDS.LoopMode.PINGPONG;
+
+			// The soundtrack of the folder is the clip's audio and plays with it.
+			Assert.True(VideoStart.Until(() => once.audioSource != null && once.audioSource.clip != null));
+			Assert.Equal(2f, once.audioSource.clip.length, 2);
+
+			// Not looping: from the start, the frames shown run 0..3 in order with the soundtrack
+			// playing, then it stops on the last one.
+			once.Rewind();
+			once.Play();
+			var shown = new System.Collections.Generic.List<int>();
+			bool heard = false;
+			Assert.True(VideoStart.Until(() => { heard |= once.audioSource.isPlaying; if (!shown.Contains(once.timeFrames)) shown.Add(once.timeFrames); return once.state == VideoBase.State.Paused; }));
+			Assert.True(heard);
+			Assert.Equal(new[] { 0, 1, 2, 3 }, shown.ToArray());
+			Assert.Equal(3, once.timeFrames);
+			Assert.Equal(0.2f, once.durationSeconds, 3);
+
+			// PINGPONG: it runs past the end and comes back without leaving the clip.
+			bool back = false; int last = 0;
+			Assert.True(VideoStart.Until(() => { int f = ping.timeFrames; Assert.InRange(f, 0, 3); back |= f < last; last = f; return back; }));
+
+			// REPEAT wraps to the start.
+			ping.loopMode = VideoDDS.LoopMode.REPEAT;
+			bool wrapped = false; last = 0;
+			Assert.True(VideoStart.Until(() => { int f = ping.timeFrames; wrapped |= last == 3 && f == 0; last = f; return wrapped; }));
+			document.Close();
+		}
+
+		[Fact]
+		public void ScriptDrivesVideoAndFadeMovesOpacityAndVolumeTogether()
+		{
+			string root = VideoMedia.WriteExamples();
+			Document document = VideoStart.Open("videoScript", "<document>"
+				+ "<video id='scriptClip' url='" + Esc(Path.Combine(root, "playlist", "clipA")) + "' baseFPS='4'/>"
+				+ "<onReady>var v = document.GetVideoById('scriptClip').videoBase; v.Play(); v.loop = false; v.Seek(0.5);"
+				+ " document.PutIdentifier('afterSeek', v.timeFrames); v.Pause(); document.PutIdentifier('playing', v.isPlaying);</onReady>"
+				+ "</document>");
+			VideoStart.Frames(2);
+			VideoBase vb = document.GetVideoById("scriptClip").videoBase;
+			Assert.Equal(2, Convert.ToInt32(document.GetIdentifier("afterSeek")));
+			Assert.Equal(false, document.GetIdentifier("playing"));
+			Assert.False(vb.loop);
+
+			BaseImageCollection.SetRate("scriptClip", 3f);
+			Assert.Equal(3f, vb.GetRate());
+
+			Video video = document.GetVideoById("scriptClip");
+			BaseImageCollection.FadeTo("scriptClip", 0f, 0.3f);
+			VideoStart.Frames(2);
+			Assert.InRange(video.opacity, 0.01f, 0.99f);
+			Assert.Equal(video.opacity, vb.volume);
+			Assert.True(VideoStart.Until(() => video.opacity == 0f));
+			Assert.Equal(0f, vb.volume);
+			document.Close();
+		}
+
+		[Fact]
+		public void OscCommandsActOnTheNamedLayerAndNextVideoCyclesThePlaylist()
+		{
+			string root = VideoMedia.WriteExamples();
+			Document document = VideoStart.Open("videoOsc", "<document>"
+				+ "<video id='" + BaseImageCollection.layerNameDDS + "' url='" + Esc(Path.Combine(root, "playlist", "clipB")) + "' baseFPS='1'/>"
+				+ "</document>");
+			Video video = document.GetVideoById(BaseImageCollection.layerNameDDS);
+			VideoDDS dds = (VideoDDS)video.videoBase;
+
+			Application.Get().OSCLocalCallback("/Video/Launch " + BaseImageCollection.layerNameDDS + " " + Path.Combine(root, "playlist", "clipA"));
+			Assert.True(VideoStart.Until(() => dds.ddsFrames.Length == 4 && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+			Assert.True(dds.isPlaying);
+			dds.Pause();
+			Application.Get().OSCLocalCallback("/Video/Seek " + BaseImageCollection.layerNameDDS + " 0.5");
+			Assert.Equal(2, dds.timeFrames);
+			Application.Get().OSCLocalCallback("/Video/Fade " + BaseImageCollection.layerNameDDS + " 0.25 0.05");
+			Assert.True(VideoStart.Until(() => video.opacity == 0.25f));
+
+			// The Space key steps through the playlist's DDS folders; AutoFPS picks the rate from the frame count.
+			BaseImageCollection collection = BaseImageCollection.Get();
+			collection.autoPlayListDDS.Clear();
+			collection.autoPlayListDDS.Add(Path.Combine(root, "playlist", "clipA"));
+			collection.autoPlayListDDS.Add(Path.Combine(root, "playlist", "clipB"));
+			string before = dds.filename;
+			Input.SetKey(KeyCode.Space, true); VideoStart.Frames(1); Input.SetKey(KeyCode.Space, false);
+			Assert.True(VideoStart.Until(() => dds.filename != before && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+			BaseImageCollection.AutoFPS(BaseImageCollection.layerNameDDS);
+			Assert.Equal(dds.ddsFrames.Length < 4 ? 0.5f : 1f, dds.GetFPS());
+			document.Close();
+		}
+
+		[Fact]
+		public void OgvAndAvproLoadAndReportDurationAndTime()
+		{
+			string root = VideoMedia.WriteExamples();
+			Document document = VideoStart.Open("videoPlayers", "<document>"
+				+ "<video id='ogvClip' url='" + Esc(Path.Combine(root, "clip.ogv")) + "' video.state='Playing'/>"
+				+ "<video id='mp4Clip' url='" + Esc(Path.Combine(root, "clip.mp4")) + "' video.state='Playing' video.loop='false'/>"
+				+ "</document>");
+			VideoBase ogv = document.GetVideoById("ogvClip").videoBase;
+			VideoBase mp4 = document.GetVideoById("mp4Clip").videoBase;
+			Assert.True(VideoStart.Until(() => ogv.width == 32 && mp4.isReadyToPlay && mp4.durationSeconds > 0));
+			Assert.Equal(2f, ogv.durationSeconds, 2);
+			Assert.Equal(32, ogv.width);
+			Assert.Equal(2f, mp4.durationSeconds, 2);
+			Assert.Equal(50, mp4.durationFrames);
+			Assert.Equal(64, mp4.width);
+			// The AVPro player reports its position; a MovieTexture gives none, so the OGV's time stays 0.
+			Assert.True(VideoStart.Until(() => mp4.timeSeconds > 0.1f && mp4.timeFrames > 2));
+			Assert.True(ogv.isPlaying);
+			Assert.Equal(0f, ogv.timeSeconds);
+			document.Close();
+		}
+	}
+}
