@@ -22,6 +22,9 @@ namespace Explorer.Tests
 			{
 				agent = new GameObject("Application").AddComponent<ApplicationAgent>();
 				PlayerLoop.RunFrame();
+			}
+			if (Application.Get().init != Application.InitializationState.RUNNING)
+			{
 				agent.SendMessage("InitializationDone", "");
 			}
 			return agent;
