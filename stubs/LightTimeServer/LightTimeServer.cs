@@ -29,7 +29,6 @@ namespace LightTimeServer
 		private static readonly Dictionary<string, double[]> objects = new Dictionary<string, double[]>
 		{
 			{ "Moon", new double[] { -5.0, 384400.0 } },
-			{ "Voyager1", new double[] { 12.0, 2.4e10 } },
 		};
 
 		private readonly TcpListener listener;

@@ -78,14 +78,5 @@ namespace LinkShortener
 				stream.Write(content, 0, content.Length);
 			}
 		}
-
-		/// <summary>The long link the server was given for a short link's code.</summary>
-		public string LongUrl(string code)
-		{
-			lock (longUrls) {
-				string url;
-				return longUrls.TryGetValue(code, out url) ? url : null;
-			}
-		}
 	}
 }

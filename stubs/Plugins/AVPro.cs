@@ -49,7 +49,6 @@ public class AVProWindowsMedia
 	public int Handle { get; private set; }
 	public float PlaybackRate { get; set; } = 1f;
 	public bool Loop { get; set; }
-	public float Volume { get; set; } = 1f;
 	public Texture2D OutputTexture { get; private set; }
 
 	/// <summary>Starts reading the movie's header in the background; false when the name is empty.</summary>
@@ -100,7 +99,6 @@ public class AVProWindowsMedia
 		get { return (uint)Mathf.Min(Mathf.Floor(position * FrameRate), DurationFrames); }
 		set { PositionSeconds = FrameRate > 0f ? value / FrameRate : 0f; }
 	}
-	public bool IsPlaying { get { return playing; } }
 
 	public void Play() { if (DurationSeconds > 0f) playing = true; }
 	public void Pause() { playing = false; }
@@ -224,9 +222,8 @@ public class AVProWindowsMedia
 /// <summary>The movie component: the file to play and how, its player once loaded, and the player's output texture.</summary>
 public class AVProWindowsMediaMovie : MonoBehaviour
 {
-	public enum ColourFormat { RGBA32, YCbCr_SD, YCbCr_HD }
+	public enum ColourFormat { RGBA32, YCbCr_HD }
 
-	public string _folder = string.Empty;
 	public string _filename = string.Empty;
 	public bool _loop;
 	public float _volume = 1f;
@@ -241,17 +238,14 @@ public class AVProWindowsMediaMovie : MonoBehaviour
 	public Texture OutputTexture { get { return _moviePlayer != null ? _moviePlayer.OutputTexture : null; } }
 
 	public void SetFile(string folder, string filename) {
-		_folder = folder;
-		_filename = filename;
+		_filename = Path.Combine(folder, filename);
 	}
 
 	/// <summary>Opens the file in a new player; false when no file is set.</summary>
 	public bool LoadMovie() {
-		string path = string.IsNullOrEmpty(_folder) ? _filename : Path.Combine(_folder, _filename);
 		AVProWindowsMedia player = new AVProWindowsMedia();
-		if (!player.StartVideo(path)) return false;
+		if (!player.StartVideo(_filename)) return false;
 		player.Loop = _loop;
-		player.Volume = _volume;
 		_moviePlayer = player;
 		return true;
 	}
@@ -261,9 +255,7 @@ public class AVProWindowsMediaMovie : MonoBehaviour
 	}
 
 	void Update() {
-		if (_moviePlayer == null) return;
-		_moviePlayer.Volume = _volume;
-		_moviePlayer.Update(Time.deltaTime);
+		if (_moviePlayer != null) _moviePlayer.Update(Time.deltaTime);
 	}
 }
 

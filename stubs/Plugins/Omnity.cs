@@ -62,9 +62,9 @@ public class Omnity : MonoBehaviour
 		if (anOmnity == this) anOmnity = null;
 	}
 
-	/// <summary>Reloads the configuration as the plugin does; returns the coroutine so a caller can wait for it.</summary>
-	public Coroutine Reload() {
-		return StartCoroutine(CoroutineReload());
+	/// <summary>Reloads the configuration as the plugin does.</summary>
+	public void Reload() {
+		StartCoroutine(CoroutineReload());
 	}
 
 	IEnumerator CoroutineReload() {

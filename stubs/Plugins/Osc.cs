@@ -1,9 +1,8 @@
 // Stand-in for the Unity OSC transport scripts (Osc, UDPPacketIO) and the OSC.NET message types
-// (OscMessage, OscMessageHandler): OSC 1.0 messages with int, float and string arguments, sent and
-// received as UDP packets on a real socket.
+// (OscMessage, OscMessageHandler): OSC 1.0 messages with int, float and string arguments, received
+// as UDP packets on a real socket.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
@@ -19,10 +18,9 @@ namespace OSC.NET
 		public string Address;
 		public ArrayList Values = new ArrayList();
 
-		public OscMessage() { }
 		public OscMessage(string address) { Address = address; }
 
-		/// <summary>"address arg arg ...": numbers become int or float, the rest strings.</summary>
+		/// <summary>"address arg arg ...".</summary>
 		public override string ToString() {
 			StringBuilder s = new StringBuilder(Address);
 			foreach (object v in Values) s.Append(' ').Append(Convert.ToString(v, CultureInfo.InvariantCulture));
@@ -33,28 +31,18 @@ namespace OSC.NET
 	public delegate void OscMessageHandler(OscMessage message);
 }
 
-/// <summary>A UDP socket: sends to remoteHostName:remotePort, receives on localPort.</summary>
+/// <summary>A UDP socket receiving on localPort.</summary>
 public class UDPPacketIO : MonoBehaviour
 {
-	public string remoteHostName = "127.0.0.1";
-	public int remotePort = 8001;
 	public int localPort = 8000;
 
 	UdpClient receiver;
-	UdpClient sender;
-
-	public void init(string remoteHostName, int remotePort, int localPort) {
-		this.remoteHostName = remoteHostName;
-		this.remotePort = remotePort;
-		this.localPort = localPort;
-	}
 
 	public bool IsOpen() { return receiver != null; }
 
 	public bool Open() {
 		try {
 			receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, localPort));
-			sender = new UdpClient();
 			return true;
 		} catch (SocketException e) {
 			Debug.LogError("UDPPacketIO: cannot open port " + localPort + ": " + e.Message);
@@ -65,14 +53,7 @@ public class UDPPacketIO : MonoBehaviour
 
 	public void Close() {
 		if (receiver != null) receiver.Close();
-		if (sender != null) sender.Close();
 		receiver = null;
-		sender = null;
-	}
-
-	public void SendPacket(byte[] packet, int length) {
-		if (sender == null) return;
-		sender.Send(packet, length, remoteHostName, remotePort);
 	}
 
 	/// <summary>Blocks until a packet arrives; returns its length, or 0 once the socket is closed.</summary>
@@ -97,25 +78,20 @@ public class UDPPacketIO : MonoBehaviour
 }
 
 /// <summary>
-/// Reads OSC packets from a UDPPacketIO on a background thread and hands each message to the handler
-/// of its address (or to the all-messages handler). Handlers run on that thread.
+/// Reads OSC packets from a UDPPacketIO on a background thread and hands each message to the
+/// all-messages handler, which runs on that thread.
 /// </summary>
 public class Osc : MonoBehaviour
 {
 	UDPPacketIO packetIO;
-	Thread readThread;
 	volatile bool reading;
-	readonly Dictionary<string, OscMessageHandler> addressHandlers = new Dictionary<string, OscMessageHandler>();
 	OscMessageHandler allMessageHandler;
 
 	public void init(UDPPacketIO packetIO) {
 		this.packetIO = packetIO;
-		if (!packetIO.IsOpen()) packetIO.Open();
-		if (!packetIO.IsOpen()) return;
+		if (!packetIO.IsOpen() && !packetIO.Open()) return;
 		reading = true;
-		readThread = new Thread(Read);
-		readThread.IsBackground = true;
-		readThread.Start();
+		new Thread(Read) { IsBackground = true }.Start();
 	}
 
 	void Read() {
@@ -124,28 +100,11 @@ public class Osc : MonoBehaviour
 			int length = packetIO.ReceivePacket(buffer);
 			if (length <= 0) break;
 			OscMessage message = PacketToOscMessage(buffer, length);
-			if (message != null) Dispatch(message);
+			if (message != null && allMessageHandler != null) allMessageHandler(message);
 		}
 	}
 
-	void Dispatch(OscMessage message) {
-		OscMessageHandler handler;
-		lock (addressHandlers) addressHandlers.TryGetValue(message.Address, out handler);
-		if (handler != null) handler(message);
-		else if (allMessageHandler != null) allMessageHandler(message);
-	}
-
-	public void SetAddressHandler(string address, OscMessageHandler handler) {
-		lock (addressHandlers) addressHandlers[address] = handler;
-	}
-
 	public void SetAllMessageHandler(OscMessageHandler handler) { allMessageHandler = handler; }
-
-	public void Send(OscMessage message) {
-		if (packetIO == null) return;
-		byte[] packet = OscMessageToPacket(message);
-		packetIO.SendPacket(packet, packet.Length);
-	}
 
 	public void Cancel() {
 		reading = false;
@@ -167,20 +126,6 @@ public class Osc : MonoBehaviour
 			else message.Values.Add(parts[i]);
 		}
 		return message;
-	}
-
-	public static byte[] OscMessageToPacket(OscMessage message) {
-		List<byte> packet = new List<byte>();
-		WriteString(packet, message.Address);
-		StringBuilder tags = new StringBuilder(",");
-		foreach (object v in message.Values) tags.Append(v is int ? 'i' : v is float ? 'f' : 's');
-		WriteString(packet, tags.ToString());
-		foreach (object v in message.Values) {
-			if (v is int) WriteBigEndian(packet, BitConverter.GetBytes((int)v));
-			else if (v is float) WriteBigEndian(packet, BitConverter.GetBytes((float)v));
-			else WriteString(packet, Convert.ToString(v, CultureInfo.InvariantCulture));
-		}
-		return packet.ToArray();
 	}
 
 	/// <summary>Null when the packet is not an OSC message (bundles are not read).</summary>
@@ -207,16 +152,6 @@ public class Osc : MonoBehaviour
 			}
 		}
 		return message;
-	}
-
-	static void WriteString(List<byte> packet, string s) {
-		packet.AddRange(Encoding.UTF8.GetBytes(s));
-		do packet.Add(0); while (packet.Count % 4 != 0);
-	}
-
-	static void WriteBigEndian(List<byte> packet, byte[] b) {
-		if (BitConverter.IsLittleEndian) Array.Reverse(b);
-		packet.AddRange(b);
 	}
 
 	static string ReadString(byte[] packet, int length, ref int pos) {

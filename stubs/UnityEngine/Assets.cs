@@ -6,29 +6,25 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Bilinear = 1 }
 
 	public partial class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
 		public TextureWrapMode wrapMode { get; set; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public int anisoLevel { get; set; } = 1;
-		public float mipMapBias { get; set; }
+		public FilterMode filterMode { get; set; }
 	}
 
 	public partial class Texture2D : Texture
 	{
 		Color[] pixels;
-		public TextureFormat format { get; private set; }
-		public bool mipmap { get; private set; }
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) {
-			this.width = width; this.height = height; this.format = format; this.mipmap = mipmap;
+			this.width = width; this.height = height;
 			pixels = new Color[Math.Max(0, width * height)];
 		}
 
@@ -38,13 +34,8 @@ namespace UnityEngine
 			x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
 			return pixels[y * width + x];
 		}
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-		public void SetPixels(Color[] colors) { if (colors.Length == pixels.Length) Array.Copy(colors, pixels, colors.Length); }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public bool Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
-		public bool Resize(int w, int h, TextureFormat f, bool mip) { format = f; mipmap = mip; return Resize(w, h); }
 
 		/// <summary>Decodes PNG or JPEG data into the texture, which takes the image's size. Bottom row first, as Unity keeps it.</summary>
 		public bool LoadImage(byte[] data) {
@@ -62,22 +53,14 @@ namespace UnityEngine
 		}
 	}
 
-	public partial class RenderTexture : Texture
-	{
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-	}
+	public partial class RenderTexture : Texture { }
 
-	public partial class Font : Object
-	{
-		public Font() { }
-		public Font(string name) { this.name = name; }
-	}
+	public partial class Font : Object { }
 
 	public partial class TextAsset : Object
 	{
 		public TextAsset(byte[] bytes) { this.bytes = bytes; }
 		public byte[] bytes { get; private set; }
-		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
 	}
 
 	/// <summary>
@@ -87,12 +70,11 @@ namespace UnityEngine
 	public static partial class Resources
 	{
 		static string rootFolder;
-		public static string root {
+		static string root {
 			get {
 				if (rootFolder == null) rootFolder = FindRoot(Directory.GetCurrentDirectory()) ?? FindRoot(AppContext.BaseDirectory);
 				return rootFolder;
 			}
-			set { rootFolder = value; }
 		}
 		static string FindRoot(string from) {
 			for (DirectoryInfo d = new DirectoryInfo(from); d != null; d = d.Parent) {
@@ -124,17 +106,9 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static Object Load(string path, Type type) {
-			Object o = Load(path);
-			return o != null && type.IsInstanceOfType(o) ? o : null;
-		}
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 		public static void UnloadAsset(Object asset) { }
 		public static AsyncOperation UnloadUnusedAssets() { GC.Collect(); return new AsyncOperation(); }
 	}
 
-	public partial class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get { return true; } }
-	}
+	public partial class AsyncOperation : YieldInstruction { }
 }

@@ -7,9 +7,6 @@ namespace UnityEngine
 	/// <summary>One glyph's box; vert is in pixels with y up from the baseline and a negative height, as in Unity.</summary>
 	public partial struct CharacterInfo
 	{
-		public int index;
-		public float width;
-		public int size;
 		public Rect vert;
 	}
 
@@ -30,11 +27,7 @@ namespace UnityEngine
 			float s = size > 0 ? size : 12;
 			float top = s * 0.625f;
 			float bottom = "gjpqy".IndexOf(ch) >= 0 ? -s * 0.25f : 0f;
-			info = new CharacterInfo();
-			info.index = ch;
-			info.size = size;
-			info.width = s * 0.5f;
-			info.vert = new Rect(0f, top, s * 0.5f, bottom - top);
+			info = new CharacterInfo { vert = new Rect(0f, top, s * 0.5f, bottom - top) };
 			return true;
 		}
 	}

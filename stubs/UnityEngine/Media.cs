@@ -117,60 +117,67 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Plays its clip on the game clock: time runs from where it was started at the pitch, loops or stops at the clip's end.</summary>
-	public partial class AudioSource : Behaviour
+	/// <summary>A playback position on the game clock: it runs from where it was started, and loops or stops at the end.</summary>
+	internal class ClockPlayback
 	{
-		AudioClip clipValue;
 		float offset;
 		float startedAt;
-		bool playing;
+		public bool playing;
 
-		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
-		public bool loop { get; set; }
-		public bool playOnAwake { get; set; } = true;
-		public bool mute { get; set; }
+		float Elapsed() { return offset + (Time.time - startedAt); }
 
-		public AudioClip clip {
-			get { return clipValue; }
-			set { clipValue = value; playing = false; offset = 0f; }
+		public bool IsPlaying(float length, bool loop) {
+			if (playing && !loop && Elapsed() >= length) { offset = length; playing = false; }
+			return playing;
 		}
 
-		float Elapsed() { return offset + (Time.time - startedAt) * pitch; }
-
-		public bool isPlaying {
-			get {
-				if (!playing || clipValue == null) return false;
-				if (!loop && Elapsed() >= clipValue.length) { offset = clipValue.length; playing = false; }
-				return playing;
-			}
+		public float Position(float length, bool loop) {
+			if (!IsPlaying(length, loop)) return offset;
+			float t = Elapsed();
+			return loop && length > 0f ? Mathf.Repeat(t, length) : Mathf.Min(t, length);
 		}
 
-		public float time {
-			get {
-				if (clipValue == null) return 0f;
-				if (!isPlaying) return offset;
-				float t = Elapsed();
-				return loop && clipValue.length > 0f ? Mathf.Repeat(t, clipValue.length) : Mathf.Min(t, clipValue.length);
-			}
-			set {
-				offset = clipValue != null ? Mathf.Clamp(value, 0f, clipValue.length) : 0f;
-				startedAt = Time.time;
-			}
-		}
+		public void Seek(float position) { offset = position; startedAt = Time.time; }
 
-		public void Play() {
-			if (clipValue == null) return;
-			if (!playing && offset >= clipValue.length) offset = 0f;
+		/// <summary>Runs from the held position, or from the start once the end was reached.</summary>
+		public void Play(float length) {
+			if (!playing && offset >= length) offset = 0f;
 			startedAt = Time.time;
 			playing = true;
 		}
-		public void Pause() {
+		public void Pause(float length, bool loop) {
 			if (!playing) return;
-			offset = time;
+			offset = Position(length, loop);
 			playing = false;
 		}
 		public void Stop() { playing = false; offset = 0f; }
+	}
+
+	/// <summary>Plays its clip on the game clock: time runs from where it was started, loops or stops at the clip's end.</summary>
+	public partial class AudioSource : Behaviour
+	{
+		AudioClip clipValue;
+		readonly ClockPlayback playback = new ClockPlayback();
+
+		public float volume { get; set; } = 1f;
+		public bool loop { get; set; }
+		public bool playOnAwake { get; set; } = true;
+
+		public AudioClip clip {
+			get { return clipValue; }
+			set { clipValue = value; playback.Stop(); }
+		}
+
+		public bool isPlaying { get { return clipValue != null && playback.IsPlaying(clipValue.length, loop); } }
+
+		public float time {
+			get { return clipValue == null ? 0f : playback.Position(clipValue.length, loop); }
+			set { playback.Seek(clipValue != null ? Mathf.Clamp(value, 0f, clipValue.length) : 0f); }
+		}
+
+		public void Play() { if (clipValue != null) playback.Play(clipValue.length); }
+		public void Pause() { if (clipValue != null) playback.Pause(clipValue.length, loop); }
+		public void Stop() { playback.Stop(); }
 	}
 
 	/// <summary>An Ogg Theora movie: picture size, duration and sound from its headers; it plays on the game clock.</summary>
@@ -178,9 +185,7 @@ namespace UnityEngine
 	{
 		readonly float durationValue;
 		readonly bool ready;
-		float offset;
-		float startedAt;
-		bool playing;
+		readonly ClockPlayback playback = new ClockPlayback();
 
 		public bool loop { get; set; }
 		public AudioClip audioClip { get; private set; }
@@ -200,30 +205,13 @@ namespace UnityEngine
 		public bool isReadyToPlay { get { return ready; } }
 		public float duration { get { return ready ? durationValue : -1f; } }
 
-		float Elapsed() { return offset + (Time.time - startedAt); }
-
 		/// <summary>False once a movie that does not loop has reached its end.</summary>
-		public bool isPlaying {
-			get {
-				if (!playing) return false;
-				if (!loop && Elapsed() >= durationValue) { offset = durationValue; playing = false; }
-				return playing;
-			}
-		}
+		public bool isPlaying { get { return playback.IsPlaying(durationValue, loop); } }
 
-		public void Play() {
-			if (!ready || playing) return;
-			if (offset >= durationValue) offset = 0f;
-			startedAt = Time.time;
-			playing = true;
-		}
-		public void Pause() {
-			if (!playing) return;
-			float t = Elapsed();
-			offset = loop && durationValue > 0f ? Mathf.Repeat(t, durationValue) : Mathf.Min(t, durationValue);
-			playing = false;
-		}
-		public void Stop() { playing = false; offset = 0f; }
+		/// <summary>Does nothing while the movie plays already.</summary>
+		public void Play() { if (ready && !playback.playing) playback.Play(durationValue); }
+		public void Pause() { playback.Pause(durationValue, loop); }
+		public void Stop() { playback.Stop(); }
 	}
 
 	/// <summary>A zip archive of assets: each entry is named by its path, found with or without its extension.</summary>

@@ -7,7 +7,7 @@ using System.Reflection;
 namespace UnityEngine
 {
 	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+	public enum HideFlags { HideInHierarchy = 1, NotEditable = 8 }
 
 	/// <summary>Base of every engine object. A destroyed object compares equal to null, as in Unity.</summary>
 	public partial class Object
@@ -18,7 +18,7 @@ namespace UnityEngine
 		string objectName = "";
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
-		public HideFlags hideFlags { get; set; }
+		public HideFlags hideFlags { set { } }
 		public int GetInstanceID() { return instanceId; }
 
 		public static bool operator ==(Object a, Object b) {
@@ -33,11 +33,9 @@ namespace UnityEngine
 		public override int GetHashCode() { return instanceId; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-		/// <summary>Removes the object at the end of the frame (or after t seconds).</summary>
-		public static void Destroy(Object obj) { PlayerLoop.ScheduleDestroy(obj, 0f); }
-		public static void Destroy(Object obj, float t) { PlayerLoop.ScheduleDestroy(obj, t); }
+		/// <summary>Removes the object at the end of the frame.</summary>
+		public static void Destroy(Object obj) { PlayerLoop.ScheduleDestroy(obj); }
 		public static void DestroyImmediate(Object obj) { PlayerLoop.DestroyNow(obj); }
-		public static void DontDestroyOnLoad(Object obj) { }
 
 		internal virtual void OnDestroyed() { }
 
@@ -48,13 +46,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object[] FindObjectsOfType(Type type) {
-			var found = new List<Object>();
-			foreach (GameObject go in PlayerLoop.Objects())
-				foreach (Component c in go.components)
-					if (type.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
-			return found.ToArray();
-		}
 	}
 
 	public sealed partial class GameObject : Object
@@ -62,25 +53,18 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		bool activeSelfFlag = true;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) {
 			this.name = name;
 			AddComponent(typeof(Transform));
 			PlayerLoop.Register(this);
 		}
-		public GameObject(string name, params Type[] types) : this(name) {
-			foreach (Type t in types) AddComponent(t);
-		}
 
 		public Transform transform { get { return (Transform)components[0]; } }
-		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy {
 			get { return activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool value) { activeSelfFlag = value; }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
@@ -105,32 +89,12 @@ namespace UnityEngine
 			return c;
 		}
 
-		public Component GetComponent(Type type) {
-			foreach (Component c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-			return null;
-		}
 		public T GetComponent<T>() where T : class {
 			foreach (Component c in components) if (c is T && !c.destroyed) return c as T;
 			return null;
 		}
-		public Component GetComponent(string type) {
-			foreach (Component c in components) if (c.GetType().Name == type && !c.destroyed) return c;
-			return null;
-		}
-		public Component[] GetComponents(Type type) {
-			return components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
-		}
 		public T[] GetComponents<T>() where T : class {
 			return components.FindAll(c => c is T && !c.destroyed).ConvertAll(c => c as T).ToArray();
-		}
-		public T GetComponentInChildren<T>() where T : class {
-			T own = GetComponent<T>();
-			if (own != null) return own;
-			foreach (Transform child in transform) {
-				T found = child.gameObject.GetComponentInChildren<T>();
-				if (found != null) return found;
-			}
-			return null;
 		}
 		public T[] GetComponentsInChildren<T>() where T : class {
 			var all = new List<T>(GetComponents<T>());
@@ -164,13 +128,8 @@ namespace UnityEngine
 		public GameObject gameObject { get { return owner; } }
 		public Transform transform { get { return owner == null ? null : owner.transform; } }
 		public override string name { get { return owner == null ? base.name : owner.name; } set { if (owner != null) owner.name = value; else base.name = value; } }
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
-		public Renderer renderer { get { return owner.GetComponent<Renderer>(); } }
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
+		public Renderer renderer { get { return owner.renderer; } }
 		public T GetComponent<T>() where T : class { return owner.GetComponent<T>(); }
-		public Component GetComponent(string type) { return owner.GetComponent(type); }
-		public T[] GetComponents<T>() where T : class { return owner.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() where T : class { return owner.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : class { return owner.GetComponentsInChildren<T>(); }
 		public void SendMessage(string methodName, object value = null) { owner.SendMessage(methodName, value); }
 		internal override void OnDestroyed() {
@@ -193,14 +152,12 @@ namespace UnityEngine
 				if (this is MonoBehaviour) PlayerLoop.Call(this, value ? "OnEnable" : "OnDisable");
 			}
 		}
-		public bool isActiveAndEnabled { get { return enabledFlag && owner != null && owner.activeInHierarchy; } }
 	}
 
 	public partial class MonoBehaviour : Behaviour
 	{
 		internal bool started;
 		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-		public bool useGUILayout { get; set; } = true;
 
 		/// <summary>Runs the coroutine's first step at once, the rest in later frames.</summary>
 		public Coroutine StartCoroutine(IEnumerator routine) {
@@ -209,18 +166,7 @@ namespace UnityEngine
 			c.Step();
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName) {
-			MethodInfo m = PlayerLoop.FindMethod(GetType(), methodName, 0);
-			return StartCoroutine((IEnumerator)m.Invoke(this, null));
-		}
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in coroutines) c.done = true; }
-
-		public void Invoke(string methodName, float time) { PlayerLoop.Schedule(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { PlayerLoop.Schedule(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { PlayerLoop.CancelInvokes(this, null); }
-		public void CancelInvoke(string methodName) { PlayerLoop.CancelInvokes(this, methodName); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public partial class YieldInstruction { }
@@ -230,8 +176,6 @@ namespace UnityEngine
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-
-	public sealed partial class WaitForEndOfFrame : YieldInstruction { }
 
 	/// <summary>A running coroutine: a stack of enumerators, stepped once a frame by the player loop.</summary>
 	public sealed partial class Coroutine : YieldInstruction
@@ -273,78 +217,52 @@ namespace UnityEngine
 	{
 		Transform parentTransform;
 		internal readonly List<Transform> children = new List<Transform>();
-		Vector3 localPositionValue = Vector3.zero;
-		Quaternion localRotationValue = Quaternion.identity;
-		Vector3 localScaleValue = Vector3.one;
 
+		/// <summary>Reparenting keeps the world pose.</summary>
 		public Transform parent {
 			get { return parentTransform; }
-			set { SetParent(value, true); }
+			set {
+				Vector3 wp = position; Quaternion wr = rotation;
+				if (parentTransform != null) parentTransform.children.Remove(this);
+				parentTransform = value;
+				if (value != null) value.children.Add(this);
+				position = wp; rotation = wr;
+			}
 		}
-		/// <summary>Reparents; with worldPositionStays the world pose is kept.</summary>
-		public void SetParent(Transform p, bool worldPositionStays = true) {
-			Vector3 wp = position; Quaternion wr = rotation;
-			if (parentTransform != null) parentTransform.children.Remove(this);
-			parentTransform = p;
-			if (p != null) p.children.Add(this);
-			if (worldPositionStays) { position = wp; rotation = wr; }
-		}
-		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
 		public Transform Find(string n) { foreach (Transform c in children) if (c.name == n) return c; return null; }
-		public void DetachChildren() { foreach (Transform c in new List<Transform>(children)) c.parent = null; }
 
-		public Vector3 localPosition { get { return localPositionValue; } set { localPositionValue = value; } }
-		public Quaternion localRotation { get { return localRotationValue; } set { localRotationValue = value; } }
-		public Vector3 localScale { get { return localScaleValue; } set { localScaleValue = value; } }
-		public Vector3 localEulerAngles { get { return localRotationValue.eulerAngles; } set { localRotationValue = Quaternion.Euler(value); } }
+		public Vector3 localPosition { get; set; }
+		public Quaternion localRotation { get; set; } = Quaternion.identity;
+		public Vector3 localScale { get; set; } = Vector3.one;
+		public Vector3 localEulerAngles { set { localRotation = Quaternion.Euler(value); } }
 
 		public Vector3 position {
-			get { return parentTransform == null ? localPositionValue : parentTransform.TransformPoint(localPositionValue); }
-			set { localPositionValue = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
+			get { return parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition); }
+			set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
 		}
 		public Quaternion rotation {
-			get { return parentTransform == null ? localRotationValue : parentTransform.rotation * localRotationValue; }
-			set { localRotationValue = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+			get { return parentTransform == null ? localRotation : parentTransform.rotation * localRotation; }
+			set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 lossyScale {
-			get { return parentTransform == null ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue); }
-		}
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
-		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
+		public Vector3 right { get { return rotation * Vector3.right; } }
 
 		public Vector3 TransformPoint(Vector3 p) {
-			Vector3 local = localRotationValue * Vector3.Scale(localScaleValue, p) + localPositionValue;
+			Vector3 local = localRotation * Vector3.Scale(localScale, p) + localPosition;
 			return parentTransform == null ? local : parentTransform.TransformPoint(local);
 		}
 		public Vector3 InverseTransformPoint(Vector3 p) {
 			Vector3 inParent = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
-			Vector3 v = Quaternion.Inverse(localRotationValue) * (inParent - localPositionValue);
-			return new Vector3(Div(v.x, localScaleValue.x), Div(v.y, localScaleValue.y), Div(v.z, localScaleValue.z));
+			Vector3 v = Quaternion.Inverse(localRotation) * (inParent - localPosition);
+			return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
 		}
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { rotation = Quaternion.LookRotation(worldPosition - position, worldUp); }
-		public void LookAt(Transform target) { LookAt(target.position); }
-		public void Rotate(Vector3 eulers) { localRotationValue = localRotationValue * Quaternion.Euler(eulers); }
-		public void Rotate(Vector3 axis, float angle) { localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis); }
-		public void Translate(Vector3 t) { position += rotation * t; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed partial class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public sealed partial class RequireComponent : Attribute { public RequireComponent(Type t) { } }
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed partial class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed partial class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed partial class HideInInspector : Attribute { }
 }

@@ -13,33 +13,23 @@ namespace UnityEngine
 	public static partial class PlayerLoop
 	{
 		static readonly List<GameObject> objects = new List<GameObject>();
-		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
-		static readonly List<Invocation> invocations = new List<Invocation>();
+		static readonly List<Object> pendingDestroys = new List<Object>();
 
 		/// <summary>The time step of one frame, in seconds.</summary>
 		public static float frameTime = 1f / 30f;
-
-		class Invocation { public MonoBehaviour target; public string method; public float at; public float repeat; }
 
 		internal static void Register(GameObject go) { lock (objects) objects.Add(go); }
 		internal static void Unregister(GameObject go) { lock (objects) objects.Remove(go); }
 		internal static List<GameObject> Objects() { lock (objects) return new List<GameObject>(objects); }
 
-		internal static void ScheduleDestroy(Object obj, float delay) {
-			if (!ReferenceEquals(obj, null)) pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+		internal static void ScheduleDestroy(Object obj) {
+			if (!ReferenceEquals(obj, null)) pendingDestroys.Add(obj);
 		}
 		internal static void DestroyNow(Object obj) {
 			if (obj is Transform) obj = ((Transform)obj).gameObject;
 			if (ReferenceEquals(obj, null) || obj.destroyed) return;
 			obj.destroyed = true;
 			obj.OnDestroyed();
-		}
-
-		internal static void Schedule(MonoBehaviour target, string method, float delay, float repeat) {
-			invocations.Add(new Invocation { target = target, method = method, at = Time.time + delay, repeat = repeat });
-		}
-		internal static void CancelInvokes(MonoBehaviour target, string method) {
-			invocations.RemoveAll(i => i.target == target && (method == null || i.method == method));
 		}
 
 		internal static MethodInfo FindMethod(Type type, string name, int parameters) {
@@ -93,11 +83,6 @@ namespace UnityEngine
 			}
 			List<MonoBehaviour> list = Behaviours();
 			Each(list, "Update");
-			foreach (Invocation i in invocations.ToArray()) {
-				if (Time.time < i.at) continue;
-				if (i.repeat < 0f) invocations.Remove(i); else i.at += Math.Max(i.repeat, frameTime);
-				if (!i.target.destroyed) Run(() => Call(i.target, i.method));
-			}
 			foreach (MonoBehaviour b in list) {
 				foreach (Coroutine c in b.coroutines.ToArray()) Run(c.Step);
 				b.coroutines.RemoveAll(c => c.done);
@@ -108,11 +93,9 @@ namespace UnityEngine
 				foreach (MonoBehaviour b in Behaviours()) if (!b.destroyed && b.started) Run(() => Call(b, "OnGUI"));
 				GUIEvents.End();
 			}
-			foreach (KeyValuePair<Object, float> d in pendingDestroys.ToArray()) {
-				if (d.Value > Time.time) continue;
-				pendingDestroys.Remove(d);
-				DestroyNow(d.Key);
-			}
+			Object[] due = pendingDestroys.ToArray();
+			pendingDestroys.Clear();
+			foreach (Object d in due) DestroyNow(d);
 			Input.EndFrame();
 		}
 
@@ -123,7 +106,6 @@ namespace UnityEngine
 		public static void Reset() {
 			foreach (GameObject go in Objects()) if (go.transform.parent == null) DestroyNow(go);
 			pendingDestroys.Clear();
-			invocations.Clear();
 		}
 	}
 
@@ -132,11 +114,9 @@ namespace UnityEngine
 		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static int frameCount { get; private set; }
-		public static float timeScale { get; set; } = 1f;
 		public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
-		internal static void Advance(float dt) { deltaTime = dt * timeScale; time += deltaTime; frameCount++; }
+		internal static void Advance(float dt) { deltaTime = dt; time += deltaTime; frameCount++; }
 	}
 
 	public static partial class Debug
@@ -147,13 +127,12 @@ namespace UnityEngine
 		public static void LogException(Exception e) { System.Console.WriteLine("Exception: " + e); }
 	}
 
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, LinuxPlayer, LinuxEditor, WindowsWebPlayer, OSXWebPlayer }
+	public enum RuntimePlatform { OSXPlayer, LinuxPlayer }
 
 	public static partial class Application
 	{
 		public static bool isEditor { get { return false; } }
 		public static bool isWebPlayer { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static int targetFrameRate { get; set; } = -1;
 	}
@@ -175,47 +154,15 @@ namespace UnityEngine
 		public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { width = w; height = h; fullScreen = full; }
 	}
 
-	public enum KeyCode
-	{
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127, KeypadMinus = 269, KeypadPlus = 270, KeypadEnter = 271,
-		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-		RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
-		Mouse0 = 323, Mouse1, Mouse2
-	}
+	public enum KeyCode { Space = 32, KeypadPlus = 270 }
 
 	/// <summary>Input state that the host sets; "down" and "up" last for the frame they happen in.</summary>
 	public static partial class Input
 	{
 		static readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
-		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		public static Vector3 mousePosition { get; set; }
 
-		static string KeyName(KeyCode k) {
-			switch (k) {
-				case KeyCode.Space: return "space";
-				case KeyCode.KeypadPlus: return "[+]";
-				case KeyCode.KeypadMinus: return "[-]";
-				case KeyCode.UpArrow: return "up";
-				case KeyCode.DownArrow: return "down";
-				case KeyCode.LeftArrow: return "left";
-				case KeyCode.RightArrow: return "right";
-				case KeyCode.LeftShift: return "left shift";
-				case KeyCode.RightShift: return "right shift";
-				case KeyCode.LeftControl: return "left ctrl";
-				case KeyCode.RightControl: return "right ctrl";
-				case KeyCode.LeftAlt: return "left alt";
-				case KeyCode.RightAlt: return "right alt";
-				case KeyCode.Escape: return "escape";
-				case KeyCode.Return: return "return";
-				case KeyCode.Mouse0: return "mouse 0";
-				case KeyCode.Mouse1: return "mouse 1";
-				case KeyCode.Mouse2: return "mouse 2";
-			}
-			return k.ToString().ToLowerInvariant().Replace("alpha", "");
-		}
+		static string KeyName(KeyCode k) { return k == KeyCode.KeypadPlus ? "[+]" : k.ToString().ToLowerInvariant(); }
 
 		/// <summary>The host presses (true) or releases (false) a key, by Unity's key name or KeyCode.</summary>
 		public static void SetKey(string name, bool pressed) {
@@ -224,20 +171,15 @@ namespace UnityEngine
 		}
 		public static void SetKey(KeyCode key, bool pressed) { SetKey(KeyName(key), pressed); }
 		public static void SetMouseButton(int button, bool pressed) { SetKey("mouse " + button, pressed); }
-		public static void SetAxis(string name, float value) { axes[name] = value; }
 
 		public static bool GetKey(string name) { return held.Contains(name); }
-		public static bool GetKey(KeyCode key) { return GetKey(KeyName(key)); }
 		public static bool GetKeyDown(string name) { return down.Contains(name); }
 		public static bool GetKeyDown(KeyCode key) { return GetKeyDown(KeyName(key)); }
-		public static bool GetKeyUp(string name) { return up.Contains(name); }
-		public static bool GetKeyUp(KeyCode key) { return GetKeyUp(KeyName(key)); }
 		public static bool GetMouseButton(int b) { return held.Contains("mouse " + b); }
 		public static bool GetMouseButtonDown(int b) { return down.Contains("mouse " + b); }
 		public static bool GetMouseButtonUp(int b) { return up.Contains("mouse " + b); }
-		public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0f; }
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
+		/// <summary>The host moves no axes.</summary>
+		public static float GetAxis(string name) { return 0f; }
 
 		internal static void EndFrame() { down.Clear(); up.Clear(); }
 	}

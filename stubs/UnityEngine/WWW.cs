@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: WWW, which fetches for real: file:// URLs and plain paths from disk,
 // http:// and https:// with the platform's HTTP client, in the background.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -15,9 +14,7 @@ namespace UnityEngine
 		bool done;
 		byte[] body;
 		string failure;
-		float fraction;
 		Texture2D textureValue;
-		Dictionary<string, string> headers = new Dictionary<string, string>();
 
 		public string url { get; private set; }
 
@@ -29,15 +26,11 @@ namespace UnityEngine
 
 		async Task Fetch(byte[] postData) {
 			byte[] data = null; string error = null;
-			var received = new Dictionary<string, string>();
 			try {
 				if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) {
 					HttpResponseMessage res = postData == null
 						? await client.GetAsync(url)
 						: await client.PostAsync(url, new ByteArrayContent(postData));
-					foreach (var h in res.Headers) received[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-					foreach (var h in res.Content.Headers) received[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
-					received["STATUS"] = "HTTP/1.1 " + (int)res.StatusCode + " " + res.ReasonPhrase;
 					data = await res.Content.ReadAsByteArrayAsync();
 					if (!res.IsSuccessStatusCode) error = (int)res.StatusCode + " " + res.ReasonPhrase;
 				} else {
@@ -46,7 +39,7 @@ namespace UnityEngine
 			} catch (Exception e) {
 				error = e.InnerException != null ? e.InnerException.Message : e.Message;
 			}
-			lock (gate) { body = data; failure = error; headers = received; fraction = 1f; done = true; }
+			lock (gate) { body = data; failure = error; done = true; }
 		}
 
 		static string LocalPath(string u) {
@@ -57,12 +50,10 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { lock (gate) return done; } }
-		public float progress { get { lock (gate) return fraction; } }
+		public float progress { get { return isDone ? 1f : 0f; } }
 		public string error { get { lock (gate) return done ? failure : null; } }
 		public byte[] bytes { get { lock (gate) return body ?? new byte[0]; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
-		public Dictionary<string, string> responseHeaders { get { lock (gate) return headers; } }
-		public int bytesDownloaded { get { return bytes.Length; } }
 
 		/// <summary>A new texture of the downloaded image; a red-free 8x8 placeholder when it is not an image, as Unity gives.</summary>
 		public Texture2D texture {
@@ -75,9 +66,6 @@ namespace UnityEngine
 			}
 		}
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
-
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s); }
 
 		public void Dispose() { }
 	}

@@ -16,39 +16,19 @@ namespace Explorer.Tests
 	/// </summary>
 	static class AnimationStart
 	{
-		public static void Ensure()
-		{
-			if (ApplicationAgent.socketApplication == null)
-			{
-				GameObject go = new GameObject("Application");
-				go.AddComponent<ApplicationAgent>();
-				PlayerLoop.RunFrame();
-				go.SendMessage("InitializationDone", "");
-			}
-		}
-
-		public static void Frames(Func<bool> done)
-		{
-			for (int i = 0; i < 500 && !done(); i++)
-			{
-				PlayerLoop.RunFrame();
-				System.Threading.Thread.Sleep(1);
-			}
-		}
-
 		/// <summary>
 		/// Loads the scene as the host option --SetSceneDefinition does, stops the clock at time
 		/// and runs frames until the object lastId is built (and a few more).
 		/// </summary>
 		public static void Scene(string name, string sceneXml, double time, string lastId)
 		{
-			Ensure();
+			TestProgram.Start();
 			string path = Path.Combine(Path.GetTempPath(), name + "-" + Guid.NewGuid().ToString("N") + ".xml");
 			File.WriteAllText(path, "<scene>" + sceneXml + "</scene>");
 			Application.Get().clock.timeRate = 0;
 			Application.Get().clock.time = time;
 			Application.Get().SetSceneDefinition(path);
-			Frames(() => Application.Get().GetObjectById(lastId) != null);
+			TestProgram.Frames(() => Application.Get().GetObjectById(lastId) != null);
 			for (int i = 0; i < 3; i++) PlayerLoop.RunFrame();
 		}
 
@@ -70,7 +50,7 @@ namespace Explorer.Tests
 			Assert.Equal(0d, (orbit.CalculatePositionAtTime(0) - comet.localPosition).magnitude, 1e-3);
 			// Later, on the ellipse: r = a(1 - e^2) / (1 + e cos(true anomaly)).
 			Application.Get().clock.time = 20000;
-			AnimationStart.Frames(() => TimeManager.Get().time == 20000);
+			TestProgram.Frames(() => TimeManager.Get().time == 20000);
 			PlayerLoop.RunFrame();
 			Assert.Equal(0d, (orbit.CalculatePositionAtTime(20000) - comet.localPosition).magnitude, 1e-3);
 			Assert.NotEqual(0d, orbit.trueAnomaly);
@@ -94,7 +74,7 @@ namespace Explorer.Tests
 			Assert.True(Vector3.Angle(AnimationStart.Get("animR-look").transform.forward, Vector3.right) < 0.1f);
 			// About its forward axis, until the plane across its right axis holds the target.
 			SystemObject plane = AnimationStart.Get("animR-plane");
-			AnimationStart.Frames(() => Math.Abs(Vector3.Dot(plane.transform.right, new Vector3(0.6f, 0.8f, 0f))) < 1e-3f);
+			TestProgram.Frames(() => Math.Abs(Vector3.Dot(plane.transform.right, new Vector3(0.6f, 0.8f, 0f))) < 1e-3f);
 			Assert.True(Math.Abs(Vector3.Dot(plane.transform.right, new Vector3(0.6f, 0.8f, 0f))) < 1e-3f);
 			Assert.True(Vector3.Angle(plane.transform.forward, Vector3.forward) < 0.1f);
 			// Orient: its point action, then one a script adds (later actions win).
@@ -133,8 +113,8 @@ namespace Explorer.Tests
 					+ "<systemObject id='animL-lost'><lightTimeServer objectName='NoSuchCraft'/></systemObject>", 0, "animL-lost");
 				SystemObject probe = AnimationStart.Get("animL-probe"), lost = AnimationStart.Get("animL-lost");
 				Vector3d earth = AnimationStart.Get("earth").worldPosition;
-				AnimationStart.Frames(() => (probe.localPosition - earth).magnitude > 1);
-				AnimationStart.Frames(() => false);
+				TestProgram.Frames(() => (probe.localPosition - earth).magnitude > 1);
+				TestProgram.Frames(() => false);
 				Vector3d offset = probe.localPosition - earth;
 				Assert.Equal(384400d, offset.magnitude, 1e-3);
 				// The declination along the celestial pole.
@@ -157,7 +137,7 @@ namespace Explorer.Tests
 			AnimationStart.Scene("posedb", "<animatedFrame name='-77' positions='" + blob + "'/>"
 				+ "<systemObject id='animP-probe'><poseDBPosition unityObjectName='-77' r='' x='-77'/></systemObject>", 0, "animP-probe");
 			SystemObject probe = AnimationStart.Get("animP-probe");
-			AnimationStart.Frames(() => probe.localPosition.magnitude > 0);
+			TestProgram.Frames(() => probe.localPosition.magnitude > 0);
 			// (2000, 500, 0) km equatorial at the time 0, in the viewer's axes.
 			Vector3d expected = new Vector3d(-0.9174821315715176d * 500, -0.3977769956231563d * 500, 2000d);
 			Assert.Equal(0d, (probe.localPosition - expected).magnitude, 1e-6);

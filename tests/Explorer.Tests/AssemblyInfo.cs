@@ -5,13 +5,11 @@
 
 namespace Explorer.Tests
 {
-	[System.AttributeUsage(System.AttributeTargets.Assembly | System.AttributeTargets.Class | System.AttributeTargets.Method)]
+	[System.AttributeUsage(System.AttributeTargets.Assembly)]
 	public class NoOpenDocumentsAttribute : Xunit.Sdk.BeforeAfterTestAttribute
 	{
 		public override void Before(System.Reflection.MethodInfo methodUnderTest)
 		{
-			if (ApplicationAgent.socketApplication != null && Application.Get().init != Application.InitializationState.RUNNING)
-				ApplicationAgent.socketApplication.SendMessage("InitializationDone", "");
 			DocumentManager manager = DocumentManager.Get();
 			foreach (Document.Document document in manager.queuedDocuments) { manager.RemoveDocument(document); try { document.Dispose(); } catch (System.Exception) { } }
 			foreach (Document.Document document in manager.activeDocuments) { manager.RemoveDocument(document); try { document.Dispose(); } catch (System.Exception) { } }

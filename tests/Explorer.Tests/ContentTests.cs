@@ -16,26 +16,6 @@ namespace Explorer.Tests
 	// Starts the application once per process, the way the host does, and drives frames.
 	static class ContentStart
 	{
-		public static void Ensure()
-		{
-			if (ApplicationAgent.socketApplication != null)
-			{
-				return;
-			}
-			GameObject go = new GameObject("Application");
-			go.AddComponent<ApplicationAgent>();
-			PlayerLoop.RunFrame();
-			go.SendMessage("InitializationDone", "");
-		}
-
-		public static void Frames(Func<bool> until, int max = 500)
-		{
-			for (int i = 0; i < max && !until(); i++)
-			{
-				PlayerLoop.RunFrame();
-				Thread.Sleep(1);
-			}
-		}
 	}
 
 	// Document content as the program builds it: a document file opened through Application,
@@ -48,7 +28,7 @@ namespace Explorer.Tests
 
 		public ContentTests()
 		{
-			ContentStart.Ensure();
+			TestProgram.Start();
 		}
 
 		public void Dispose()
@@ -57,7 +37,7 @@ namespace Explorer.Tests
 			{
 				document.Close();
 			}
-			ContentStart.Frames(() => opened.All(d => DocumentManager.Get().GetDocumentById(d.id) == null), 50);
+			TestProgram.Frames(() => opened.All(d => DocumentManager.Get().GetDocumentById(d.id) == null), 50);
 			Explorer.Application.Get().clock.timeRate = 1.0;
 			Explorer.Application.Get().clock.time = (DateTime.UtcNow - Common.Time.TimeUtil.J2000ToDateTime(0)).TotalSeconds;
 			Directory.Delete(dir, true);
@@ -75,7 +55,7 @@ namespace Explorer.Tests
 			File.WriteAllText(Path.Combine(dir, id + ".xml"), "<document " + attributes + ">" + children + "</document>");
 			Explorer.Application.Get().AddDocument(id, Url(id + ".xml"));
 			Document document = null;
-			ContentStart.Frames(() => (document = DocumentManager.Get().GetDocumentById(id)) != null
+			TestProgram.Frames(() => (document = DocumentManager.Get().GetDocumentById(id)) != null
 				&& DocumentManager.Get().activeDocuments.Contains(document));
 			Assert.NotNull(document);
 			opened.Add(document);
@@ -121,7 +101,7 @@ namespace Explorer.Tests
 				"<image id='photo' url='" + Url("photo.png") + "'/>"
 				+ "<image id='ball' resource='Common/Textures/GradientBall'/>",
 				"onReady=\"document.PutIdentifier('size', document.GetImageById('photo').width + 'x' + document.GetImageById('photo').height);\"");
-			ContentStart.Frames(() => document.GetIdentifier("size") != null);
+			TestProgram.Frames(() => document.GetIdentifier("size") != null);
 
 			Assert.Equal("5x4", document.GetIdentifier("size"));
 			Assert.True(document.GetImageById("ball").loadedFromResources && document.GetImageById("ball").isReady);
@@ -129,7 +109,7 @@ namespace Explorer.Tests
 			Assert.Equal(1, document.GetImageById("clear").width);
 
 			Document missing = Open("<image id='gone' url='" + Url("gone.png") + "'/>", "onReady=\"document.PutIdentifier('ready', true);\"");
-			ContentStart.Frames(() => Explorer.Console.Get().lines.Contains("Error downloading image: " + Url("gone.png")));
+			TestProgram.Frames(() => Explorer.Console.Get().lines.Contains("Error downloading image: " + Url("gone.png")));
 
 			Assert.Contains("Error downloading image: " + Url("gone.png"), Explorer.Console.Get().lines);
 			Assert.False(missing.GetImageById("gone").isReady);
@@ -142,7 +122,7 @@ namespace Explorer.Tests
 		{
 			Document document = Open("<documentTimer id='half' startingTime='0' endingTime='0.5' onFinish=\"document.PutIdentifier('finished', true);\"/>");
 			int frames = 0;
-			ContentStart.Frames(() => document.GetIdentifier("finished") != null || frames++ < 0);
+			TestProgram.Frames(() => document.GetIdentifier("finished") != null || frames++ < 0);
 
 			Assert.Equal(true, document.GetIdentifier("finished"));
 			// Half a second at the player loop's 30 frames a second.
@@ -159,8 +139,8 @@ namespace Explorer.Tests
 				+ "<eventListTrigger id='launches'><data>"
 				+ "<row><time>3</time><name>first</name></row><row><time>5</time><name>second</name></row><row><time>6.5</time><name>third</name></row>"
 				+ "</data><onEvent>document.PutIdentifier('fired', document.GetIdentifier('fired') + event.GetAttribute('name') + '@' + Math.floor(application.clock.time) + ',');</onEvent></eventListTrigger>");
-			ContentStart.Frames(() => Explorer.Application.Get().clock.time > 10);
-			ContentStart.Frames(() => false, 10);
+			TestProgram.Frames(() => Explorer.Application.Get().clock.time > 10);
+			TestProgram.Frames(() => false, 10);
 
 			// Each fires once, on the frame after the clock passes its time.
 			Assert.Equal("first@3,second@5,third@7,", document.GetIdentifier("fired"));
@@ -183,12 +163,12 @@ namespace Explorer.Tests
 			};
 			clock.time = 98;
 			clock.timeRate = 30; // one second a frame
-			ContentStart.Frames(() => record() || clock.time > 115);
+			TestProgram.Frames(() => record() || clock.time > 115);
 			Assert.Equal(new[] { "none", "a", "b", "c" }, seen);
 			Assert.False(steps.isActiveAtCurrentTime);
 
 			clock.timeRate = -30;
-			ContentStart.Frames(() => record() || clock.time < 90);
+			TestProgram.Frames(() => record() || clock.time < 90);
 			Assert.Equal(new[] { "none", "a", "b", "c", "b", "a" }, seen);
 			Assert.Equal("a", steps.currentValue.GetAttribute("value"));
 		}
@@ -207,7 +187,7 @@ namespace Explorer.Tests
 				"<contentList id='news'><content id='moon' url='moon.xml' name='The Moon' description='Our satellite'/>"
 				+ "<rss url='" + Url("feed.xml") + "'/></contentList>");
 			ContentList list = document.GetContentListById("news");
-			ContentStart.Frames(() => list.count == 3 && list.contentList[1].thumbnail != null);
+			TestProgram.Frames(() => list.count == 3 && list.contentList[1].thumbnail != null);
 
 			Assert.Equal(new[] { "moon", "http://127.0.0.1/comet", "http://127.0.0.1/eclipse" }, list.contentList.Select(d => d.id));
 			Assert.Equal(new[] { "The Moon", "Comet", "Eclipse" }, list.contentList.Select(d => d.name));
@@ -227,11 +207,11 @@ namespace Explorer.Tests
 				+ "<datasetAnimation id='days' interval='0.2'><frame id='day1'/><frame id='day2'/><frame id='day3'/></datasetAnimation>",
 				"onReady=\"document.GetDatasetAnimationById('days').Play();\"");
 			DatasetAnimation animation = document.GetDatasetAnimationById("days");
-			ContentStart.Frames(() => animation.isPlaying && animation.allFramesAreReady);
+			TestProgram.Frames(() => animation.isPlaying && animation.allFramesAreReady);
 
 			var stepFrames = new List<int>();
 			int frames = 0, index = animation.currentFrameIndex;
-			ContentStart.Frames(() => {
+			TestProgram.Frames(() => {
 				frames++;
 				if (animation.currentFrameIndex != index) { stepFrames.Add(frames); frames = 0; index = animation.currentFrameIndex; }
 				return stepFrames.Count == 3;

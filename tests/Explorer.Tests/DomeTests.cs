@@ -14,25 +14,12 @@ namespace Explorer.Tests
 	{
 		static class DomeStart
 		{
-			public static void Application()
-			{
-				if (ApplicationAgent.socketApplication != null) return;
-				var go = new GameObject("Application");
-				go.AddComponent<ApplicationAgent>();
-				PlayerLoop.RunFrame();
-				go.SendMessage("InitializationDone", "");
-			}
-		}
-
-		static void Frames(Func<bool> done, int max = 500)
-		{
-			for (int i = 0; i < max && !done(); i++) { PlayerLoop.RunFrame(); Thread.Sleep(1); }
 		}
 
 		/// <summary>Turns the dome on through the program and lets the new components start.</summary>
 		static Omnity DomeOn()
 		{
-			DomeStart.Application();
+			TestProgram.Start();
 			Explorer.Application.Get().StartDome();
 			PlayerLoop.RunFrame();
 			return Omnity.anOmnity;
@@ -51,7 +38,7 @@ namespace Explorer.Tests
 			Input.SetKey(Explorer.Application.omnityReloadKey, true);
 			PlayerLoop.RunFrame();
 			Input.SetKey(Explorer.Application.omnityReloadKey, false);
-			Frames(done, 20);
+			TestProgram.Frames(done, 20);
 		}
 
 		static string CaptureStdout(Action action)

@@ -46,15 +46,6 @@ namespace Explorer.Tests
 			return "file://" + Path.Combine(dir, name);
 		}
 
-		static void Frames(Func<bool> until)
-		{
-			for (int i = 0; i < 1000 && !until(); i++)
-			{
-				PlayerLoop.RunFrame();
-				Thread.Sleep(5);
-			}
-		}
-
 		void Add(DownloadQueueLocation location, DownloadPriority priority, string url, DownloadDoneDelegate done, DownloadFailDelegate fail = null, int tries = 3)
 		{
 			manager.AddDownload(location, priority, url, null, done, fail, tries);
@@ -72,7 +63,7 @@ namespace Explorer.Tests
 			bool doneMissing = false;
 			Add(DownloadQueueLocation.Back, DownloadPriority.Medium, "file://" + Path.Combine(dir, "none.txt"), (d, www) => doneMissing = true, d => failed = d, 2);
 
-			Frames(() => bodies.Count == 3 && failed != null);
+			TestProgram.Frames(() => bodies.Count == 3 && failed != null);
 
 			Assert.Equal(new[] { "alpha", "beta", "gamma" }, new[] { bodies[urls[0]], bodies[urls[1]], bodies[urls[2]] });
 			Assert.Equal(0, failed.triesLeft);
@@ -86,14 +77,14 @@ namespace Explorer.Tests
 			var order = new List<string>();
 			Add(DownloadQueueLocation.Back, DownloadPriority.Low, Write("low.txt", "low"), (d, www) => order.Add(www.text));
 			Add(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, Write("urgent.txt", "urgent"), (d, www) => order.Add(www.text));
-			Frames(() => order.Count == 2);
+			TestProgram.Frames(() => order.Count == 2);
 			Assert.Equal(new[] { "urgent", "low" }, order);
 
 			var got = new List<WWW>();
 			string dup = Write("dup.txt", "dup");
 			Add(DownloadQueueLocation.Back, DownloadPriority.Medium, dup, (d, www) => got.Add(www));
 			Add(DownloadQueueLocation.Front, DownloadPriority.High, dup, (d, www) => got.Add(www));
-			Frames(() => got.Count == 2);
+			TestProgram.Frames(() => got.Count == 2);
 			Assert.Same(got[0], got[1]);
 		}
 
@@ -115,7 +106,7 @@ namespace Explorer.Tests
 			{
 				int count = got.Count + 1;
 				Add(DownloadQueueLocation.Back, DownloadPriority.Medium, url, done);
-				Frames(() => got.Count == count);
+				TestProgram.Frames(() => got.Count == count);
 			}
 
 			Assert.Equal(new[] { "delta", "epsilon", "delta" }, bodies);
@@ -136,7 +127,7 @@ namespace Explorer.Tests
 				Add(DownloadQueueLocation.Back, DownloadPriority.Medium, Write(i + ".txt", "n"), null);
 			PlayerLoop.RunFrame();
 			Assert.Equal(3, manager.numOfDownloads);
-			Frames(() => manager.numOfDownloads + manager.numInQueue == 0);
+			TestProgram.Frames(() => manager.numOfDownloads + manager.numInQueue == 0);
 		}
 	}
 }

@@ -14,20 +14,6 @@ namespace Explorer.Tests
 
 	static class EarthDataStart
 	{
-		public static void Ensure()
-		{
-			if (ApplicationAgent.socketApplication != null) return;
-			var go = new GameObject("Application");
-			go.AddComponent<ApplicationAgent>();
-			PlayerLoop.RunFrame();
-			go.SendMessage("InitializationDone", "");
-		}
-
-		public static void RunUntil(Func<bool> cond)
-		{
-			for (int i = 0; i < 500 && !cond(); i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
-		}
-
 		public static int FreePort()
 		{
 			var l = new TcpListener(IPAddress.Loopback, 0);
@@ -69,7 +55,7 @@ namespace Explorer.Tests
 		[Fact]
 		public void DsnSyncSendsTheStateLineToAPeerAndSkipsItsOwnPort()
 		{
-			EarthDataStart.Ensure();
+			TestProgram.Start();
 			var peer = new TcpListener(IPAddress.Loopback, 0);
 			peer.Start();
 			int peerPort = ((IPEndPoint)peer.LocalEndpoint).Port;
@@ -91,14 +77,14 @@ namespace Explorer.Tests
 		[Fact]
 		public void NetworkManagerAppliesAReceivedDsnLineToDsnSync()
 		{
-			EarthDataStart.Ensure();
+			TestProgram.Start();
 			NetworkManager.port = EarthDataStart.FreePort();
 			PlayerLoop.RunFrame();
 			using (var client = new TcpClient("127.0.0.1", NetworkManager.port))
 			{
 				byte[] line = Encoding.UTF8.GetBytes("dsn earthdataCraft Canberra DSS43 3\n");
 				client.GetStream().Write(line, 0, line.Length);
-				EarthDataStart.RunUntil(() => DsnSync.Get().activeSiteName == "Canberra");
+				TestProgram.Frames(() => DsnSync.Get().activeSiteName == "Canberra");
 			}
 			Assert.Equal("earthdataCraft", DsnSync.Get().activeSpacecraftId);
 			Assert.Equal("DSS43", DsnSync.Get().activeDishName);
@@ -108,7 +94,7 @@ namespace Explorer.Tests
 		[Fact]
 		public void MetaDatabaseTagLoadsTheCatalogueAndScriptsQueryIt()
 		{
-			EarthDataStart.Ensure();
+			TestProgram.Start();
 			string dir = Path.Combine(Path.GetTempPath(), "earthdata-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			string db = Path.Combine(dir, "stars.db");
@@ -118,7 +104,7 @@ namespace Explorer.Tests
 				"<document><metaDatabase id=\"catalogue\" url=\"file://" + db + "\" ignoredValues=\"none\" />" +
 				"<script id=\"row\">console.Write('row ' + planet.GetAttribute('displayName'));</script></document>", "earthdata-meta");
 			var database = (Explorer.Utility.MetaDatabase)document.GetIdentifier("catalogue");
-			EarthDataStart.RunUntil(() => database.ObjectCount() == 3);
+			TestProgram.Frames(() => database.ObjectCount() == 3);
 
 			Assert.Equal(3, database.ObjectCount());
 			Assert.Equal("Vega", database.Get("vega").GetAttribute("displayName"));

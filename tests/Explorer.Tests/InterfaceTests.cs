@@ -17,57 +17,24 @@ namespace Explorer.Tests
 	// Starts the program once per process, as the host does, and opens interface documents in it.
 	static class InterfaceStart
 	{
-		public static void Start([CallerFilePath] string source = "")
-		{
-			// Outside the repository (a copied test project) Resources are found from this file.
-			if (Resources.root == null)
-			{
-				Resources.root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "001_Explorer", "Resources"));
-			}
-			if (ApplicationAgent.socketApplication == null)
-			{
-				GameObject go = new GameObject("Application");
-				go.AddComponent<ApplicationAgent>();
-				PlayerLoop.RunFrame();
-				go.SendMessage("InitializationDone", "");
-			}
-		}
-
-		public static void Frames(Func<bool> until, int max = 500)
-		{
-			for (int i = 0; i < max && !until(); i++)
-			{
-				PlayerLoop.RunFrame();
-				Thread.Sleep(1);
-			}
-		}
-
-		public static void Frames(int count)
-		{
-			for (int i = 0; i < count; i++)
-			{
-				PlayerLoop.RunFrame();
-			}
-		}
-
 		/// <summary>Opens the document with this markup under a unique id and runs it until ready.</summary>
 		public static Document Open(string id, string xml)
 		{
-			Start();
+			TestProgram.Start();
 			string path = Path.Combine(Path.GetTempPath(), "explorer-interface-" + System.Environment.ProcessId, id + ".xml");
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllText(path, xml);
 			Application.Get().AddDocument(id, path);
 			Document document = null;
-			Frames(() => (document = DocumentManager.Get().GetDocumentById(id)) != null && document.isReady);
-			Frames(3);
+			TestProgram.Frames(() => (document = DocumentManager.Get().GetDocumentById(id)) != null && document.isReady);
+			TestProgram.Frames(3);
 			return document;
 		}
 
 		public static void Close(Document document)
 		{
 			document.Close();
-			Frames(() => document.isDisposed);
+			TestProgram.Frames(() => document.isDisposed);
 		}
 
 		public static List<GUIEvents.DrawnControl> Drawn(string text)
@@ -133,7 +100,7 @@ namespace Explorer.Tests
 			Assert.Null(document.GetIdentifier("started"));
 
 			document.GetElementById("shy").isEnabled = true;
-			InterfaceStart.Frames(2);
+			TestProgram.Frames(2);
 
 			Assert.Equal("shy true", document.GetIdentifier("enabled"));
 			Assert.Equal("shy", document.GetIdentifier("started"));
@@ -153,7 +120,7 @@ namespace Explorer.Tests
 			document.modalElementId = "ifModalOne";
 
 			GUIEvents.Press("ifNoSuchButton");
-			InterfaceStart.Frames(1);
+			TestProgram.Frames(1);
 
 			Assert.Equal(new[] { EventType.MouseUp, EventType.Repaint }, modal.events);
 			Assert.Equal(new[] { EventType.Repaint }, other.events);
@@ -182,7 +149,7 @@ namespace Explorer.Tests
 				Assert.False(Screen.showCursor);
 
 				Application.Get().isGlobalForceDefaultCursor = true;
-				InterfaceStart.Frames(1);
+				TestProgram.Frames(1);
 				Application.Get().isGlobalForceDefaultCursor = false;
 
 				Assert.DoesNotContain(GUIEvents.lastFrame, c => c.kind == "Texture" && c.text == "hand_cursor");
@@ -205,15 +172,15 @@ namespace Explorer.Tests
 				+ "<permanentElements height='40'><calendar id='p' text='ifBody' width='200' height='40'/></permanentElements>"
 				+ "</collapsiblePanel></document>");
 			CollapsiblePanel panel = (CollapsiblePanel)document.GetElementById("panel");
-			InterfaceStart.Frames(() => !panel.isRectTransitioning && panel.panelHeight == 40, 60);
+			TestProgram.Frames(() => !panel.isRectTransitioning && panel.panelHeight == 40, 60);
 
 			Assert.Equal(60, panel.rect.height);
 			Assert.Empty(InterfaceStart.Drawn("ifMore"));
 			Assert.Equal(new Rect(300, 30, 200, 40), InterfaceStart.Drawn("ifBody")[0].rect);
 
 			panel.state = true;
-			InterfaceStart.Frames(() => panel.panelHeight == 100, 60);
-			InterfaceStart.Frames(1);
+			TestProgram.Frames(() => panel.panelHeight == 100, 60);
+			TestProgram.Frames(1);
 
 			Assert.Equal(120, panel.rect.height);
 			Assert.Equal(new Rect(300, 30, 200, 60), InterfaceStart.Drawn("ifMore")[0].rect);
@@ -222,7 +189,7 @@ namespace Explorer.Tests
 			Assert.Equal(Vector2.zero, InterfaceManager.Get().currentOrigin);
 
 			panel.state = false;
-			InterfaceStart.Frames(() => panel.panelHeight == 40, 60);
+			TestProgram.Frames(() => panel.panelHeight == 40, 60);
 			Assert.Equal(40, panel.panelHeight);
 			InterfaceStart.Close(document);
 		}
@@ -241,10 +208,10 @@ namespace Explorer.Tests
 			Slideshow show = (Slideshow)document.GetElementById("show");
 
 			int first = show.frameIndex;
-			InterfaceStart.Frames(() => show.frameIndex == first + 1, 60);
-			InterfaceStart.Frames(() => show.frameIndex == first + 2, 60);
+			TestProgram.Frames(() => show.frameIndex == first + 1, 60);
+			TestProgram.Frames(() => show.frameIndex == first + 2, 60);
 			Assert.Equal(first + 2, show.frameIndex);
-			InterfaceStart.Frames(2);
+			TestProgram.Frames(2);
 
 			string current = (show.frameIndex % 2 == 0) ? "show one" : "show two";
 			Assert.Single(InterfaceStart.Drawn(current));
@@ -266,7 +233,7 @@ namespace Explorer.Tests
 			List<float> xs = new List<float>();
 			for (int i = 0; i < 40; i++)
 			{
-				InterfaceStart.Frames(1);
+				TestProgram.Frames(1);
 				xs.Add(InterfaceStart.Drawn("ifScrolling text here")[0].rect.x);
 			}
 
@@ -291,7 +258,7 @@ namespace Explorer.Tests
 			try
 			{
 				Screen.SetResolution(800, 600, false);
-				InterfaceStart.Frames(1);
+				TestProgram.Frames(1);
 				Assert.Equal("800x600", document.GetIdentifier("size"));
 				Assert.Equal(800, ScreenElement.Get().width);
 

@@ -12,45 +12,17 @@ namespace Explorer.Tests
 	// Starts the program once per test process, as the host does, and drives its frames.
 	static class SceneStart
 	{
-		public static void Start()
-		{
-			if (ApplicationAgent.socketApplication == null)
-			{
-				GameObject go = new GameObject("Application");
-				go.AddComponent<ApplicationAgent>();
-				PlayerLoop.RunFrame();
-				go.SendMessage("InitializationDone", "");
-			}
-		}
-
-		public static void Frames(Func<bool> until)
-		{
-			for (int i = 0; i < 500 && !until(); i++)
-			{
-				PlayerLoop.RunFrame();
-				Thread.Sleep(1);
-			}
-		}
-
 		public static string Unique(string name)
 		{
 			return name + Guid.NewGuid().ToString("N").Substring(0, 8);
-		}
-
-		public static string WriteFile(string name, string text)
-		{
-			string path = Path.Combine(Path.GetTempPath(), "explorer-scene-tests", name);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllText(path, text);
-			return path;
 		}
 
 		// Opens a document as the page does and waits until it is active.
 		public static Document.Document Open(string xml)
 		{
 			string id = Unique("sceneDoc");
-			Application.Get().AddDocument(id, WriteFile(id + ".xml", xml));
-			Frames(() => DocumentManager.Get().activeDocuments.Any(d => d.id == id));
+			Application.Get().AddDocument(id, TestProgram.WriteFile(id + ".xml", xml));
+			TestProgram.Frames(() => DocumentManager.Get().activeDocuments.Any(d => d.id == id));
 			return DocumentManager.Get().GetDocumentById(id);
 		}
 
@@ -70,18 +42,18 @@ namespace Explorer.Tests
 	{
 		public SceneTests()
 		{
-			SceneStart.Start();
+			TestProgram.Start();
 		}
 
 		[Fact]
 		public void SceneDefinitionBuildsParentedObjectsReachableFromScripts()
 		{
 			string body = SceneStart.Unique("body"), moon = SceneStart.Unique("moon"), probe = SceneStart.Unique("probe");
-			string scene = SceneStart.WriteFile(body + ".xml",
+			string scene = TestProgram.WriteFile(body + ".xml",
 				"<scene><systemObject id='" + body + "' radius='10'><systemObject id='" + moon + "' position='100,0,0'/></systemObject>"
 				+ "<systemObject id='" + probe + "' parent='" + moon + "' position='0,5,0'/></scene>");
 			ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", scene);
-			SceneStart.Frames(() => Application.Get().GetObjectById(probe) != null);
+			TestProgram.Frames(() => Application.Get().GetObjectById(probe) != null);
 
 			SystemObject moonObject = Application.Get().GetObjectById(moon);
 			Assert.Same(Application.Get().GetObjectById(body), moonObject.parent);
@@ -216,7 +188,7 @@ namespace Explorer.Tests
 			Assert.Same(replacement, Application.Get().GetObjectById(child).parent);
 
 			second.Close();
-			SceneStart.Frames(() => replacement.isDisposed);
+			TestProgram.Frames(() => replacement.isDisposed);
 			Assert.Null(Application.Get().GetObjectById(id));
 			first.Close();
 		}

@@ -6,48 +6,6 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Starts the program once per test process, as the host does: the engine makes the agent, the
-	// page sends InitializationDone. Tests never quit it (that kills the process).
-	static class TestProgram
-	{
-		public static ApplicationAgent agent;
-
-		public static ApplicationAgent Start()
-		{
-			if (agent == null && ApplicationAgent.socketApplication != null)
-			{
-				agent = ApplicationAgent.socketApplication;
-			}
-			if (agent == null)
-			{
-				agent = new GameObject("Application").AddComponent<ApplicationAgent>();
-				PlayerLoop.RunFrame();
-			}
-			if (Application.Get().init != Application.InitializationState.RUNNING)
-			{
-				agent.SendMessage("InitializationDone", "");
-			}
-			return agent;
-		}
-
-		public static void Frames(Func<bool> until, int max = 600)
-		{
-			for (int i = 0; i < max && !until(); i++)
-			{
-				PlayerLoop.RunFrame();
-				Thread.Sleep(1);
-			}
-		}
-
-		public static string WriteFile(string name, string text)
-		{
-			string path = Path.Combine(Path.GetTempPath(), "explorer-tests-" + System.Environment.ProcessId, name);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllText(path, text);
-			return path;
-		}
-	}
-
 	// The start: parameters from the page reach their effects, documents load and run their scripts.
 	public class StartTests
 	{

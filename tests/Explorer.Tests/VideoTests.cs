@@ -16,28 +16,10 @@ namespace Explorer.Tests
 	{
 		public static void Ensure()
 		{
-			if (Resources.root == null) Resources.root = Path.Combine(VideoMedia.Root(), "..", "..", "..", "001_Explorer", "Resources");
 			// The engine's scene holds the one audio listener the soundtracks play on.
 			if (UnityEngine.Object.FindObjectOfType(typeof(AudioListener)) == null) new GameObject("Audio Listener").AddComponent<AudioListener>();
-			if (ApplicationAgent.socketApplication == null)
-			{
-				var go = new GameObject("Application");
-				go.AddComponent<ApplicationAgent>();
-				PlayerLoop.RunFrame();
-				go.SendMessage("InitializationDone", "");
-			}
-			Frames(3);
-		}
-
-		public static void Frames(int n)
-		{
-			for (int i = 0; i < n; i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
-		}
-
-		public static bool Until(Func<bool> cond)
-		{
-			for (int i = 0; i < 500 && !cond(); i++) { PlayerLoop.RunFrame(); System.Threading.Thread.Sleep(1); }
-			return cond();
+			TestProgram.Start();
+			TestProgram.Frames(3);
 		}
 
 		/// <summary>Writes the document to a fresh folder and opens it through the application; waits until it is ready.</summary>
@@ -49,7 +31,7 @@ namespace Explorer.Tests
 			string file = Path.Combine(dir, id + ".xml");
 			File.WriteAllText(file, xml);
 			Application.Get().AddDocument(id, file);
-			Assert.True(Until(() => DocumentManager.Get().GetDocumentById(id) != null && DocumentManager.Get().GetDocumentById(id).isReady));
+			Assert.True(TestProgram.Frames(() => DocumentManager.Get().GetDocumentById(id) != null && DocumentManager.Get().GetDocumentById(id).isReady));
 			return DocumentManager.Get().GetDocumentById(id);
 		}
 	}
@@ -199,7 +181,7 @@ namespace Explorer.Tests
 			ping.loopMode = VideoDDS.LoopMode.PINGPONG;
 
 			// The soundtrack of the folder is the clip's audio and plays with it.
-			Assert.True(VideoStart.Until(() => once.audioSource != null && once.audioSource.clip != null));
+			Assert.True(TestProgram.Frames(() => once.audioSource != null && once.audioSource.clip != null));
 			Assert.Equal(2f, once.audioSource.clip.length, 2);
 
 			// Not looping: from the start, the frames shown run 0..3 in order with the soundtrack
@@ -208,7 +190,7 @@ namespace Explorer.Tests
 			once.Play();
 			var shown = new System.Collections.Generic.List<int>();
 			bool heard = false;
-			Assert.True(VideoStart.Until(() => { heard |= once.audioSource.isPlaying; if (!shown.Contains(once.timeFrames)) shown.Add(once.timeFrames); return once.state == VideoBase.State.Paused; }));
+			Assert.True(TestProgram.Frames(() => { heard |= once.audioSource.isPlaying; if (!shown.Contains(once.timeFrames)) shown.Add(once.timeFrames); return once.state == VideoBase.State.Paused; }));
 			Assert.True(heard);
 			Assert.Equal(new[] { 0, 1, 2, 3 }, shown.ToArray());
 			Assert.Equal(3, once.timeFrames);
@@ -216,12 +198,12 @@ namespace Explorer.Tests
 
 			// PINGPONG: it runs past the end and comes back without leaving the clip.
 			bool back = false; int last = 0;
-			Assert.True(VideoStart.Until(() => { int f = ping.timeFrames; Assert.InRange(f, 0, 3); back |= f < last; last = f; return back; }));
+			Assert.True(TestProgram.Frames(() => { int f = ping.timeFrames; Assert.InRange(f, 0, 3); back |= f < last; last = f; return back; }));
 
 			// REPEAT wraps to the start.
 			ping.loopMode = VideoDDS.LoopMode.REPEAT;
 			bool wrapped = false; last = 0;
-			Assert.True(VideoStart.Until(() => { int f = ping.timeFrames; wrapped |= last == 3 && f == 0; last = f; return wrapped; }));
+			Assert.True(TestProgram.Frames(() => { int f = ping.timeFrames; wrapped |= last == 3 && f == 0; last = f; return wrapped; }));
 			document.Close();
 		}
 
@@ -234,7 +216,7 @@ namespace Explorer.Tests
 				+ "<onReady>var v = document.GetVideoById('scriptClip').videoBase; v.Play(); v.loop = false; v.Seek(0.5);"
 				+ " document.PutIdentifier('afterSeek', v.timeFrames); v.Pause(); document.PutIdentifier('playing', v.isPlaying);</onReady>"
 				+ "</document>");
-			VideoStart.Frames(2);
+			TestProgram.Frames(2);
 			VideoBase vb = document.GetVideoById("scriptClip").videoBase;
 			Assert.Equal(2, Convert.ToInt32(document.GetIdentifier("afterSeek")));
 			Assert.Equal(false, document.GetIdentifier("playing"));
@@ -245,10 +227,10 @@ namespace Explorer.Tests
 
 			Video video = document.GetVideoById("scriptClip");
 			BaseImageCollection.FadeTo("scriptClip", 0f, 0.3f);
-			VideoStart.Frames(2);
+			TestProgram.Frames(2);
 			Assert.InRange(video.opacity, 0.01f, 0.99f);
 			Assert.Equal(video.opacity, vb.volume);
-			Assert.True(VideoStart.Until(() => video.opacity == 0f));
+			Assert.True(TestProgram.Frames(() => video.opacity == 0f));
 			Assert.Equal(0f, vb.volume);
 			document.Close();
 		}
@@ -264,13 +246,13 @@ namespace Explorer.Tests
 			VideoDDS dds = (VideoDDS)video.videoBase;
 
 			Application.Get().OSCLocalCallback("/Video/Launch " + BaseImageCollection.layerNameDDS + " " + Path.Combine(root, "playlist", "clipA"));
-			Assert.True(VideoStart.Until(() => dds.ddsFrames.Length == 4 && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+			Assert.True(TestProgram.Frames(() => dds.ddsFrames.Length == 4 && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
 			Assert.True(dds.isPlaying);
 			dds.Pause();
 			Application.Get().OSCLocalCallback("/Video/Seek " + BaseImageCollection.layerNameDDS + " 0.5");
 			Assert.Equal(2, dds.timeFrames);
 			Application.Get().OSCLocalCallback("/Video/Fade " + BaseImageCollection.layerNameDDS + " 0.25 0.05");
-			Assert.True(VideoStart.Until(() => video.opacity == 0.25f));
+			Assert.True(TestProgram.Frames(() => video.opacity == 0.25f));
 
 			// The Space key steps through the playlist's DDS folders; AutoFPS picks the rate from the frame count.
 			BaseImageCollection collection = BaseImageCollection.Get();
@@ -278,8 +260,8 @@ namespace Explorer.Tests
 			collection.autoPlayListDDS.Add(Path.Combine(root, "playlist", "clipA"));
 			collection.autoPlayListDDS.Add(Path.Combine(root, "playlist", "clipB"));
 			string before = dds.filename;
-			Input.SetKey(KeyCode.Space, true); VideoStart.Frames(1); Input.SetKey(KeyCode.Space, false);
-			Assert.True(VideoStart.Until(() => dds.filename != before && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+			Input.SetKey(KeyCode.Space, true); TestProgram.Frames(1); Input.SetKey(KeyCode.Space, false);
+			Assert.True(TestProgram.Frames(() => dds.filename != before && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
 			BaseImageCollection.AutoFPS(BaseImageCollection.layerNameDDS);
 			Assert.Equal(dds.ddsFrames.Length < 4 ? 0.5f : 1f, dds.GetFPS());
 			document.Close();
@@ -295,14 +277,14 @@ namespace Explorer.Tests
 				+ "</document>");
 			VideoBase ogv = document.GetVideoById("ogvClip").videoBase;
 			VideoBase mp4 = document.GetVideoById("mp4Clip").videoBase;
-			Assert.True(VideoStart.Until(() => ogv.width == 32 && mp4.isReadyToPlay && mp4.durationSeconds > 0));
+			Assert.True(TestProgram.Frames(() => ogv.width == 32 && mp4.isReadyToPlay && mp4.durationSeconds > 0));
 			Assert.Equal(2f, ogv.durationSeconds, 2);
 			Assert.Equal(32, ogv.width);
 			Assert.Equal(2f, mp4.durationSeconds, 2);
 			Assert.Equal(50, mp4.durationFrames);
 			Assert.Equal(64, mp4.width);
 			// The AVPro player reports its position; a MovieTexture gives none, so the OGV's time stays 0.
-			Assert.True(VideoStart.Until(() => mp4.timeSeconds > 0.1f && mp4.timeFrames > 2));
+			Assert.True(TestProgram.Frames(() => mp4.timeSeconds > 0.1f && mp4.timeFrames > 2));
 			Assert.True(ogv.isPlaying);
 			Assert.Equal(0f, ogv.timeSeconds);
 			document.Close();

@@ -18,12 +18,12 @@ namespace UnityEngine
 
 		public static void Label(Rect position, GUIContent content, GUIStyle style)
 		{
-			GUIEvents.Record("Label", position, content);
+			Label(position, content);
 		}
 
 		public static void Label(Rect position, string text)
 		{
-			GUIEvents.Record("Label", position, new GUIContent(text));
+			Label(position, new GUIContent(text));
 		}
 
 		public static void DrawTexture(Rect position, Texture image)

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the screen-space text and texture components (GUIText,
-// GUITexture) and the component shortcuts to them. They hold their values; nothing is drawn.
+// GUITexture). They hold their values; nothing is drawn.
 namespace UnityEngine
 {
 	public partial class GUIElement : Behaviour
@@ -26,11 +26,7 @@ namespace UnityEngine
 	{
 		public Texture texture;
 		public Color color = new Color(0.5f, 0.5f, 0.5f, 0.5f);
-	}
-
-	public partial class Component
-	{
-		public GUIText guiText { get { return GetComponent<GUIText>(); } }
-		public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
+		/// <summary>Pixel offsets of the image from its transform's viewport point.</summary>
+		public Rect pixelInset;
 	}
 }

@@ -8,25 +8,11 @@ namespace UnityEngine
 
 	public static partial class GUILayout
 	{
-		private static GUIStyle _button;
-		private static GUIStyle button
-		{
-			get
-			{
-				if (_button == null)
-				{
-					_button = new GUIStyle();
-					_button.name = "button";
-					_button.padding = new RectOffset(6, 6, 3, 3);
-					_button.margin = new RectOffset(4, 4, 4, 4);
-					_button.alignment = TextAnchor.MiddleCenter;
-				}
-				return _button;
-			}
-		}
+		/// <summary>A button's size and spacing: its text plus padding, apart by its margin.</summary>
+		private static readonly GUIStyle button = new GUIStyle { padding = new RectOffset(6, 6, 3, 3), margin = new RectOffset(4, 4, 4, 4) };
 
 		/// <summary>Content inside a window starts below its title bar.</summary>
-		private static readonly RectOffset windowPadding = new RectOffset(8, 8, 20, 8);
+		private static readonly Vector2 windowContent = new Vector2(8, 20);
 
 		public static bool Button(string text, params GUILayoutOption[] options)
 		{
@@ -55,7 +41,7 @@ namespace UnityEngine
 		{
 			GUIEvents.Record("Window", screenRect, new GUIContent(text));
 			GUILayoutState.PushOrigin(screenRect);
-			GUILayoutState.BeginArea(new Vector2(windowPadding.left, windowPadding.top));
+			GUILayoutState.BeginArea(windowContent);
 			try
 			{
 				func(id);

@@ -14,18 +14,9 @@ namespace UnityEngine
 
 			public Rect Place(Vector2 size, RectOffset margin)
 			{
-				Rect rect;
-				if (horizontal)
-				{
-					rect = new Rect(x + cursor + margin.left, y + margin.top, size.x, size.y);
-					Advance(size.x + margin.horizontal, size.y + margin.vertical);
-				}
-				else
-				{
-					rect = new Rect(x + margin.left, y + cursor + margin.top, size.x, size.y);
-					Advance(size.x + margin.horizontal, size.y + margin.vertical);
-				}
-				return rect;
+				Vector2 at = next;
+				Advance(size.x + margin.horizontal, size.y + margin.vertical);
+				return new Rect(at.x + margin.left, at.y + margin.top, size.x, size.y);
 			}
 
 			public void Advance(float w, float h)

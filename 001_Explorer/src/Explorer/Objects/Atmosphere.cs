@@ -17,30 +17,15 @@ namespace Explorer.Objects
 		public Color color = new Color(0.5f, 0.7f, 1.0f, 0.5f);
 
 		public Atmosphere(SystemObject parent, string id, float equatorialRadius, float polarRadius, float height, ShaderDefinition shaderDefinition)
-			: base(parent, id, equatorialRadius, polarRadius, shaderDefinition)
+			: base(parent, id, equatorialRadius, polarRadius, shaderDefinition, (equatorialRadius + height) / equatorialRadius)
 		{
 			this.height = height;
-			this.shellScale = (equatorialRadius + height) / equatorialRadius;
-			this.BuildGameObject("Atmosphere");
 		}
-
-		public override string TypeName() { return "Atmosphere"; }
 
 		public static Atmosphere Parse(XmlElement rootElem, SystemObject parentSystemObject)
 		{
-			if (parentSystemObject == null)
-			{
-				return null;
-			}
-			string id;
-			float equatorialRadius, polarRadius;
-			ShaderDefinition shaderDefinition;
-			ParseShape(rootElem, parentSystemObject, out id, out equatorialRadius, out polarRadius, out shaderDefinition);
-			float height = XmlParser.ParseFloatAttribute("height", rootElem, equatorialRadius * 0.02f);
-
-			Atmosphere atmosphere = new Atmosphere(parentSystemObject, id, equatorialRadius, polarRadius, height, shaderDefinition);
-			atmosphere.Parse(rootElem);
-			return atmosphere;
+			return ParseBody(rootElem, parentSystemObject, (id, equatorialRadius, polarRadius, shaderDefinition) =>
+				new Atmosphere(parentSystemObject, id, equatorialRadius, polarRadius, XmlParser.ParseFloatAttribute("height", rootElem, equatorialRadius * 0.02f), shaderDefinition));
 		}
 
 		public override void Parse(XmlElement rootElem)

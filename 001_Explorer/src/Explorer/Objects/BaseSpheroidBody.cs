@@ -36,13 +36,18 @@ namespace Explorer.Objects
 		/// </summary>
 		protected float shellScale = 1.0f;
 
-		protected BaseSpheroidBody(SystemObject parent, string id, float equatorialRadius, float polarRadius, ShaderDefinition shaderDefinition)
+		/// <summary>
+		/// Builds the game object, named after the object and the body's class.
+		/// </summary>
+		protected BaseSpheroidBody(SystemObject parent, string id, float equatorialRadius, float polarRadius, ShaderDefinition shaderDefinition, float shellScale = 1.0f)
 			: base(parent, id)
 		{
 			this._equatorialRadius = equatorialRadius;
 			this._polarRadius = polarRadius;
 			this._referenceEllipsoid = new ReferenceEllipsoid(equatorialRadius, polarRadius);
 			this.shaderDefinition = shaderDefinition ?? ShaderDefinition.defaultDefinition;
+			this.shellScale = shellScale;
+			this.BuildGameObject(this.GetType().Name);
 		}
 
 		[ExposedMember]
@@ -86,22 +91,31 @@ namespace Explorer.Objects
 		}
 
 		/// <summary>
-		/// Reads the radii (equatorialRadius, polarRadius; each falls back to the other, then to
-		/// the object's radius) and the shader child of a body element.
+		/// Builds a body from its element (null without an object): reads the id, the radii
+		/// (equatorialRadius, polarRadius; each falls back to the other, then to the object's
+		/// radius) and the shader child, makes the body with create (id, equatorial radius, polar
+		/// radius, shader) and lets it parse the rest.
 		/// </summary>
-		protected static void ParseShape(XmlElement rootElem, SystemObject parentSystemObject, out string id, out float equatorialRadius, out float polarRadius, out ShaderDefinition shaderDefinition)
+		protected static T ParseBody<T>(XmlElement rootElem, SystemObject parentSystemObject, Func<string, float, float, ShaderDefinition, T> create) where T : BaseSpheroidBody
 		{
-			id = XmlParser.ParseStringAttribute("id", rootElem, string.Empty);
+			if (parentSystemObject == null)
+			{
+				return null;
+			}
+			string id = XmlParser.ParseStringAttribute("id", rootElem, string.Empty);
 			float radius = XmlParser.ParseFloatAttribute("radius", rootElem, parentSystemObject.objectRadius);
-			equatorialRadius = XmlParser.ParseFloatAttribute("equatorialRadius", rootElem, radius);
-			polarRadius = XmlParser.ParseFloatAttribute("polarRadius", rootElem, equatorialRadius);
-			shaderDefinition = rootElem.HasElem("shader") ? ShaderDefinition.Parse(rootElem.GetFirstElem("shader")) : null;
+			float equatorialRadius = XmlParser.ParseFloatAttribute("equatorialRadius", rootElem, radius);
+			float polarRadius = XmlParser.ParseFloatAttribute("polarRadius", rootElem, equatorialRadius);
+			ShaderDefinition shaderDefinition = rootElem.HasElem("shader") ? ShaderDefinition.Parse(rootElem.GetFirstElem("shader")) : null;
+			T body = create(id, equatorialRadius, polarRadius, shaderDefinition);
+			body.Parse(rootElem);
+			return body;
 		}
 
 		/// <summary>
 		/// Makes the game object under the body's object, with the sphere mesh and the material.
 		/// </summary>
-		protected void BuildGameObject(string name)
+		private void BuildGameObject(string name)
 		{
 			this.gameObject = new GameObject(this.parent.id + " " + name);
 			MeshFilter meshFilter = this.gameObject.AddComponent<MeshFilter>();

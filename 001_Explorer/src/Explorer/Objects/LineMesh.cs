@@ -28,8 +28,6 @@ namespace Explorer.Objects
 			this.gameObject.transform.localPosition = Vector3.zero;
 		}
 
-		public override string TypeName() { return "LineMesh"; }
-
 		[ExposedMember]
 		public bool enabled
 		{

@@ -11,25 +11,12 @@ namespace Explorer.Objects
 		public SpheroidBody(SystemObject parent, string id, float equatorialRadius, float polarRadius, ShaderDefinition shaderDefinition)
 			: base(parent, id, equatorialRadius, polarRadius, shaderDefinition)
 		{
-			this.BuildGameObject("SpheroidBody");
 		}
-
-		public override string TypeName() { return "SpheroidBody"; }
 
 		public static SpheroidBody Parse(XmlElement rootElem, SystemObject parentSystemObject)
 		{
-			if (parentSystemObject == null)
-			{
-				return null;
-			}
-			string id;
-			float equatorialRadius, polarRadius;
-			ShaderDefinition shaderDefinition;
-			ParseShape(rootElem, parentSystemObject, out id, out equatorialRadius, out polarRadius, out shaderDefinition);
-
-			SpheroidBody body = new SpheroidBody(parentSystemObject, id, equatorialRadius, polarRadius, shaderDefinition);
-			body.Parse(rootElem);
-			return body;
+			return ParseBody(rootElem, parentSystemObject, (id, equatorialRadius, polarRadius, shaderDefinition) =>
+				new SpheroidBody(parentSystemObject, id, equatorialRadius, polarRadius, shaderDefinition));
 		}
 	}
 }

@@ -203,22 +203,12 @@ namespace Explorer.Objects
 			}
 		}
 
-		public void RemoveComponent(Component component)
-		{
-			this._components.Remove(component);
-		}
-
 		public void AddAnimationSource(AnimationSource animationSource)
 		{
 			if (animationSource != null && !this._animationSources.Contains(animationSource))
 			{
 				this._animationSources.Add(animationSource);
 			}
-		}
-
-		public void RemoveAnimationSource(AnimationSource animationSource)
-		{
-			this._animationSources.Remove(animationSource);
 		}
 
 		[ExposedFunction]

@@ -15,68 +15,24 @@ namespace Explorer.Document.Interface {
 		private Element _owner;
 		private Rect _rect;
 
-		protected TransitionController<Vector2> _anchorPositionControl;
-		protected TransitionController<Vector2> _anchorLocationControl;
-		protected TransitionController<Vector2> _offsetControl;
-
 		public ElementRect(Element owner) {
 			_owner = owner;
 			_rect = new Rect(0, 0, 0, 0);
-			_anchorPositionControl = new TransitionController<Vector2>(Vector2.zero, TransitionFunctions.TransitionVector2);
-			_anchorLocationControl = new TransitionController<Vector2>(Vector2.zero, TransitionFunctions.TransitionVector2);
-			_offsetControl = new TransitionController<Vector2>(Vector2.zero, TransitionFunctions.TransitionVector2);
 		}
 
 		[EcmaScript.ExposedMember]
-		public Vector2 anchorPosition {
-			get {
-				return _anchorPositionControl.GetValue();
-			}
-			set {
-				_anchorPositionControl.Set(value);
-			}
-		}
+		public TransitionController<Vector2> anchorPositionControl { get; } = new TransitionController<Vector2>(Vector2.zero, TransitionFunctions.TransitionVector2);
+		[EcmaScript.ExposedMember]
+		public TransitionController<Vector2> anchorLocationControl { get; } = new TransitionController<Vector2>(Vector2.zero, TransitionFunctions.TransitionVector2);
+		[EcmaScript.ExposedMember]
+		public TransitionController<Vector2> offsetControl { get; } = new TransitionController<Vector2>(Vector2.zero, TransitionFunctions.TransitionVector2);
 
 		[EcmaScript.ExposedMember]
-		public Vector2 anchorLocation {
-			get {
-				return _anchorLocationControl.GetValue();
-			}
-			set {
-				_anchorLocationControl.Set(value);
-			}
-		}
-
+		public Vector2 anchorPosition { get { return anchorPositionControl.GetValue(); } set { anchorPositionControl.Set(value); } }
 		[EcmaScript.ExposedMember]
-		public Vector2 offset {
-			get {
-				return _offsetControl.GetValue();
-			}
-			set {
-				_offsetControl.Set(value);
-			}
-		}
-
+		public Vector2 anchorLocation { get { return anchorLocationControl.GetValue(); } set { anchorLocationControl.Set(value); } }
 		[EcmaScript.ExposedMember]
-		public TransitionController<Vector2> anchorPositionControl {
-			get {
-				return _anchorPositionControl;
-			}
-		}
-
-		[EcmaScript.ExposedMember]
-		public TransitionController<Vector2> anchorLocationControl {
-			get {
-				return _anchorLocationControl;
-			}
-		}
-
-		[EcmaScript.ExposedMember]
-		public TransitionController<Vector2> offsetControl {
-			get {
-				return _offsetControl;
-			}
-		}
+		public Vector2 offset { get { return offsetControl.GetValue(); } set { offsetControl.Set(value); } }
 
 		/// <summary>
 		/// Setting the rect takes its size, and the offset that puts it at that position with
@@ -110,17 +66,17 @@ namespace Explorer.Document.Interface {
 		public override bool isTransitioning {
 			get {
 				return base.isTransitioning
-					|| _anchorPositionControl.isTransitioning
-					|| _anchorLocationControl.isTransitioning
-					|| _offsetControl.isTransitioning;
+					|| anchorPositionControl.isTransitioning
+					|| anchorLocationControl.isTransitioning
+					|| offsetControl.isTransitioning;
 			}
 		}
 
 		public override void Update() {
 			base.Update();
-			_anchorPositionControl.Update();
-			_anchorLocationControl.Update();
-			_offsetControl.Update();
+			anchorPositionControl.Update();
+			anchorLocationControl.Update();
+			offsetControl.Update();
 
 			float w = width;
 			float h = height;
