@@ -282,10 +282,12 @@ public abstract class VideoBase {
 	
 	public float _rate = 1f;
 	
+	[ExposedFunction]
 	public virtual void SetRate(float newRate) {
 		_rate = newRate;
 	}
 		
+	[ExposedFunction]
 	public float GetRate() {
 		return _rate;
 	}

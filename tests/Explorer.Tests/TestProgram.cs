@@ -11,12 +11,17 @@ namespace Explorer.Tests
 	{
 		public static ApplicationAgent agent;
 
-		public static ApplicationAgent Start()
+		/// <summary>pageParameters: name, value, ... sent as the page does, before InitializationDone, on the first start.</summary>
+		public static ApplicationAgent Start(params string[] pageParameters)
 		{
 			if (agent == null)
 			{
 				agent = new GameObject("Application").AddComponent<ApplicationAgent>();
 				PlayerLoop.RunFrame();
+				for (int i = 0; i + 1 < pageParameters.Length; i += 2)
+				{
+					agent.SendMessage(pageParameters[i], pageParameters[i + 1]);
+				}
 			}
 			if (Application.Get().init != Application.InitializationState.RUNNING)
 			{

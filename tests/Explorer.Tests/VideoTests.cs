@@ -18,7 +18,8 @@ namespace Explorer.Tests
 		{
 			// The engine's scene holds the one audio listener the soundtracks play on.
 			if (UnityEngine.Object.FindObjectOfType(typeof(AudioListener)) == null) new GameObject("Audio Listener").AddComponent<AudioListener>();
-			TestProgram.Start();
+			// The page sends the DDS playlist's location before InitializationDone.
+			TestProgram.Start("SetLocation", "$EARTHAUTOPLAYLIST~" + Path.Combine(VideoMedia.WriteExamples(), "playlist"));
 			TestProgram.Frames(3);
 		}
 
@@ -214,16 +215,18 @@ namespace Explorer.Tests
 			Document document = VideoStart.Open("videoScript", "<document>"
 				+ "<video id='scriptClip' url='" + Esc(Path.Combine(root, "playlist", "clipA")) + "' baseFPS='4'/>"
 				+ "<onReady>var v = document.GetVideoById('scriptClip').videoBase; v.Play(); v.loop = false; v.Seek(0.5);"
-				+ " document.PutIdentifier('afterSeek', v.timeFrames); v.Pause(); document.PutIdentifier('playing', v.isPlaying);</onReady>"
+				+ " document.PutIdentifier('afterSeek', v.timeFrames); v.Pause(); document.PutIdentifier('playing', v.isPlaying);"
+				+ " v.SetRate(3); document.PutIdentifier('rate', v.GetRate()); document.PutIdentifier('loopRead', v.loop); document.PutIdentifier('volumeRead', v.volume);</onReady>"
 				+ "</document>");
 			TestProgram.Frames(2);
 			VideoBase vb = document.GetVideoById("scriptClip").videoBase;
 			Assert.Equal(2, Convert.ToInt32(document.GetIdentifier("afterSeek")));
 			Assert.Equal(false, document.GetIdentifier("playing"));
 			Assert.False(vb.loop);
-
-			BaseImageCollection.SetRate("scriptClip", 3f);
+			Assert.Equal(false, document.GetIdentifier("loopRead"));
+			Assert.Equal(1.0, Convert.ToDouble(document.GetIdentifier("volumeRead")));
 			Assert.Equal(3f, vb.GetRate());
+			Assert.Equal(3.0, Convert.ToDouble(document.GetIdentifier("rate")));
 
 			Video video = document.GetVideoById("scriptClip");
 			BaseImageCollection.FadeTo("scriptClip", 0f, 0.3f);
@@ -254,14 +257,14 @@ namespace Explorer.Tests
 			Application.Get().OSCLocalCallback("/Video/Fade " + BaseImageCollection.layerNameDDS + " 0.25 0.05");
 			Assert.True(TestProgram.Frames(() => video.opacity == 0.25f));
 
-			// The Space key steps through the playlist's DDS folders; AutoFPS picks the rate from the frame count.
-			BaseImageCollection collection = BaseImageCollection.Get();
-			collection.autoPlayListDDS.Clear();
-			collection.autoPlayListDDS.Add(Path.Combine(root, "playlist", "clipA"));
-			collection.autoPlayListDDS.Add(Path.Combine(root, "playlist", "clipB"));
-			string before = dds.filename;
-			Input.SetKey(KeyCode.Space, true); TestProgram.Frames(1); Input.SetKey(KeyCode.Space, false);
-			Assert.True(TestProgram.Frames(() => dds.filename != before && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+			// The Space key steps through the DDS folders of $EARTHAUTOPLAYLIST; AutoFPS picks the rate from the frame count.
+			var playlist = BaseImageCollection.Get().autoPlayListDDS.Select(Path.GetFileName).ToList();
+			Assert.Equal(new[] { "clipA", "clipB" }, playlist.OrderBy(n => n));
+			foreach (int next in new[] { 1, 0 })
+			{
+				Input.SetKey(KeyCode.Space, true); TestProgram.Frames(1); Input.SetKey(KeyCode.Space, false);
+				Assert.True(TestProgram.Frames(() => dds.filename.EndsWith("/" + playlist[next]) && dds.ddsFrames.Length == (playlist[next] == "clipA" ? 4 : 3)));
+			}
 			BaseImageCollection.AutoFPS(BaseImageCollection.layerNameDDS);
 			Assert.Equal(dds.ddsFrames.Length < 4 ? 0.5f : 1f, dds.GetFPS());
 			document.Close();

@@ -1,5 +1,5 @@
 // Scene visuals through the running application: star catalogues and constellation lines built
-// from a scene definition, orbit lines, texture patches, datasets and data patches.
+// from a scene definition, orbit lines, placemarks, texture patches, datasets and data patches.
 // The tests also (re)write the tiny binary catalogues the host example uses in examples/visuals/.
 using System;
 using System.Collections.Generic;
@@ -413,6 +413,67 @@ namespace Explorer.Tests
 				// The line fades in along its length (direction of travel).
 				Assert.True(mesh.colors[2].a < mesh.colors[100].a, k.name + " fades " + mesh.colors[2].a + " -> " + mesh.colors[100].a);
 			}
+		}
+			[Fact]
+		public void PlacemarksSitOnTheSurfaceRunTheirScriptsOnHoverAndClickAndAreDrivenFromTheDocument()
+		{
+			VisualsStart.Ensure();
+			string dir = VisualsStart.ExamplesDir;
+			File.WriteAllBytes(Path.Combine(dir, "pin.png"), VisualsStart.Png(new Color32(255, 255, 0, 255), new Color32(255, 255, 0, 255)));
+			string body = Unique("pmEarth"), doc = Unique("pmdoc");
+			// The main camera looks along +z from near the origin; longitude -90 faces it.
+			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' radius='100' position='0,0,1000'><spheroidBody equatorialRadius='100' polarRadius='80'/></systemObject>");
+			Explorer.Application app = Explorer.Application.Get();
+			TestProgram.Frames(() => app.GetObjectById(body) != null);
+			string say = "console.Write('" + doc + " ' + placemarkId + ' ";
+			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
+			File.WriteAllText(docPath, "<document><image id='pinImage' url='" + dir + "/pin.png'/><style id='red'><normal textColor='1,0,0,1'/></style>"
+				+ "<placemarkContent id='sites' targetBody='" + body + "' active='true'>"
+				+ "<placemark id='front' lat='0' lon='-90' image='pinImage' pixelSize='20,20' onClick=\"" + say + "clicked')\" onHover=\"" + say + "hovered')\" onHoverExit=\"" + say + "left')\"/>"
+				+ "<placemark id='north' lat='45' lon='-90' text='North' onClick=\"" + say + "clicked')\"/></placemarkContent>"
+				+ "<onReady>console.Write('" + doc + " enable ' + document.EnablePlacemarkByIdFromDocument('north') + ' ' + document.EnablePlacemarkByIdFromDocument('nowhere')"
+				+ " + ' color ' + document.GetPlacemarkContentById('sites').ChangePlacemarkColorById('north', document.GetStyleById('red').normalTextColor));</onReady></document>");
+			app.AddDocument(doc, docPath);
+			TestProgram.Frames(() => Explorer.Console.Get().lines.Any(l => l.StartsWith(doc + " enable")));
+			Assert.Contains(doc + " enable true false color true", Explorer.Console.Get().lines);
+
+			// The container on the body holds both placemarks at their surface points (unit = body radius).
+			Explorer.Objects.SystemObject earth = app.GetObjectById(body);
+			var container = (Explorer.Objects.PlacemarkContainer)earth.GetComponentById("sites");
+			Assert.Equal("north", container.activeIndividualPlacemarkId);
+			var front = container.GetImagePlacemarkById("front");
+			var north = container.GetTextPlacemarkById("north");
+			Assert.True((front.localPos - new Vector3(0, 0, -1)).magnitude < 1e-5f, "front at " + front.localPos);
+			float c = Mathf.Cos(45 * Mathf.Deg2Rad), surface = 1f / Mathf.Sqrt(c * c / (100f * 100f) + c * c / (80f * 80f));
+			Assert.True((north.localPos - new Vector3(0, c, -c) * surface / 100f).magnitude < 1e-5f, "north at " + north.localPos);
+			Assert.Equal(new Color(1, 0, 0, 1), new Color(north.label.color.r, north.label.color.g, north.label.color.b, 1));
+
+			// Shown: each sits where the camera sees its surface point; the image has its document image.
+			TestProgram.Frames(() => front.imageLabel.texture != null);
+			TestProgram.Frames(2);
+			Assert.Same(DocumentManager.Get().GetDocumentById(doc).GetImageById("pinImage").texture, front.imageLabel.texture);
+			Vector3 frontScreen = app.primaryCamera.WorldToViewportPoint(earth.transform.TransformPoint(front.localPos));
+			Assert.Equal(frontScreen, front.imageLabel.normalizedScreenPosition);
+			Assert.True(Math.Abs(frontScreen.x - 0.5f) < 1e-3f && Math.Abs(frontScreen.y - 0.5f) < 1e-3f, "front on screen at " + frontScreen);
+			Assert.True(((Vector3)(north.label.position - earth.worldPosition) - north.localPos * 100f).magnitude < 1e-3f, "north world " + north.label.position);
+
+			// Hover, click, leave the image; click the text.
+			Input.mousePosition = new Vector3(frontScreen.x * Screen.width, frontScreen.y * Screen.height, 0);
+			TestProgram.Frames(2);
+			Input.SetMouseButton(0, true); TestProgram.Frames(1); Input.SetMouseButton(0, false); TestProgram.Frames(1);
+			Input.mousePosition = new Vector3(1, 1, 0);
+			TestProgram.Frames(2);
+			Input.mousePosition = new Vector3(north.label.normalizedScreenPosition.x * Screen.width + 3, north.label.normalizedScreenPosition.y * Screen.height, 0);
+			TestProgram.Frames(1);
+			Input.SetMouseButton(0, true); TestProgram.Frames(1); Input.SetMouseButton(0, false); TestProgram.Frames(1);
+			var mine = Explorer.Console.Get().lines.Where(l => l.StartsWith(doc + " ") && !l.Contains(" enable ")).Distinct().ToList();
+			Assert.Equal(new[] { doc + " front hovered", doc + " front clicked", doc + " front left", doc + " north clicked" }, mine);
+			Assert.Equal(1, Explorer.Console.Get().lines.Count(l => l == doc + " front left"));
+
+			// Closing the document takes its placemarks away.
+			DocumentManager.Get().GetDocumentById(doc).Close();
+			TestProgram.Frames(() => container.isDisposed);
+			Assert.True(container.isDisposed);
 		}
 	}
 }

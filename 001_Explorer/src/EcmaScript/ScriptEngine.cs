@@ -150,7 +150,8 @@ namespace EcmaScript
 
 		/// <summary>
 		/// Marked members the engine does not reach through an instance on its own: static fields
-		/// and properties, and non-public methods; unmarked nested classes read as undefined. Null
+		/// and properties, properties overridden with only a setter (read through the inherited
+		/// getter), and non-public methods; unmarked nested classes read as undefined. Null
 		/// lets the engine resolve the name.
 		/// </summary>
 		private static JsValue GetHiddenMember(Engine engine, object target, string name)
@@ -174,7 +175,7 @@ namespace EcmaScript
 			}
 			if (members[0] is PropertyInfo)
 			{
-				return ToScript(engine, ((PropertyInfo)members[0]).GetValue(null));
+				return ToScript(engine, ((PropertyInfo)members[0]).GetValue(target));
 			}
 			return new ClrFunction(engine, name, (thisObject, arguments) => CallMethod(engine, target, members, arguments));
 		}
@@ -188,6 +189,16 @@ namespace EcmaScript
 				if (Attribute.IsDefined(member, typeof(ExposedMemberAttribute), true))
 				{
 					return new MemberInfo[] { member };
+				}
+			}
+			// An override with only a setter hides its inherited getter from the engine (it reads
+			// undefined); C# reads it through that getter, so scripts do too.
+			foreach (PropertyInfo property in key.Item1.GetMember(key.Item2, MemberTypes.Property, BindingFlags.Public | BindingFlags.Instance))
+			{
+				if (!property.CanRead && property.GetSetMethod() != null && IsExposed(property))
+				{
+					PropertyInfo inherited = property.GetSetMethod().GetBaseDefinition().DeclaringType.GetProperty(key.Item2, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+					if (inherited != null && inherited.CanRead) return new MemberInfo[] { inherited };
 				}
 			}
 			for (Type type = key.Item1; type != null; type = type.BaseType)

@@ -102,14 +102,12 @@ namespace Explorer
 			environment.AddSingleton(Unique.EyesOnTheEarth.Get());
 			environment.AddSingleton(Unique.DsnSync.Get());
 			VideoBase.replaceFilenameFunction = ProcessUrl;
-			BaseImageCollection.Build();
 			StartScene();
 			StartParts();
 		}
 
 		partial void StartParts();
 		partial void UpdateParts();
-		partial void UpdateGuiParts();
 
 		public void Update()
 		{
@@ -131,7 +129,6 @@ namespace Explorer
 			DocumentManager.Get().Render();
 			InterfaceManager.Get().UpdateTooltipAndRollover();
 			InterfaceManager.Get().UpdateCursor();
-			UpdateGuiParts();
 		}
 
 		/// <summary>
@@ -166,6 +163,11 @@ namespace Explorer
 			foreach (KeyValuePair<string, object> variable in globalVariablesForDocuments)
 			{
 				ExplorerEnvironment.Get().identifierEnvironment.PutIdentifier(variable.Key, variable.Value);
+			}
+			if (init != InitializationState.RUNNING)
+			{
+				// Built once the page's locations are in: its Start reads $EARTHAUTOPLAYLIST.
+				BaseImageCollection.Build();
 			}
 			init = InitializationState.RUNNING;
 			foreach (KeyValuePair<string, string> document in documentsToOpen)

@@ -127,6 +127,9 @@ namespace Explorer.Document
 				case "documentObject":
 					AddContent(DocumentObject.Parse(elem, document), elem, document, sourceLabel);
 					return;
+				case "placemarkContent":
+					AddContent(PlacemarkContent.Parse(elem, document), elem, document, sourceLabel);
+					return;
 				case "metaDatabase":
 					AddContent(Explorer.Utility.MetaDatabase.Parse(elem, document), elem, document, sourceLabel);
 					return;

@@ -521,10 +521,10 @@ namespace Explorer.Unique
 			// shortening
 			string shortener = "http://api.bitly.com/v3/shorten?login=YOUR_BITLY_LOGIN&apiKey=YOUR_BITLY_API_KEY&format=txt&longUrl=";
 			
-			string encodedUrl = shortener + uri.Replace(" ", "%20")
+			string encodedUrl = shortener + uri.Replace("%", "%25")
+				.Replace(" ", "%20")
 				.Replace("#", "%23")
-				.Replace("$", "$24")
-				.Replace("%", "%25")
+				.Replace("$", "%24")
 				.Replace("&", "%26")
 				.Replace("@", "%40")
 				.Replace("=", "%3D")

@@ -45,5 +45,11 @@ namespace Explorer.Document.Interface.Custom {
 		public void AddMissingDate(DateTime date) {
 			_missingDates.Add(date.Date);
 		}
+
+		/// <summary>Whether the day is in the valid range and not a missing date.</summary>
+		[EcmaScript.ExposedFunction]
+		public bool IsDateValid(DateTime date) {
+			return date.Date >= validDateRangeStart && date.Date <= validDateRangeEnd && !_missingDates.Contains(date.Date);
+		}
 	}
 }
