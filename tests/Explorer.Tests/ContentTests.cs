@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Explorer.Document;
@@ -12,11 +11,6 @@ using Xunit;
 namespace Explorer.Tests
 {
 	using Document = Explorer.Document.Document;
-
-	// Starts the application once per process, the way the host does, and drives frames.
-	static class ContentStart
-	{
-	}
 
 	// Document content as the program builds it: a document file opened through Application,
 	// read by the Parser, its content updated by DocumentManager frame by frame.
@@ -64,33 +58,7 @@ namespace Explorer.Tests
 
 		void WritePng(string name, int width, int height)
 		{
-			byte[] raw = new byte[(width * 3 + 1) * height];
-			MemoryStream compressed = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(compressed, CompressionLevel.Fastest, true))
-			{
-				z.Write(raw, 0, raw.Length);
-			}
-			MemoryStream png = new MemoryStream();
-			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
-			Chunk(png, "IHDR", new byte[] { 0, 0, 0, (byte)width, 0, 0, 0, (byte)height, 8, 2, 0, 0, 0 });
-			Chunk(png, "IDAT", compressed.ToArray());
-			Chunk(png, "IEND", new byte[0]);
-			File.WriteAllBytes(Path.Combine(dir, name), png.ToArray());
-		}
-
-		static void Chunk(Stream png, string type, byte[] data)
-		{
-			byte[] body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in body)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-			}
-			crc ^= 0xFFFFFFFF;
-			png.Write(BitConverter.GetBytes(data.Length).Reverse().ToArray());
-			png.Write(body);
-			png.Write(BitConverter.GetBytes(crc).Reverse().ToArray());
+			File.WriteAllBytes(Path.Combine(dir, name), TestImages.Png(width, height));
 		}
 
 		[Fact]

@@ -23,7 +23,7 @@ namespace Explorer.Tests
 		public void LoadImageHasTheFileSizeOrIsThePlaceholder()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "dome-" + Guid.NewGuid() + ".png");
-			File.WriteAllBytes(file, Png(5, 3));
+			File.WriteAllBytes(file, Explorer.Tests.TestImages.Png(5, 3));
 			try
 			{
 				Texture2D loaded = ImageExtensions.LoadImage(file, TextureFormat.RGBA32, false, TextureWrapMode.Clamp);
@@ -127,60 +127,5 @@ namespace Explorer.Tests
 			throw new Xunit.Sdk.XunitException("nothing drawn as " + kind + " \"" + text + "\"");
 		}
 
-		/// <summary>A grey RGBA PNG of the given size.</summary>
-		private static byte[] Png(int width, int height)
-		{
-			MemoryStream raw = new MemoryStream();
-			for (int y = 0; y < height; y++)
-			{
-				raw.WriteByte(0);
-				for (int i = 0; i < width * 4; i++)
-					raw.WriteByte(128);
-			}
-			MemoryStream packed = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(packed, CompressionLevel.Optimal, true))
-				raw.WriteTo(z);
-
-			MemoryStream png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
-			byte[] header = new byte[13];
-			BigEndian(header, 0, width);
-			BigEndian(header, 4, height);
-			header[8] = 8;
-			header[9] = 6;
-			Chunk(png, "IHDR", header);
-			Chunk(png, "IDAT", packed.ToArray());
-			Chunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
-
-		private static void Chunk(Stream png, string type, byte[] data)
-		{
-			byte[] length = new byte[4];
-			BigEndian(length, 0, data.Length);
-			png.Write(length, 0, 4);
-			byte[] body = new byte[4 + data.Length];
-			Encoding.ASCII.GetBytes(type).CopyTo(body, 0);
-			data.CopyTo(body, 4);
-			png.Write(body, 0, body.Length);
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in body)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++)
-					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-			}
-			byte[] sum = new byte[4];
-			BigEndian(sum, 0, (int)~crc);
-			png.Write(sum, 0, 4);
-		}
-
-		private static void BigEndian(byte[] buffer, int at, int value)
-		{
-			buffer[at] = (byte)(value >> 24);
-			buffer[at + 1] = (byte)(value >> 16);
-			buffer[at + 2] = (byte)(value >> 8);
-			buffer[at + 3] = (byte)value;
-		}
 	}
 }

@@ -12,10 +12,6 @@ namespace Explorer.Tests
 	/// <summary>The dome projection as the program joins it: Application.StartDome on the main camera, F12 to reload.</summary>
 	public class DomeTests
 	{
-		static class DomeStart
-		{
-		}
-
 		/// <summary>Turns the dome on through the program and lets the new components start.</summary>
 		static Omnity DomeOn()
 		{

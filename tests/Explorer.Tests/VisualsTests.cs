@@ -84,37 +84,9 @@ namespace Explorer.Tests
 		/// <summary>An RGBA PNG of width x 1 pixels.</summary>
 		public static byte[] Png(params Color32[] pixels)
 		{
-			var raw = new MemoryStream();
-			raw.WriteByte(0);
-			foreach (Color32 c in pixels) { raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b); raw.WriteByte(c.a); }
-			var z = new MemoryStream();
-			using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Optimal, true)) raw.WriteTo(zs);
-			var png = new MemoryStream();
-			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
-			void Chunk(string type, byte[] data)
-			{
-				byte[] t = Encoding.ASCII.GetBytes(type);
-				png.Write(BigEndian((uint)data.Length)); png.Write(t); png.Write(data);
-				png.Write(BigEndian(Crc32(t.Concat(data).ToArray())));
-			}
-			var ihdr = new MemoryStream();
-			ihdr.Write(BigEndian((uint)pixels.Length)); ihdr.Write(BigEndian(1)); ihdr.Write(new byte[] { 8, 6, 0, 0, 0 });
-			Chunk("IHDR", ihdr.ToArray()); Chunk("IDAT", z.ToArray()); Chunk("IEND", new byte[0]);
-			return png.ToArray();
+			return TestImages.Png(pixels.Length, 1, pixels);
 		}
 
-		static uint Crc32(byte[] bytes)
-		{
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in bytes)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-			}
-			return ~crc;
-		}
-
-		static byte[] BigEndian(uint v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
 
 		public static byte[] FewStars()
 		{
