@@ -852,7 +852,7 @@ namespace Explorer.Unique
 				workingURL = System.IO.Path.Combine(workingURL, this.interval);
 				
 				string[] parts = date.Split('/');
-				if (parts.Length < 2) { UnityEngine.Debug.Log("Can't split date by /. "); return string.Empty; }
+				if (parts.Length < 3) { UnityEngine.Debug.Log("Can't split date by /. "); return string.Empty; }
 				
 				// Only the last two year digits name the folder, and months become "mm01". For
 				// example, "03/15/2005" maps to baseURL/dataset/monthly/05/0301.ext. The folder
