@@ -144,6 +144,7 @@ namespace Explorer.Tests
 		[Fact]
 		public void ContentListListsItsContentAndTheItemsOfAnRssFeed()
 		{
+			TestProgram.agent.SendMessage("SetServerUrl", dir);
 			WritePng("thumb.png", 2, 2);
 			File.WriteAllText(Path.Combine(dir, "feed.xml"),
 				"<rss><channel><title>t</title>"
@@ -162,6 +163,13 @@ namespace Explorer.Tests
 			Assert.Equal(new[] { "Our satellite", "Mon, 01 Jan 2024", "Tue, 02 Jan 2024" }, list.contentList.Select(d => d.description));
 			Assert.Equal(Url("thumb.png"), list.contentList[1].thumbnailUrl);
 			Assert.Equal(2, list.contentList[1].thumbnail.width);
+
+			// An item opens through the server's link opener template, which reads its link.
+			Directory.CreateDirectory(Path.Combine(dir, "content/templates"));
+			File.WriteAllText(Path.Combine(dir, "content/templates/link_opener.xml"), "<document onStart=\"console.Write('opened ' + document.id + ' with ' + linkUrl); document.Close();\"/>");
+			list.contentList[1].Open();
+			string opened = "opened http://127.0.0.1/comet with http://127.0.0.1/comet";
+			Assert.True(TestProgram.Frames(() => Console.Get().lines.Contains(opened), 100));
 		}
 
 		[Fact]

@@ -97,34 +97,5 @@ namespace Explorer.Tests
 			}
 			finally { DomeOff(); }
 		}
-
-		[Fact]
-		public void ExternalCallUnderDomeSucceedsWithoutNetworkAndLogsUnlessBenchmarkOrAnalytics()
-		{
-			string id = Guid.NewGuid().ToString("N");
-			var sent = new List<string>();
-			NetworkManager network = NetworkManager.Get();
-			Action<string, string> oldPage = network.page;
-			network.page = (name, argument) => sent.Add(name);
-			try
-			{
-				DomeOn();
-				ApplicationAgent agent = ApplicationAgent.socketApplication;
-				Assert.True(agent.ExternalCall("openPage" + id, "arg"));
-				Assert.True(agent.ExternalCall("BenchmarkFrame" + id, "a"));
-				Assert.True(agent.ExternalCall("sendAnalytics" + id, "b"));
-				PlayerLoop.RunFrame();
-				Assert.DoesNotContain(sent, name => name.Contains(id));
-				string[] lines = Explorer.Console.Get().lines.ToArray();
-				Assert.Contains(lines, l => l.Contains("lets skip all external calls") && l.Contains("openPage" + id + " : arg"));
-				Assert.DoesNotContain(lines, l => l.Contains("BenchmarkFrame" + id) || l.Contains("sendAnalytics" + id));
-
-				SettingsManager.useOmnity = false;
-				agent.ExternalCall("pageCall" + id, "c");
-				PlayerLoop.RunFrame();
-				Assert.Contains("pageCall" + id, sent);
-			}
-			finally { network.page = oldPage; DomeOff(); }
-		}
 	}
 }

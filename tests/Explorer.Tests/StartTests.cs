@@ -39,11 +39,10 @@ namespace Explorer.Tests
 		{
 			string second = TestProgram.WriteFile("second.xml", "<document><script id=\"fromImport\">console.Write('import ran')</script></document>");
 			string first = TestProgram.WriteFile("first.xml",
-				"<document onReady=\"document.ExecuteScript('fromImport'); console.Write('importer ready')\"/>");
+				"<document onReady=\"document.ExecuteScript('fromImport'); console.Write('importer ready')\">"
+				+ "<import url=\"" + second + "\"/><import url=\"" + second + ".missing\"/></document>");
 			Application.Get().AddDocument("importer", first);
 			Document.Document document = DocumentManager.Get().GetDocumentById("importer");
-			document.AddDocumentToImport(second);
-			document.AddDocumentToImport(second + ".missing");
 			TestProgram.Frames(() => Has("importer ready"));
 
 			int ran = Console.Get().lines.IndexOf("import ran");
@@ -88,18 +87,20 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
-		public void ExternalCallsReachThePageUnlessTheDomeIsOn()
+		public void ExternalCallsFromScriptsReachThePageUnlessTheDomeIsOn()
 		{
 			var calls = new System.Collections.Generic.List<string>();
 			NetworkManager.Get().page = (name, argument) => calls.Add(name + "(" + argument + ")");
+			string url = TestProgram.WriteFile("page.xml", "<document onStart=\"application.ExternalCall(document.id, 'x')\"/>");
 			try
 			{
-				Assert.True(TestProgram.agent.ExternalCall("openLink", "x"));
+				Application.Get().AddDocument("toPage", url);
+				TestProgram.Frames(() => calls.Count > 0, 100);
 				SettingsManager.useOmnity = true;
-				Assert.True(TestProgram.agent.ExternalCall("openOther", "y"));
-				SettingsManager.useOmnity = false;
+				Application.Get().AddDocument("underDome", url);
+				TestProgram.Frames(() => Has("In omnity, lets skip all external calls.  We should switch this to a kisok mode. underDome : x"), 100);
 				PlayerLoop.RunFrame();
-				Assert.Equal(new[] { "openLink(x)" }, calls);
+				Assert.Equal(new[] { "toPage(x)" }, calls);
 			}
 			finally
 			{

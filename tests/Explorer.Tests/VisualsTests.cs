@@ -1,6 +1,5 @@
 // Scene visuals through the running application: star catalogues and constellation lines built
 // from a scene definition, orbit lines, placemarks, texture patches, datasets and data patches.
-// The tests also (re)write the tiny binary catalogues the host example uses in examples/visuals/.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,12 +24,12 @@ namespace Explorer.Tests
 			TestProgram.Start();
 		}
 
-		/// <summary>examples/visuals/ of the repository (found from the Resources folder).</summary>
-		public static string ExamplesDir
+		/// <summary>A temporary folder of this test process for the files the tests write.</summary>
+		public static string TempDir
 		{
 			get
 			{
-				string dir = Path.Combine(RepoRoot(), "examples", "visuals");
+				string dir = Path.Combine(Path.GetTempPath(), "explorer-visuals-" + System.Environment.ProcessId);
 				Directory.CreateDirectory(dir);
 				return dir;
 			}
@@ -114,13 +113,15 @@ namespace Explorer.Tests
 		public void StarCatalogueGivesAParticlePairPerStarPlacedSizedAndFadedByMagnitude()
 		{
 			VisualsStart.Ensure();
-			File.WriteAllBytes(Path.Combine(VisualsStart.ExamplesDir, "few.stars"), VisualsStart.FewStars());
 			string path = Path.Combine(Path.GetTempPath(), Unique("few") + ".stars");
 			File.WriteAllBytes(path, VisualsStart.FewStars());
 			string id = Unique("stars");
+			// The page's minimum star brightness multiplies the floor a star is drawn at (2 -> 4).
+			TestProgram.agent.SendMessage("SetMinimumStarBrightness", "2");
 			VisualsStart.LoadScene(id, "<stars id='" + id + "' url='" + path + "'/>");
 			Explorer.Application app = Explorer.Application.Get();
 			TestProgram.Frames(() => app.stars.Any(s => s.id == id && s.isReady && s.initialUpdateCount <= 0));
+			SettingsManager.Get().minStarBrightnessMultiplier = 1f;
 			Explorer.Environment.Stars stars = app.stars.Single(s => s.id == id);
 			Assert.True(stars.isReady);
 			Assert.Equal(6, stars.count);
@@ -135,14 +136,13 @@ namespace Explorer.Tests
 				Assert.True((p[2 * i].position - dirs[i]).magnitude < 1e-3f, "glow " + i + " at " + p[2 * i].position);
 				Assert.Equal(p[2 * i].position, p[2 * i + 1].position);
 			}
-			// At 10 parsecs the magnitude is the absolute one: 0 -> clamped 7.5, 5 -> 3.67, 10 -> clamped 2.
-			float lerp5 = 12.652574f * Mathf.Exp(-0.24773882f * 5f);
-			Assert.Equal(7.5f / lerp5, p[0].size / p[2].size, 2);
-			Assert.Equal(7.5f / 2f, p[0].size / p[4].size, 2);
+			// At 10 parsecs the magnitude is the absolute one: 0 -> clamped 7.5, 5 -> 3.67 and 10 -> clamped 4.
+			Assert.Equal(7.5f / 4f, p[0].size / p[2].size, 2);
+			Assert.Equal(7.5f / 4f, p[0].size / p[4].size, 2);
 			float b = app.mainCamera.settings.starBrightness;
 			Assert.Equal(Mathf.Clamp01(7.5f * 0.015f + 0.1f * b), p[0].color.a, 3);
 			Assert.Equal(Mathf.Clamp01(7.5f * 0.15f - 0.7f + 0.1f * (b - 1f)), p[1].color.a, 3);
-			Assert.Equal(Mathf.Clamp01(lerp5 * 0.15f - 0.7f + 0.1f * (b - 1f)), p[3].color.a, 3);
+			Assert.Equal(Mathf.Clamp01(4f * 0.15f - 0.7f + 0.1f * (b - 1f)), p[3].color.a, 3);
 			Assert.True(p[1].color.a > p[3].color.a);
 			Assert.Equal(new Color(1f, 200f / 255f, 150f / 255f, p[2].color.a), p[2].color);
 		}
@@ -152,7 +152,6 @@ namespace Explorer.Tests
 		{
 			VisualsStart.Ensure();
 			byte[] bad = VisualsStart.StarCatalogue(5, (1f, 255, 255, 255, new Vector3(1e14f, 0, 0)));
-			File.WriteAllBytes(Path.Combine(VisualsStart.ExamplesDir, "bad-count.stars"), bad);
 			string path = Path.Combine(Path.GetTempPath(), Unique("bad") + ".stars");
 			File.WriteAllBytes(path, bad);
 			string id = Unique("badstars");
@@ -176,7 +175,6 @@ namespace Explorer.Tests
 		public void ConstellationLinesGiveASegmentMeshPerPairAndALabelAtTheCentroidAndShowAndHide()
 		{
 			VisualsStart.Ensure();
-			File.WriteAllBytes(Path.Combine(VisualsStart.ExamplesDir, "two.constellations"), VisualsStart.TwoConstellations());
 			string prefix = Unique("c");
 			string path = Path.Combine(Path.GetTempPath(), prefix + ".constellations");
 			File.WriteAllBytes(path, VisualsStart.TwoConstellations(prefix));
@@ -227,7 +225,7 @@ namespace Explorer.Tests
 		public void DatasetAppliesItsCubeMapToItsTargetBodyAndItsDataMapDecodesValues()
 		{
 			VisualsStart.Ensure();
-			string dir = VisualsStart.ExamplesDir;
+			string dir = VisualsStart.TempDir;
 			foreach (string face in CubeSphere.CubeMap.faceNames)
 				File.WriteAllBytes(Path.Combine(dir, "face-" + face + ".png"), VisualsStart.Png(new Color32(10, 20, 30, 255)));
 			// Data map: 16-bit values in green (times 255) and blue: 0, 257, 1000.
@@ -272,7 +270,7 @@ namespace Explorer.Tests
 		public void DataPatchBuildsItsTexturedLatLonQuadWithMetadataReadableFromScripts()
 		{
 			VisualsStart.Ensure();
-			string dir = VisualsStart.ExamplesDir;
+			string dir = VisualsStart.TempDir;
 			File.WriteAllBytes(Path.Combine(dir, "patch.png"), VisualsStart.Png(new Color32(255, 0, 0, 255), new Color32(0, 0, 255, 255)));
 			string body = Unique("patchEarth"), doc = Unique("dpdoc"), patchId = Unique("seaIce");
 			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' displayName='Earth' radius='6371'><spheroidBody/></systemObject>");
@@ -310,7 +308,7 @@ namespace Explorer.Tests
 			VisualsStart.Ensure();
 			string body = Unique("stpEarth"), doc = Unique("stpdoc"), patchName = Unique("stp");
 			string clip = Path.Combine(VisualsStart.RepoRoot(), "examples", "video", "media", "playlist", "clipA");
-			Assert.True(Directory.Exists(clip), "the Video tests make " + clip);
+			Assert.True(Directory.Exists(clip), "the video example holds " + clip);
 			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
 			File.WriteAllText(docPath, "<document><video id='layer' url='" + clip + "' baseFPS='4'/></document>");
 			Explorer.Application app = Explorer.Application.Get();
@@ -390,7 +388,7 @@ namespace Explorer.Tests
 		public void PlacemarksSitOnTheSurfaceRunTheirScriptsOnHoverAndClickAndAreDrivenFromTheDocument()
 		{
 			VisualsStart.Ensure();
-			string dir = VisualsStart.ExamplesDir;
+			string dir = VisualsStart.TempDir;
 			File.WriteAllBytes(Path.Combine(dir, "pin.png"), VisualsStart.Png(new Color32(255, 255, 0, 255), new Color32(255, 255, 0, 255)));
 			string body = Unique("pmEarth"), doc = Unique("pmdoc");
 			// The main camera looks along +z from near the origin; longitude -90 faces it.

@@ -177,12 +177,13 @@ namespace Explorer
 			documentsToOpen.Clear();
 		}
 
-		private void OpenDocument(string id, string url)
+		public Document.Document OpenDocument(string id, string url)
 		{
 			Document.Document document = new Document.Document(id, url);
 			document.openOnlyWhenReady = onlyOpenWhenReady;
 			document.AddDocumentToImport(url);
 			DocumentManager.Get().AddDocument(document);
+			return document;
 		}
 
 		/// <summary>
@@ -241,6 +242,15 @@ namespace Explorer
 		{
 			ParameterArrived();
 			locations[name] = url;
+		}
+
+		/// <summary>
+		/// Lets scripts call the page's function name with argument, through the host-facing agent.
+		/// </summary>
+		[ExposedFunction]
+		public bool ExternalCall(string name, string argument)
+		{
+			return ApplicationAgent.socketApplication.ExternalCall(name, argument);
 		}
 
 		/// <summary>

@@ -51,6 +51,19 @@ namespace Explorer.Document
 		}
 
 		/// <summary>
+		/// Opens the described document under its id, its environment variables in its scope.
+		/// </summary>
+		[ExposedFunction]
+		public void Open()
+		{
+			Document document = Application.Get().OpenDocument(id, url);
+			foreach (DictionaryEntry variable in environmentVariables)
+			{
+				document.AddEnvironmentVariable((string)variable.Key, variable.Value);
+			}
+		}
+
+		/// <summary>
 		/// Reads a &lt;content id url name description thumbnailUrl&gt; element; null without a url.
 		/// </summary>
 		public static DocumentDescription Parse(XmlElement rootElem)

@@ -11,8 +11,9 @@ namespace Explorer.Document
 	/// <summary>
 	/// Reads a document's XML into the document. Each child of the document element names a class
 	/// by its lower-camel name (&lt;image&gt;, &lt;documentTimer&gt;, &lt;marquee&gt;...) whose static
-	/// Parse builds it; &lt;script&gt; holds script source. Event attributes of the document element
-	/// (onStart, onReady, onUpdate, onDestroy and the mouse events) become the document's scripts.
+	/// Parse builds it; &lt;script&gt; holds script source; &lt;import url&gt; adds another document's
+	/// file to it. Event attributes of the document element (onStart, onReady, onUpdate, onDestroy
+	/// and the mouse events) become the document's scripts.
 	/// </summary>
 	public static class Parser
 	{
@@ -92,6 +93,10 @@ namespace Explorer.Document
 			{
 				case "script":
 					ParseScript(elem, document, sourceLabel);
+					return;
+				case "import":
+					// Fetched and parsed into this document before it is ready.
+					document.AddDocumentToImport(XmlParser.ParseStringAttribute("url", elem, string.Empty));
 					return;
 				case "style":
 					// Style.Parse adds the style to the document itself.

@@ -33,6 +33,7 @@ namespace Explorer.Environment
         {
             _id = id;
             _url = url;
+            minimumSize *= SettingsManager.Get().minStarBrightnessMultiplier;
             SetupGameObject();
             // The particle objects exist before the download finishes, so isVisible works at once,
             // while isReady stays false until the catalogue has been parsed.
