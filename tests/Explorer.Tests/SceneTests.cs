@@ -103,6 +103,55 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void AScriptFliesTheMainCameraToAnObjectInOrbitAroundIt()
+		{
+			string earth = SceneStart.Unique("flyEarth"), moon = SceneStart.Unique("flyMoon");
+			ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", TestProgram.WriteFile(earth + ".xml",
+				"<scene><systemObject id='" + earth + "' radius='10'/><systemObject id='" + moon + "' radius='5' position='1000,0,0'/></scene>"));
+			TestProgram.Frames(() => Application.Get().GetObjectById(moon) != null);
+			Camera.Camera main = Application.Get().mainCamera;
+			main.SetState(new DummyCamera(main, new Vector3d(0, 0, -50), Quaternion.identity));
+
+			Document.Document document = SceneStart.Open("<document onStart=\"var p = CameraTransitionParameters.CreateCameraTransitionParameters();"
+				+ " p.SetGreatCircleTransitionAround(application.GetObjectById('" + earth + "'));"
+				+ " var camera = application.mainCamera; camera.TransitionTo(camera.CreateOrbitCamera(application.GetObjectById('" + moon + "'), 4, 90, 30), p);\"/>");
+			Assert.True(main.isTransitioning);
+			Assert.True(TestProgram.Frames(() => !main.isTransitioning, 200));
+
+			Vector3d expected = new Vector3d(1000, 0, 0) + (Vector3d)(Quaternion.Euler(30, 90, 0) * Vector3.back) * (4 * 5);
+			Assert.True((main.position - expected).magnitude < 1e-3, "camera at " + main.position);
+			Assert.Same(Application.Get().GetObjectById(moon), main.lookTarget);
+			document.Close();
+		}
+
+		[Fact]
+		public void SceneCameraConstraintsKeepTheMainCameraOutOfTheBody()
+		{
+			Camera.Camera main = Application.Get().mainCamera;
+			try
+			{
+				// Asked to orbit at half the radius, right above the surface object: each constraint
+				// holds the camera at its inner radius.
+				foreach (string constraint in new[] { "radialSigmoidConstraint inner='150", "radialCubicConstraint inner='120" })
+				{
+					string body = SceneStart.Unique("constrainedBody"), surface = SceneStart.Unique("surface");
+					main.ClearConstraints();
+					ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", TestProgram.WriteFile(body + ".xml",
+						"<scene><systemObject id='" + body + "' radius='100'><systemObject id='" + surface + "' position='0,100,0'/></systemObject>"
+						+ "<camera target='" + body + "' zoomLevel='0.5' pitch='90'><" + constraint + "' outer='300' angle='0.5' center='" + body + "' surface='" + surface + "'/></camera></scene>"));
+					TestProgram.Frames(() => main.lookTarget == Application.Get().GetObjectById(body) && main.lookTarget != null);
+					TestProgram.Frames(2);
+					double inner = constraint.Contains("150") ? 150.0 : 120.0;
+					Assert.InRange(main.position.magnitude, inner, inner + 0.01);
+				}
+			}
+			finally
+			{
+				main.ClearConstraints();
+			}
+		}
+
+		[Fact]
 		public void ContextCameraPlacesItselfAboveItsSubject()
 		{
 			Camera.Camera subject = new Camera.Camera(SceneStart.Unique("subject"));
@@ -122,33 +171,6 @@ namespace Explorer.Tests
 			{
 				subject.Dispose();
 				overview.Dispose();
-			}
-		}
-
-		[Fact]
-		public void SigmoidAndCubicConstraintsPushTheCameraOutOfTheBody()
-		{
-			SystemObject body = new SystemObject(SceneStart.Unique("constrainedBody"));
-			SystemObject surface = new SystemObject(SceneStart.Unique("surface"));
-			surface.localPosition = new Vector3d(0, 100, 0);
-			Camera.Camera camera = new Camera.Camera(SceneStart.Unique("constrainedCamera"));
-			try
-			{
-				foreach (ICameraConstraint constraint in new ICameraConstraint[] {
-					new RadialSigmoidConstraint(body, surface, 100, 200, 0.5), new RadialCubicConstraint(body, surface, 100, 200, 0.5) })
-				{
-					camera.ClearConstraints();
-					camera.AddConstraint(constraint);
-					camera.SetState(new DummyCamera(camera, new Vector3d(0, 20, 0), Quaternion.identity));
-					camera.UpdateCamera(0.0);
-					Assert.InRange(camera.position.y, 100.0, 100.01);
-				}
-			}
-			finally
-			{
-				camera.Dispose();
-				body.Dispose();
-				surface.Dispose();
 			}
 		}
 

@@ -353,7 +353,7 @@ namespace Explorer.Tests
 			var inv = System.Globalization.CultureInfo.InvariantCulture;
 			string planets = string.Concat(kinds.Select(k => "<systemObject id='" + sun + k.name + "' radius='6000' position='" + r.ToString("R", inv) + ",0,0' velocity='0,0," + k.v.ToString("R", inv)
 				+ "'><orbitLine id='line' segments='60' neverTooClose='true' orbitType='osculating' fadeSpeed='5'/></systemObject>"));
-			VisualsStart.LoadScene(sun, "<systemObject id='" + sun + "' radius='696000' mass='" + mass.ToString("R", inv) + "'>" + planets + "</systemObject>");
+			VisualsStart.LoadScene(sun, "<systemObject id='" + sun + "' radius='696000' position='0,0,2e8' mass='" + mass.ToString("R", inv) + "'>" + planets + "</systemObject>");
 			Explorer.Application app = Explorer.Application.Get();
 			TestProgram.Frames(() => app.GetObjectById(sun + "Hyperbola") != null);
 			TestProgram.Frames(30);
@@ -371,7 +371,7 @@ namespace Explorer.Tests
 				int checkedPoints = 0;
 				for (int i = 0; i < 120; i += 7)
 				{
-					// Vertices are offsets from the planet (the Sun, whose centre some branches add back, is at 0).
+					// Vertices are offsets from the planet, whatever the Sun's place.
 					double x = (double)mesh.vertices[i].x + r, y = mesh.vertices[i].y, z = mesh.vertices[i].z;
 					double distance = Math.Sqrt(x * x + y * y + z * z);
 					if (distance > 100 * semiLatus) continue; // the open ends run far out, past what floats resolve
@@ -400,7 +400,7 @@ namespace Explorer.Tests
 			File.WriteAllText(docPath, "<document><image id='pinImage' url='" + dir + "/pin.png'/><style id='red'><normal textColor='1,0,0,1'/></style>"
 				+ "<placemarkContent id='sites' targetBody='" + body + "' active='true'>"
 				+ "<placemark id='front' lat='0' lon='-90' image='pinImage' pixelSize='20,20' onClick=\"" + say + "clicked')\" onHover=\"" + say + "hovered')\" onHoverExit=\"" + say + "left')\"/>"
-				+ "<placemark id='north' lat='45' lon='-90' text='North' onClick=\"" + say + "clicked')\"/></placemarkContent>"
+				+ "<placemark id='north' lat='45' lon='-90' text='North' onClick=\"" + say + "clicked')\"/><placemark id='back' lat='0' lon='90' text='Back'/></placemarkContent>"
 				+ "<onReady>console.Write('" + doc + " enable ' + document.EnablePlacemarkByIdFromDocument('north') + ' ' + document.EnablePlacemarkByIdFromDocument('nowhere')"
 				+ " + ' color ' + document.GetPlacemarkContentById('sites').ChangePlacemarkColorById('north', document.GetStyleById('red').normalTextColor));</onReady></document>");
 			app.AddDocument(doc, docPath);
@@ -426,6 +426,10 @@ namespace Explorer.Tests
 			Assert.Equal(frontScreen, front.imageLabel.normalizedScreenPosition);
 			Assert.True(Math.Abs(frontScreen.x - 0.5f) < 1e-3f && Math.Abs(frontScreen.y - 0.5f) < 1e-3f, "front on screen at " + frontScreen);
 			Assert.True(((Vector3)(north.label.position - earth.worldPosition) - north.localPos * 100f).magnitude < 1e-3f, "north world " + north.label.position);
+			// The pick meets the flattened body as drawn: the near side shows, the far side is hidden.
+			TestProgram.Frames(30);
+			Assert.True(north.label.color.a > 0.5f, "north alpha " + north.label.color.a);
+			Assert.True(container.GetTextPlacemarkById("back").label.color.a < 0.01f, "back alpha " + container.GetTextPlacemarkById("back").label.color.a);
 
 			// Hover, click, leave the image; click the text.
 			Input.mousePosition = new Vector3(frontScreen.x * Screen.width, frontScreen.y * Screen.height, 0);

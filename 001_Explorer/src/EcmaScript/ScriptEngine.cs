@@ -72,10 +72,14 @@ namespace EcmaScript
 		}
 
 		/// <summary>
-		/// Host values go to scripts as they are; null stays null.
+		/// Host values go to scripts as they are; null stays null; a type gives its static members.
 		/// </summary>
 		private static JsValue ToScript(Engine engine, object value)
 		{
+			if (value is Type)
+			{
+				return TypeReference.CreateTypeReference(engine, (Type)value);
+			}
 			return value == null ? JsValue.Null : JsValue.FromObject(engine, value);
 		}
 

@@ -125,6 +125,8 @@ namespace Explorer
 			environment.AddSingleton(CameraManager.Get());
 			environment.AddSingleton(SelectionManager.Get());
 			environment.AddSingleton(ToolsManager.Get());
+			// Scripts make transition parameters with CameraTransitionParameters.CreateCameraTransitionParameters().
+			environment.identifierEnvironment.PutIdentifier("CameraTransitionParameters", typeof(Camera.CameraTransitionParameters));
 		}
 
 		/// <summary>
@@ -160,7 +162,7 @@ namespace Explorer
 		/// are children; a parent attribute attaches to an object built before),
 		/// &lt;stars id= url=&gt; and &lt;constellations id= url=&gt; catalogues, and
 		/// &lt;camera target= zoomLevel= heading= pitch=&gt; to orbit the main camera around an
-		/// object.
+		/// object, with &lt;radialSigmoidConstraint&gt; / &lt;radialCubicConstraint&gt; children.
 		/// </summary>
 		public void BuildScene(XmlElement rootElem)
 		{
@@ -263,7 +265,25 @@ namespace Explorer
 			double zoomLevel = XmlParser.ParseDoubleAttribute("zoomLevel", cameraElem, 3.0);
 			float heading = XmlParser.ParseFloatAttribute("heading", cameraElem, 0f);
 			float pitch = XmlParser.ParseFloatAttribute("pitch", cameraElem, 0f);
-			this.mainCamera.SetState(new Camera.OrbitCamera(this.mainCamera, target, zoomLevel, Quaternion.Euler(pitch, heading, 0f)));
+			this.mainCamera.SetState(this.mainCamera.CreateOrbitCamera(target, zoomLevel, heading, pitch));
+			// Constraint children take their constructor's parameters: center and surface objects
+			// by id, inner and outer radii, angle (and the sigmoid's innerAngle and scaleV).
+			foreach (XmlElement constraintElem in cameraElem.children)
+			{
+				SystemObject center = this.GetObjectById(XmlParser.ParseStringAttribute("center", constraintElem, string.Empty));
+				SystemObject surface = this.GetObjectById(XmlParser.ParseStringAttribute("surface", constraintElem, string.Empty));
+				double inner = XmlParser.ParseDoubleAttribute("inner", constraintElem, 0.0);
+				double outer = XmlParser.ParseDoubleAttribute("outer", constraintElem, 0.0);
+				double angle = XmlParser.ParseDoubleAttribute("angle", constraintElem, 0.0);
+				if (constraintElem.tag == "radialSigmoidConstraint")
+				{
+					this.mainCamera.AddConstraint(new Camera.RadialSigmoidConstraint(center, surface, inner, outer, angle, XmlParser.ParseDoubleAttribute("innerAngle", constraintElem, -1.0), XmlParser.ParseDoubleAttribute("scaleV", constraintElem, 100.0)));
+				}
+				else if (constraintElem.tag == "radialCubicConstraint")
+				{
+					this.mainCamera.AddConstraint(new Camera.RadialCubicConstraint(center, surface, inner, outer, angle));
+				}
+			}
 		}
 
 		private static List<SystemObject> RootObjects()

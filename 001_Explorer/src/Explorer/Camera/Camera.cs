@@ -260,6 +260,16 @@ namespace Explorer.Camera
 		}
 
 		/// <summary>
+		/// A state that orbits target at zoomLevel (in its radii), turned by heading and pitch in
+		/// degrees, as the scene's &lt;camera&gt; places this camera.
+		/// </summary>
+		[ExposedFunction]
+		public CameraState CreateOrbitCamera(SystemObject target, double zoomLevel, float heading, float pitch)
+		{
+			return new OrbitCamera(this, target, zoomLevel, Quaternion.Euler(pitch, heading, 0f));
+		}
+
+		/// <summary>
 		/// Ends a transition: the next state becomes the current one.
 		/// </summary>
 		public void SetNextStateImmediately()
@@ -396,9 +406,10 @@ namespace Explorer.Camera
 		}
 
 		/// <summary>
-		/// The nearest object whose sphere (its radius at its display scale) the ray through the
-		/// viewport point meets. The hit point is camera-relative in display units. For a
-		/// selection, unapproachable and suppressed objects are passed over.
+		/// The nearest object the ray through the viewport point meets as it is drawn: a body's
+		/// spheroid (equatorial, polar and equatorial radii, turned with its object), any other
+		/// object's sphere of its radius, at its display scale. The hit point is camera-relative in
+		/// display units. For a selection, unapproachable and suppressed objects are passed over.
 		/// </summary>
 		public bool ViewportPick(Vector3 viewportPoint, bool forSelection, out Vector3 hitPoint, out SystemObject hitObject)
 		{
@@ -426,21 +437,29 @@ namespace Explorer.Camera
 				double realDistance;
 				float displayDistance, scaleFactor;
 				WorldTransform.Transform(systemObject.worldPosition, this.transformOrigin, out displayCenter, out realDistance, out displayDistance, out scaleFactor);
-				double radius = systemObject.objectRadius * scaleFactor;
+				BaseSpheroidBody spheroid = systemObject.GetSpheroidBody();
+				double equatorial = (spheroid != null ? spheroid.equatorialRadius : systemObject.objectRadius) * (double)scaleFactor;
+				double polar = (spheroid != null ? spheroid.polarRadius : systemObject.objectRadius) * (double)scaleFactor;
 
-				Vector3d toOrigin = origin - (Vector3d)displayCenter;
-				double b = Vector3d.Dot(toOrigin, direction);
-				double c = toOrigin.sqrMagnitude - radius * radius;
-				double discriminant = b * b - c;
+				// In the body's frame, scaled by its radii, the spheroid is the unit sphere.
+				Quaternion toBody = Quaternion.Inverse(systemObject.transform.rotation);
+				Vector3d o = (Vector3d)(toBody * (Vector3)(origin - (Vector3d)displayCenter));
+				Vector3d d = (Vector3d)(toBody * (Vector3)direction);
+				o = new Vector3d(o.x / equatorial, o.y / polar, o.z / equatorial);
+				d = new Vector3d(d.x / equatorial, d.y / polar, d.z / equatorial);
+				double a = d.sqrMagnitude;
+				double b = Vector3d.Dot(o, d);
+				double c = o.sqrMagnitude - 1.0;
+				double discriminant = b * b - a * c;
 				if (discriminant < 0.0)
 				{
 					continue;
 				}
 				double root = Math.Sqrt(discriminant);
-				double t = -b - root;
+				double t = (-b - root) / a;
 				if (t < 0.0)
 				{
-					t = -b + root;
+					t = (-b + root) / a;
 				}
 				if (t < 0.0 || t >= nearest)
 				{

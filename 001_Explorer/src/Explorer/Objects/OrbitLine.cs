@@ -277,9 +277,6 @@ namespace Explorer.Objects
                 v += orbit.ParabolicRadialVectorFromGeometricAngle(angle - dAngle * 1e-5);
               else
                 v += orbit.ParabolicRadialVectorFromGeometricAngle(angle);
-              // Unlike the elliptical branch, the parent centre is added back, so these vertices
-              // are in different coordinates.
-              v += parentCenter;
 
               this.vertices[segmentIndex * 2] = v;
 
@@ -313,7 +310,6 @@ namespace Explorer.Objects
                 v += orbit.HyperbolicRadialVectorFromGeometricAngle(angle - dAngle * 1e-5);
               else
                 v += orbit.HyperbolicRadialVectorFromGeometricAngle(angle);
-              v += parentCenter;
 
               this.vertices[segmentIndex * 2] = v;
 
