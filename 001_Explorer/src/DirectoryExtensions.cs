@@ -89,7 +89,7 @@ public static class DirectoryExtensions
     }
 
     /// <summary>
-    /// Checks only direct subfolders. A missing folder gives an empty list.
+    /// Checks only direct subfolders, in name order. A missing folder gives an empty list.
     /// </summary>
     public static List<string> SanitizeAndFindSubDirectoriesWitFilesOfType(this string d, string extension) {
         List<string> returnValue = new List<string>();
@@ -97,6 +97,7 @@ public static class DirectoryExtensions
 
         if (Directory.Exists(sanitised)) {
             string[] subdirs = Directory.GetDirectories(sanitised);
+            Array.Sort(subdirs, StringComparer.Ordinal);
 
             foreach (string subDir in subdirs)
             {

@@ -4,9 +4,12 @@ using OSC.NET;
 
 /// <summary>
 /// Carries out the video-layer commands that arrive as OSC messages: "/Video/Launch layer url",
-/// "/Video/Fade layer opacity seconds" and "/Video/Seek layer t". Local commands come through
-/// Application.OSCLocalCallback; when online, messages from the network (read by Osc on its own
-/// thread) are queued and carried out in Update, on the main thread.
+/// "/Video/Fade layer opacity seconds", "/Video/Seek layer t", "/Video/Play layer",
+/// "/Video/Stop layer", "/Video/Rate layer r", "/Video/FPS layer fps", "/Video/Loop layer 1|0",
+/// "/Video/Next layer offset" (the DDS playlist), "/Video/AutoFPS layer", "/Video/Loading layer"
+/// and "/Video/Failed layer" (mark the layer's texture as loading or failed). Local commands come
+/// through Application.OSCLocalCallback; when online, messages from the network (read by Osc on its
+/// own thread) are queued and carried out in Update, on the main thread.
 /// </summary>
 public class OSCReceiver : MonoBehaviour
 {
@@ -15,6 +18,7 @@ public class OSCReceiver : MonoBehaviour
 	static OSCReceiver singleton;
 
 	private Dictionary<string, OscMessageHandler> handlers = new Dictionary<string, OscMessageHandler>();
+	private Dictionary<string, int> argumentCounts = new Dictionary<string, int>();
 	private List<DelayedCallback> pending = new List<DelayedCallback>();
 
 	public static OSCReceiver Get()
@@ -25,9 +29,25 @@ public class OSCReceiver : MonoBehaviour
 	void Awake()
 	{
 		singleton = this;
-		handlers["/Video/Launch"] = OnVideoLaunch;
-		handlers["/Video/Fade"] = OnVideoFade;
-		handlers["/Video/Seek"] = OnVideoSeek;
+		Handle("/Video/Launch", 2, OnVideoLaunch);
+		Handle("/Video/Fade", 2, OnVideoFade);
+		Handle("/Video/Seek", 2, OnVideoSeek);
+		Handle("/Video/Play", 1, m => BaseImageCollection.Play(Argument(m, 0)));
+		Handle("/Video/Stop", 1, m => BaseImageCollection.Stop(Argument(m, 0)));
+		Handle("/Video/Rate", 2, m => BaseImageCollection.SetRate(Argument(m, 0), FloatArgument(m, 1)));
+		Handle("/Video/FPS", 2, m => BaseImageCollection.SetFPS(Argument(m, 0), FloatArgument(m, 1)));
+		Handle("/Video/Loop", 2, m => BaseImageCollection.SetIsLooping(Argument(m, 0), System.Convert.ToBoolean(m.Values[1], System.Globalization.CultureInfo.InvariantCulture)));
+		Handle("/Video/Next", 2, m => BaseImageCollection.NextVideo(Argument(m, 0), System.Convert.ToInt32(m.Values[1], System.Globalization.CultureInfo.InvariantCulture)));
+		Handle("/Video/AutoFPS", 1, m => BaseImageCollection.AutoFPS(Argument(m, 0)));
+		Handle("/Video/Loading", 1, m => BaseImageCollection.SetVideoAsLoading(Argument(m, 0)));
+		Handle("/Video/Failed", 1, m => BaseImageCollection.SetVideoAsFailed(Argument(m, 0)));
+	}
+
+	// address, how many arguments it needs at least, and the handler
+	void Handle(string address, int arguments, OscMessageHandler handler)
+	{
+		handlers[address] = handler;
+		argumentCounts[address] = arguments;
 	}
 
 	void Start()
@@ -72,7 +92,7 @@ public class OSCReceiver : MonoBehaviour
 		OscMessageHandler handler;
 		if (message != null && handlers.TryGetValue(message.Address, out handler))
 		{
-			if (message.Values.Count < 2)
+			if (message.Values.Count < argumentCounts[message.Address])
 			{
 				L.LogWarning("OSC message " + message + " is missing its arguments");
 				return;

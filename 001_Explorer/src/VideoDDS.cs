@@ -284,8 +284,9 @@ private int lastFrameIndex = -1;
 		try
 		{
 			// The file name minus ".dds" is the frame folder; every .dds file in it becomes a
-			// frame, in the order GetFiles returns.
+			// frame, in name order.
 			string[] trySecondFiles = System.IO.Directory.GetFiles( DirectoryExtensions.SanitizeDirectoryNameToNonURL(filenameStripDDSExtension), "*.dds");
+			System.Array.Sort(trySecondFiles, System.StringComparer.Ordinal);
 			
 			string[] _files = null;
 			_files = trySecondFiles;

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -14,13 +15,31 @@ namespace Explorer.Tests
 	/// <summary>Starts the application once per process, the way the host does.</summary>
 	static class VideoStart
 	{
+		public static int udpPort, httpPort;
+
 		public static void Ensure()
 		{
 			// The engine's scene holds the one audio listener the soundtracks play on.
 			if (UnityEngine.Object.FindObjectOfType(typeof(AudioListener)) == null) new GameObject("Audio Listener").AddComponent<AudioListener>();
-			// The page sends the DDS playlist's location before InitializationDone.
-			TestProgram.Start("SetLocation", "$EARTHAUTOPLAYLIST~" + Path.Combine(VideoMedia.WriteExamples(), "playlist"));
+			if (TestProgram.agent == null)
+			{
+				// OSC over the network is switched on as for the Host; the page sends the DDS playlist's location before InitializationDone.
+				System.Environment.SetEnvironmentVariable(Application.useOSCNetworkingVariable, "1");
+				TestProgram.Start("SetLocation", "$EARTHAUTOPLAYLIST~" + Path.Combine(VideoMedia.WriteExamples(), "playlist"));
+				// Free loopback ports for the OSC listeners, set before they start listening on the next frame.
+				BaseImageCollection.Get().GetComponent<UDPPacketIO>().localPort = udpPort = FreePort(SocketType.Dgram, ProtocolType.Udp);
+				BaseImageCollection.Get().GetComponent<OSCWebServer>().port = httpPort = FreePort(SocketType.Stream, ProtocolType.Tcp);
+			}
 			TestProgram.Frames(3);
+		}
+
+		static int FreePort(SocketType type, ProtocolType protocol)
+		{
+			using (Socket socket = new Socket(AddressFamily.InterNetwork, type, protocol))
+			{
+				socket.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+				return ((IPEndPoint)socket.LocalEndPoint).Port;
+			}
 		}
 
 		/// <summary>Writes the document to a fresh folder and opens it through the application; waits until it is ready.</summary>
@@ -40,9 +59,9 @@ namespace Explorer.Tests
 	/// <summary>Makes tiny media files: DDS frames, a WAV soundtrack, an Ogg Theora and an MP4 header.</summary>
 	static class VideoMedia
 	{
-		public static string Root([CallerFilePath] string here = "")
+		public static string Root()
 		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "examples", "video", "media"));
+			return Path.Combine(Path.GetTempPath(), "explorer-tests-" + System.Environment.ProcessId, "video");
 		}
 
 		/// <summary>A DDS file of width x height, DXT1, with one blank 4x4 block a 4x4 area.</summary>
@@ -132,12 +151,13 @@ namespace Explorer.Tests
 			return Box("moov", Box("mvhd", Z(12), BE(1000), BE(1000 * seconds), Z(80)), trak);
 		}
 
-		/// <summary>Writes every example's media under examples/video/media.</summary>
+		/// <summary>Writes media like the examples' (examples/video/media) into the tests' own folder, with a third playlist folder.</summary>
 		public static string WriteExamples()
 		{
 			string root = Root();
 			Frames(Path.Combine(root, "playlist", "clipA"), 4, 8, 4, 2);
 			Frames(Path.Combine(root, "playlist", "clipB"), 3, 16, 8, 0);
+			Frames(Path.Combine(root, "playlist", "clipD"), 2, 8, 8, 0);
 			File.WriteAllBytes(Path.Combine(root, "clip.ogv"), Ogv(32, 16, 4, 8));
 			File.WriteAllBytes(Path.Combine(root, "clip.mp4"), Mp4(64, 32, 50, 2));
 			return root;
@@ -184,6 +204,8 @@ namespace Explorer.Tests
 			// The soundtrack of the folder is the clip's audio and plays with it.
 			Assert.True(TestProgram.Frames(() => once.audioSource != null && once.audioSource.clip != null));
 			Assert.Equal(2f, once.audioSource.clip.length, 2);
+			// Frames are taken in name order: frame000 (8 wide) shows first.
+			Assert.Equal(8, once.width);
 
 			// Not looping: from the start, the frames shown run 0..3 in order with the soundtrack
 			// playing, then it stops on the last one.
@@ -239,7 +261,7 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
-		public void OscCommandsActOnTheNamedLayerAndNextVideoCyclesThePlaylist()
+		public void OscCommandsLocalAndOverHttpActOnTheNamedLayerAndSpaceWalksThePlaylistInNameOrder()
 		{
 			string root = VideoMedia.WriteExamples();
 			Document document = VideoStart.Open("videoOsc", "<document>"
@@ -257,16 +279,78 @@ namespace Explorer.Tests
 			Application.Get().OSCLocalCallback("/Video/Fade " + BaseImageCollection.layerNameDDS + " 0.25 0.05");
 			Assert.True(TestProgram.Frames(() => video.opacity == 0.25f));
 
-			// The Space key steps through the DDS folders of $EARTHAUTOPLAYLIST; AutoFPS picks the rate from the frame count.
+			// The Space key steps through the DDS folders of $EARTHAUTOPLAYLIST in name order.
 			var playlist = BaseImageCollection.Get().autoPlayListDDS.Select(Path.GetFileName).ToList();
-			Assert.Equal(new[] { "clipA", "clipB" }, playlist.OrderBy(n => n));
-			foreach (int next in new[] { 1, 0 })
+			Assert.Equal(new[] { "clipA", "clipB", "clipD" }, playlist);
+			int[] frames = { 4, 3, 2 };
+			foreach (int next in new[] { 1, 2, 0 })
 			{
 				Input.SetKey(KeyCode.Space, true); TestProgram.Frames(1); Input.SetKey(KeyCode.Space, false);
-				Assert.True(TestProgram.Frames(() => dds.filename.EndsWith("/" + playlist[next]) && dds.ddsFrames.Length == (playlist[next] == "clipA" ? 4 : 3)));
+				Assert.True(TestProgram.Frames(() => dds.filename.EndsWith("/" + playlist[next]) && dds.ddsFrames.Length == frames[next]));
 			}
-			BaseImageCollection.AutoFPS(BaseImageCollection.layerNameDDS);
-			Assert.Equal(dds.ddsFrames.Length < 4 ? 0.5f : 1f, dds.GetFPS());
+
+			// The HTTP command server takes the same commands: back one folder, AutoFPS picks the rate
+			// from the frame count, the texture is marked as loading and as failed.
+			using (var http = new System.Net.Http.HttpClient())
+			{
+				Func<string, bool> request = command => http.GetStringAsync("http://127.0.0.1:" + VideoStart.httpPort + command).Result == "OK";
+				Assert.True(request("/Video/Next?" + BaseImageCollection.layerNameDDS + "&-1"));
+				Assert.True(TestProgram.Frames(() => dds.filename.EndsWith("/clipD") && dds.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+				Assert.True(request("/Video/AutoFPS?" + BaseImageCollection.layerNameDDS));
+				Assert.True(TestProgram.Frames(() => dds.GetFPS() == 0.5f));
+				BaseImageCollection.GetLayer(BaseImageCollection.layerNameDDS).downloadingVideo = true;
+				Assert.True(request("/Video/Loading?" + BaseImageCollection.layerNameDDS));
+				Assert.True(TestProgram.Frames(() => dds.loadingState == VideoBase.LOADINGSTATE.LOADING));
+				Assert.True(request("/Video/Failed?" + BaseImageCollection.layerNameDDS));
+				Assert.True(TestProgram.Frames(() => dds.loadingState == VideoBase.LOADINGSTATE.LOADEDFAILED));
+			}
+			document.Close();
+		}
+
+		/// <summary>An OSC 1.0 message: strings, ints and floats, each padded to 4 bytes, numbers big-endian.</summary>
+		static byte[] OscPacket(string address, params object[] values)
+		{
+			var m = new MemoryStream();
+			Action<string> text = s => { byte[] b = Encoding.ASCII.GetBytes(s); m.Write(b); m.Write(new byte[4 - b.Length % 4]); };
+			text(address);
+			text("," + string.Concat(values.Select(v => v is string ? "s" : v is int ? "i" : "f")));
+			foreach (object v in values)
+			{
+				if (v is string) text((string)v);
+				else m.Write((v is int ? BitConverter.GetBytes((int)v) : BitConverter.GetBytes((float)v)).Reverse().ToArray());
+			}
+			return m.ToArray();
+		}
+
+		[Fact]
+		public void OscPacketsOverUdpStopSeekRateLoopFadeAndPlayTheLayer()
+		{
+			string root = VideoMedia.WriteExamples();
+			Document document = VideoStart.Open("videoUdp", "<document>"
+				+ "<video id='udpLayer' url='" + Esc(Path.Combine(root, "playlist", "clipA")) + "' baseFPS='1' video.state='Playing'/>"
+				+ "</document>");
+			Video video = document.GetVideoById("udpLayer");
+			VideoBase vb = video.videoBase;
+			Assert.True(TestProgram.Frames(() => vb.isPlaying && vb.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS));
+
+			using (var udp = new UdpClient())
+			{
+				Action<byte[]> send = packet => udp.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, VideoStart.udpPort));
+				send(OscPacket("/Video/Stop", "udpLayer"));
+				send(OscPacket("/Video/FPS", "udpLayer", 3f));
+				send(OscPacket("/Video/Seek", "udpLayer", 0.5f));
+				send(OscPacket("/Video/Rate", "udpLayer", 2f));
+				send(OscPacket("/Video/Loop", "udpLayer", 0));
+				send(OscPacket("/Video/Fade", "udpLayer", 0.25f, 0.05f));
+				Assert.True(TestProgram.Frames(() => video.opacity == 0.25f));
+				Assert.False(vb.isPlaying);
+				Assert.Equal(2, vb.timeFrames);
+				Assert.Equal(2f, vb.GetRate());
+				Assert.Equal(3f, vb.GetFPS());
+				Assert.False(vb.loop);
+				send(OscPacket("/Video/Play", "udpLayer"));
+				Assert.True(TestProgram.Frames(() => vb.isPlaying));
+			}
 			document.Close();
 		}
 

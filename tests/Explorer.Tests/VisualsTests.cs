@@ -310,7 +310,7 @@ namespace Explorer.Tests
 			VisualsStart.Ensure();
 			string body = Unique("stpEarth"), doc = Unique("stpdoc"), patchName = Unique("stp");
 			string clip = Path.Combine(VisualsStart.RepoRoot(), "examples", "video", "media", "playlist", "clipA");
-			Assert.True(Directory.Exists(clip), "the Video tests make " + clip);
+			Assert.True(Directory.Exists(clip), "the example clip " + clip);
 			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
 			File.WriteAllText(docPath, "<document><video id='layer' url='" + clip + "' baseFPS='4'/></document>");
 			Explorer.Application app = Explorer.Application.Get();

@@ -55,7 +55,7 @@ namespace Explorer
 		/// <summary>
 		/// Carries out an OSC command given as text, "address arg arg ...", as if it had come from
 		/// the network: "/Video/Launch layer url", "/Video/Fade layer opacity seconds",
-		/// "/Video/Seek layer t".
+		/// "/Video/Seek layer t" and the other commands OSCReceiver lists.
 		/// </summary>
 		[EcmaScript.ExposedFunction]
 		public void OSCLocalCallback(string command)
