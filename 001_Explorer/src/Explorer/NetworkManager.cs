@@ -8,7 +8,7 @@ namespace Explorer
 {
 	/// <summary>
 	/// The program's link to the launching page: calls to page functions are queued and handed
-	/// to the page once a frame. It also listens on 127.0.0.1 at <see cref="port"/> for the lines
+	/// to the page once a frame. It also listens on all interfaces at <see cref="port"/> for the lines
 	/// DsnSync peers send ("dsn &lt;spacecraft&gt; &lt;site&gt; &lt;dish&gt; &lt;view&gt;") and applies them
 	/// to DsnSync on the main thread, in Update.
 	/// </summary>
@@ -19,7 +19,7 @@ namespace Explorer
 		/// <summary>
 		/// The port this program listens on.
 		/// </summary>
-		public static int port = 8642;
+		public static int port = 44555;
 
 		/// <summary>
 		/// The page's side: receives each call by function name and argument. Without a page the
@@ -93,12 +93,12 @@ namespace Explorer
 				listeningPort = port;
 				try
 				{
-					listener = new TcpListener(IPAddress.Loopback, port);
+					listener = new TcpListener(IPAddress.Any, port);
 					listener.Start();
 				}
 				catch (SocketException e)
 				{
-					Console.Get().Write("Cannot listen on 127.0.0.1:" + port + ": " + e.Message, false);
+					Console.Get().Write("Cannot listen on port " + port + ": " + e.Message, false);
 					listener = null;
 				}
 			}

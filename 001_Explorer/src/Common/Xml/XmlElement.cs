@@ -49,6 +49,8 @@ namespace Common.Xml
 
 		public List<XmlElement> ChildNodes { get { return _children; } }
 
+		public Dictionary<string, string> attributes { get { return _attributes; } }
+
 		/// <summary>
 		/// All children with the given tag, in document order, or null when there is none.
 		/// </summary>

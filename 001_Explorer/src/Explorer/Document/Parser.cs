@@ -130,6 +130,9 @@ namespace Explorer.Document
 				case "placemarkContent":
 					AddContent(PlacemarkContent.Parse(elem, document), elem, document, sourceLabel);
 					return;
+				case "hierarchyDataSource":
+					AddContent(Explorer.Document.Data.HierarchyDataSource.Parse(elem, document), elem, document, sourceLabel);
+					return;
 				case "metaDatabase":
 					AddContent(Explorer.Utility.MetaDatabase.Parse(elem, document), elem, document, sourceLabel);
 					return;

@@ -112,18 +112,26 @@ namespace Explorer.Unique {
 						// once the connection completes.
 						this.buffer = Encoding.UTF8.GetBytes(data + "\n");
 						this.bufferPosition = 0;
-						this.socket.BeginConnect(this.target, this.port, new AsyncCallback(ConnectCallback), this);
 						this.connecting = true;
+						try {
+							this.socket.BeginConnect(this.target, this.port, new AsyncCallback(ConnectCallback), this);
+						}
+						catch(Exception e) {
+							Console.Get().Write("Failed to connect to " + target + ":" + port + ": " + e, false);
+							this.connecting = false;
+							this.socket = null;
+						}
 					}
 					else if(this.socket.Connected && !this.sending) {
 						this.buffer = Encoding.UTF8.GetBytes(data + "\n");
 						this.bufferPosition = 0;
 						try {
-							this.socket.BeginSend(this.buffer, 0, this.buffer.Length, 0, new AsyncCallback(SendCallback), this);
 							this.sending = true;
+							this.socket.BeginSend(this.buffer, 0, this.buffer.Length, 0, new AsyncCallback(SendCallback), this);
 						}
 						catch(Exception e) {
 							Console.Get().Write("Failed to send sync message to " + this.target + ": " + e, false);
+							this.sending = false;
 							this.socket.Close();
 							this.socket = null;
 						}
@@ -148,11 +156,12 @@ namespace Explorer.Unique {
 					if(state.socket == null)
 						return;
 					try {
-						state.socket.BeginSend(state.buffer, 0, state.buffer.Length, 0, new AsyncCallback(SendCallback), state);
 						state.sending = true;
+						state.socket.BeginSend(state.buffer, 0, state.buffer.Length, 0, new AsyncCallback(SendCallback), state);
 					}
 					catch(Exception e) {
 						Console.Get().Write("Failed to send sync message to " + state.target + ": " + e, false);
+						state.sending = false;
 						state.socket.Close();
 						state.socket = null;
 					}

@@ -349,14 +349,13 @@ namespace Explorer.Unique
 		
 		[EcmaScript.ExposedFunction]
 		public bool CheckIfDataInventoryExists(string url) {
-			return dataInventoriesByUrl.ContainsKey(url);
+			return dataInventoriesByUrl.ContainsKey(Application.Get().ProcessUrl(url));
 		}
 		
 		[EcmaScript.ExposedFunction]
 		public void UpdateDataInventory(string url) {
 			// Inventories are stored under the URL reported by the download. GetDataInventoryByUrl
-			// processes its argument the same way, but CheckIfDataInventoryExists uses the raw
-			// url.
+			// and CheckIfDataInventoryExists process their argument the same way.
 			DownloadManager.Get().AddDownload(DownloadQueueLocation.Front, DownloadPriority.Medium, Application.Get().ProcessUrl(url), null, ParseDataInventory, null, 3, false, false, null);
 		}
 		
@@ -521,10 +520,10 @@ namespace Explorer.Unique
 			// shortening
 			string shortener = "http://api.bitly.com/v3/shorten?login=YOUR_BITLY_LOGIN&apiKey=YOUR_BITLY_API_KEY&format=txt&longUrl=";
 			
-			string encodedUrl = shortener + uri.Replace("%", "%25")
-				.Replace(" ", "%20")
+			string encodedUrl = shortener + uri.Replace(" ", "%20")
 				.Replace("#", "%23")
 				.Replace("$", "%24")
+				.Replace("%", "%25")
 				.Replace("&", "%26")
 				.Replace("@", "%40")
 				.Replace("=", "%3D")
