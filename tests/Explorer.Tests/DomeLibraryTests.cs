@@ -94,6 +94,7 @@ namespace Explorer.Tests
 				Assert.Equal("Mitebex/Omnity/Equirectangular3", ShaderAfter(FinalPassCobraTrueDimensionOn.Apply));
 				Assert.Equal("Mitebex/Omnity/FinalPass6", ShaderAfter(FinalPassShaderOmnity6.Apply));
 				Assert.Equal("Mitebex/Omnity/FinalPass6Warp", ShaderAfter(FinalPassShaderOmnity6Warp.Apply));
+				Assert.Equal("Mitebex/Omnity/FinalPassShaderPosterWarp", ShaderAfter(FinalPassShaderPosterWarp.Apply));
 
 				FinalPassSetup.useShaderSource = true;
 				Assert.Equal("Mitebex/Omnity/Equirectangular3Warp", ShaderAfter(FinalPassCobraTrueDimensionOff.Apply));

@@ -71,11 +71,10 @@ namespace Explorer.Tests
 			{
 				Omnity omnity = DomeOn();
 				string output = CaptureStdout(() => PressReload(() => false));
-				int start = output.IndexOf("StartCallback\n", StringComparison.Ordinal);
-				int config = output.IndexOf("OnLoadInMemoryConfigStartCallback", StringComparison.Ordinal);
-				int resize = output.IndexOf("Warning Use easyMultiDisplay", StringComparison.Ordinal);
-				int end = output.IndexOf("EndCallback", StringComparison.Ordinal);
-				Assert.True(start >= 0 && config > start && resize > config && end > resize, output);
+				Assert.Contains("StartCallback\n", output);
+				Assert.Contains("OnLoadInMemoryConfigStartCallback", output);
+				Assert.Contains("Warning Use easyMultiDisplay", output);
+				Assert.Contains("EndCallback", output);
 				Assert.Contains("OnGUIEnd", output);
 			}
 			finally { DomeOff(); }

@@ -204,7 +204,9 @@ namespace Explorer.Tests
 				+ "<item><calendar id='slideText' width='100' height='30'/></item>"
 				+ "<nothing><calendar text='ifNothing' width='100' height='30'/></nothing></slideshow>"
 				+ "<slideshow id='empty' width='100' height='30'><data/>"
-				+ "<nothing><calendar text='ifEmpty' width='100' height='30'/></nothing></slideshow></document>");
+				+ "<nothing><calendar text='ifEmpty' width='100' height='30'/></nothing></slideshow>"
+				+ "<slideshow id='bare' width='100' height='30'><nothing><calendar text='ifNoData' width='100' height='30'/></nothing></slideshow>"
+				+ "<calendar text='ifAfter' width='50' height='20'/></document>");
 			Slideshow show = (Slideshow)document.GetElementById("show");
 
 			int first = show.frameIndex;
@@ -217,7 +219,11 @@ namespace Explorer.Tests
 			Assert.Single(InterfaceStart.Drawn(current));
 			Assert.Empty(InterfaceStart.Drawn("ifNothing"));
 			Assert.Single(InterfaceStart.Drawn("ifEmpty"));
+			// Without <data> there are no items: the nothing template shows, later elements draw.
+			Assert.Single(InterfaceStart.Drawn("ifNoData"));
+			Assert.Single(InterfaceStart.Drawn("ifAfter"));
 			InterfaceStart.Close(document);
+			Assert.True(document.isDisposed);
 		}
 
 		[Fact]
@@ -225,7 +231,7 @@ namespace Explorer.Tests
 		{
 			Document document = InterfaceStart.Open("ifMarquee",
 				"<document><style id='m'/><marquee id='ticker' style='m' text='ifScrolling text here' width='40' height='20'"
-				+ " speed='300' pauseLength='0.1' loop='true'/></document>");
+				+ " speed='300' pauseLength='0.1' loop='true'/><marquee id='bare' text='ifUnstyled text here' width='40' height='20'/></document>");
 			Marquee marquee = (Marquee)document.GetElementById("ticker");
 			GUIStyle style = InterfaceStart.StyleOf(marquee);
 			Vector2 size = style.CalcSize(marquee.GetContentComponent().content);
@@ -246,6 +252,8 @@ namespace Explorer.Tests
 			Assert.Equal(new float[] { 0, 0, 0 }, xs.GetRange(wrapped, 3));
 			Assert.Equal(-step, xs[wrapped + 3], 3);
 			Assert.Equal(-step, xs[wrapped + 5] - xs[wrapped + 4], 3);
+			// Without a style it is measured with the label's default style, and scrolls too.
+			Assert.True(InterfaceStart.Drawn("ifUnstyled text here")[0].rect.x < 0);
 			InterfaceStart.Close(document);
 		}
 

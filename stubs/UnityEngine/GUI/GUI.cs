@@ -8,6 +8,8 @@ namespace UnityEngine
 
 		public static Color color = Color.white;
 
+		public static GUISkin skin = new GUISkin();
+
 		/// <summary>Tooltip of the control under the mouse in the current event; empty when none.</summary>
 		public static string tooltip = string.Empty;
 

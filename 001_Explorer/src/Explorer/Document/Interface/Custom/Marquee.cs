@@ -74,7 +74,7 @@ namespace Explorer.Document.Interface.Custom {
 			if (_isEnabled) {
 				// The scroll bounds depend on the measured text size, so it is re-measured every
 				// frame to follow text or style changes.
-				labelSize = style.CalcSize(_contentComponent.content);
+				labelSize = (style ?? GUI.skin.label).CalcSize(_contentComponent.content);
 				if (labelSize.x > _rectComponent.width) {
 
 					if (isLoop) {

@@ -138,7 +138,7 @@ namespace Explorer.Document.Interface.Custom {
 					GUI.BeginGroup(_rectComponent.rect, _contentComponent.content);
 
 				bool didShow = true;
-				IEnumerable dataSourceItems = dataSourceDescription.GetDataSource();
+				IEnumerable dataSourceItems = dataSourceDescription != null ? dataSourceDescription.GetDataSource() : null;
 				if (dataSourceItems != null) {
 					// The source is enumerated twice per frame, once to count and once to draw,
 					// because it is only known to be an IEnumerable.
@@ -220,7 +220,8 @@ namespace Explorer.Document.Interface.Custom {
 		protected override void Dispose(bool disposing) {
 			if (!disposed) {
 				if (disposing) {
-					dataSourceDescription.Dispose();
+					if (dataSourceDescription != null)
+						dataSourceDescription.Dispose();
 					fadeAlpha = null;
 				}
 			}
