@@ -1,13 +1,16 @@
 // Stand-in for the light-time web service the viewer's <lightTimeServer> asks where a spacecraft
-// is seen from the Earth. Listens on http://127.0.0.1:<port>/ (80 by default; the machine points
-// the service's host name at 127.0.0.1, e.g. an /etc/hosts line "127.0.0.1 ltd.example").
+// is seen from the Earth. The program names the service's own host, so it is reached as an HTTP
+// proxy on 127.0.0.1:<port> (a free port by default): it takes request lines in absolute form
+// (GET http://ltd.example/...) as well as plain paths.
 //   GET /getObservables/<station>/<object>/<station>/<start>/<end>/<step>?raw=y
 //     one CSV line: start, station, object, end, station, one-way light time (s), round-trip
 //     light time (s), right ascension (deg), declination (deg), distance (km).
 //     The right ascension turns with the start time (15 degrees an hour of the UTC day); the
 //     declination and distance are the object's own (see objects). An object it does not know,
 //     or a time it cannot read, is answered "Error: ...".
-// Run: LightTimeServer [port]
+// Run: dotnet run --project stubs/LightTimeServer -- [port], then point the proxy setting at it, e.g.
+//   http_proxy=http://127.0.0.1:<port> dotnet run --project examples/Host -- \
+//     --SetSceneDefinition examples/animation/scene.xml --SetDocument examples/animation/report.xml
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -33,6 +36,8 @@ namespace LightTimeServer
 
 		private readonly TcpListener listener;
 
+		public int port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
 		public Server(int port)
 		{
 			listener = new TcpListener(IPAddress.Loopback, port);
@@ -40,11 +45,10 @@ namespace LightTimeServer
 
 		public static void Main(string[] args)
 		{
-			int port = args.Length > 0 ? int.Parse(args[0]) : 80;
-			using (Server server = new Server(port))
+			using (Server server = new Server(args.Length > 0 ? int.Parse(args[0]) : 0))
 			{
 				server.Start();
-				Console.WriteLine("Light-time service on 127.0.0.1:" + port);
+				Console.WriteLine("Light-time service on 127.0.0.1:" + server.port);
 				Thread.Sleep(Timeout.Infinite);
 			}
 		}
@@ -86,7 +90,13 @@ namespace LightTimeServer
 				string requestLine = reader.ReadLine() ?? string.Empty;
 				while (!string.IsNullOrEmpty(reader.ReadLine())) { }
 				string[] request = requestLine.Split(' ');
-				string body = Reply(request.Length > 1 ? Uri.UnescapeDataString(request[1].Split('?')[0]) : string.Empty);
+				string target = request.Length > 1 ? request[1] : string.Empty;
+				if (target.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+				{
+					int slash = target.IndexOf('/', 7);
+					target = slash < 0 ? "/" : target.Substring(slash);
+				}
+				string body = Reply(Uri.UnescapeDataString(target.Split('?')[0]));
 				byte[] bytes = Encoding.UTF8.GetBytes(body);
 				byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + bytes.Length + "\r\nConnection: close\r\n\r\n");
 				stream.Write(head, 0, head.Length);

@@ -104,10 +104,11 @@ namespace Explorer.Tests
 		[Fact]
 		public void LightTimeServerPlacesBodyFromTheServiceAnswer()
 		{
-			// The machine points the service's host name at 127.0.0.1 (/etc/hosts); the stand-in answers there.
-			using (LightTimeServer.Server service = new LightTimeServer.Server(80))
+			// The stand-in answers as an HTTP proxy on a free port of 127.0.0.1.
+			using (LightTimeServer.Server service = new LightTimeServer.Server(0))
 			{
 				service.Start();
+				System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy("http://127.0.0.1:" + service.port);
 				AnimationStart.Scene("ltd", "<systemObject id='earth' position='1,2,3'/>"
 					+ "<systemObject id='animL-probe'><lightTimeServer objectName='Moon'/></systemObject>"
 					+ "<systemObject id='animL-lost'><lightTimeServer objectName='NoSuchCraft'/></systemObject>", 0, "animL-lost");
