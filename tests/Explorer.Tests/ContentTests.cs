@@ -169,7 +169,7 @@ namespace Explorer.Tests
 			File.WriteAllText(Path.Combine(dir, "content/templates/link_opener.xml"), "<document onStart=\"console.Write('opened ' + document.id + ' with ' + linkUrl); document.Close();\"/>");
 			list.contentList[1].Open();
 			string opened = "opened http://127.0.0.1/comet with http://127.0.0.1/comet";
-			Assert.True(TestProgram.Frames(() => Console.Get().lines.Contains(opened), 100));
+			Assert.True(TestProgram.Frames(() => Console.Get().lines.Contains(opened)));
 		}
 
 		[Fact]

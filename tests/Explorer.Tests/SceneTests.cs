@@ -116,7 +116,7 @@ namespace Explorer.Tests
 				+ " p.SetGreatCircleTransitionAround(application.GetObjectById('" + earth + "'));"
 				+ " var camera = application.mainCamera; camera.TransitionTo(camera.CreateOrbitCamera(application.GetObjectById('" + moon + "'), 4, 90, 30), p);\"/>");
 			Assert.True(main.isTransitioning);
-			Assert.True(TestProgram.Frames(() => !main.isTransitioning, 200));
+			Assert.True(TestProgram.Frames(() => !main.isTransitioning));
 
 			Vector3d expected = new Vector3d(1000, 0, 0) + (Vector3d)(Quaternion.Euler(30, 90, 0) * Vector3.back) * (4 * 5);
 			Assert.True((main.position - expected).magnitude < 1e-3, "camera at " + main.position);

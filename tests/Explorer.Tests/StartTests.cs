@@ -95,10 +95,10 @@ namespace Explorer.Tests
 			try
 			{
 				Application.Get().AddDocument("toPage", url);
-				TestProgram.Frames(() => calls.Count > 0, 100);
+				TestProgram.Frames(() => calls.Count > 0);
 				SettingsManager.useOmnity = true;
 				Application.Get().AddDocument("underDome", url);
-				TestProgram.Frames(() => Has("In omnity, lets skip all external calls.  We should switch this to a kisok mode. underDome : x"), 100);
+				TestProgram.Frames(() => Has("In omnity, lets skip all external calls.  We should switch this to a kisok mode. underDome : x"));
 				PlayerLoop.RunFrame();
 				Assert.Equal(new[] { "toPage(x)" }, calls);
 			}
