@@ -106,7 +106,8 @@ namespace Explorer.Tests
 				shown.AddRange(GUIEvents.lastFrame.Select(c => c.text).Where(t => t != null && t.StartsWith("shown ") && !shown.Contains(t)).Distinct());
 				return shown.Count == 3;
 			}));
-			Assert.Equal(new[] { "shown 041107", "shown 041108", "shown 041109" }, shown);
+			// The slideshow may have stepped on before its items came, so any date can come first.
+			Assert.Equal(new[] { "shown 041107", "shown 041108", "shown 041109" }, shown.OrderBy(t => t));
 			var calendar = (Explorer.Document.Interface.Custom.Calendar)document.GetElementById("days");
 			Assert.Equal(new DateTime(2004, 11, 1), calendar.validDateRangeStart);
 			Assert.Equal(new DateTime(2004, 11, 10), calendar.validDateRangeEnd);
