@@ -58,6 +58,19 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void KeplerianOrbitCompareOffsetSearchEndsAfterOneTurnForAnUnreachableDistance()
+		{
+			AnimationStart.Scene("keplerFar", "<systemObject id='animF-sun'><systemObject id='animF-comet'>"
+				+ "<keplerianOrbit tJD='2451545.0' aAU='1' e='0.5' nDegDay='1'/></systemObject></systemObject>", 0, "animF-comet");
+			Document document = new Document("animF-doc", "animF-doc.xml");
+			document.AddToDocument(new Script("far", "document.PutIdentifier('offset', orbit.CalculateCompareOffsetTime(1e12));"));
+			System.Threading.Tasks.Task call = System.Threading.Tasks.Task.Run(() => Explorer.Document.Helper.ExecuteScriptWithVariable("far", document, "orbit", AnimationStart.Get("animF-comet").animationSources[0]));
+			Assert.True(call.Wait(TimeSpan.FromSeconds(60)), "the search did not end");
+			// One turn at 1 degree a day is 360 days, on a clock the orbit runs 60 times faster.
+			Assert.InRange(Convert.ToDouble(document.GetIdentifier("offset")), 518400d, 518401d);
+		}
+
+		[Fact]
 		public void AlignmentSourcesTurnTheirBodies()
 		{
 			AnimationStart.Scene("align", "<systemObject id='animR-root'>"
@@ -86,6 +99,15 @@ namespace Explorer.Tests
 			Explorer.Document.Helper.ExecuteScriptWithVariable("add", document, "orient", oriented.animationSources[0]);
 			PlayerLoop.RunFrame();
 			Assert.True(Vector3.Angle(oriented.transform.forward, AnimationStart.Get("animR-t2").transform.forward) < 0.1f);
+		}
+
+		[Fact]
+		public void OneDegreeAlignPlaneTurnsTheShortWayToATargetOnTheNegativeSide()
+		{
+			AnimationStart.Scene("alignNeg", "<systemObject id='animN-plane'><oneDegreeAlignPlane target='animN-target'/></systemObject>"
+				+ "<systemObject id='animN-target' position='3,4,0'/>", 0, "animN-target");
+			// The target is 36.87 degrees short of the plane the other way about the forward axis.
+			Assert.True(Vector3.Angle(AnimationStart.Get("animN-plane").transform.right, new Vector3(0.8f, -0.6f, 0f)) < 0.1f);
 		}
 
 		[Fact]
@@ -123,6 +145,21 @@ namespace Explorer.Tests
 				Assert.Equal(384400d * Math.Sin(-5 * Math.PI / 180), Vector3d.Dot(offset, pole), 1e-3);
 				// An "Error" reply leaves the body where it was (at the Earth, with no offset yet).
 				Assert.Equal(0d, (lost.localPosition - earth).magnitude, 1e-9);
+				// Under a comma decimal culture: at 06:30 UTC the answer's right ascension is 97.5 degrees.
+				System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+				try
+				{
+					System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+					AnimationStart.Scene("ltdDE", "<systemObject id='animD-probe'><lightTimeServer objectName='Moon'/></systemObject>",
+						Common.Time.TimeUtil.UtcToJ2000("2000-01-01T06:30:00Z"), "animD-probe");
+					SystemObject probeDE = AnimationStart.Get("animD-probe");
+					TestProgram.Frames(() => (probeDE.localPosition - earth).magnitude > 1);
+					Assert.Equal(384400d * Math.Cos(5 * Math.PI / 180) * Math.Cos(97.5 * Math.PI / 180), (probeDE.localPosition - earth).z, 1e-3);
+				}
+				finally
+				{
+					System.Globalization.CultureInfo.CurrentCulture = culture;
+				}
 			}
 		}
 
@@ -142,6 +179,33 @@ namespace Explorer.Tests
 			// (2000, 500, 0) km equatorial at the time 0, in the viewer's axes.
 			Vector3d expected = new Vector3d(-0.9174821315715176d * 500, -0.3977769956231563d * 500, 2000d);
 			Assert.Equal(0d, (probe.localPosition - expected).magnitude, 1e-6);
+		}
+
+		[Fact]
+		public void PoseDBPositionReadsDotDecimalBlobTimesUnderACommaDecimalCulture()
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				string blob = Path.Combine(Path.GetTempPath(), "animQ-" + Guid.NewGuid().ToString("N") + ".blob");
+				using (BinaryWriter writer = new BinaryWriter(File.Create(blob)))
+				{
+					writer.Write(System.Text.Encoding.UTF8.GetBytes("'naif_id',-78\n'frame',J2000\n'data_point_count',2\n'start_time_j2000',0.5\n'end_time_j2000',100.5\n\n"));
+					foreach (double value in new double[] { 0.5, 1000, 500, 0, 20, 0, 0, 100.5, 3000, 500, 0, 20, 0, 0 }) writer.Write(value);
+				}
+				AnimationStart.Scene("posedbDE", "<animatedFrame name='-78' positions='" + blob + "'/>"
+					+ "<systemObject id='animQ-probe'><poseDBPosition unityObjectName='-78' r='' x='-78'/></systemObject>", 2.5, "animQ-probe");
+				SystemObject probe = AnimationStart.Get("animQ-probe");
+				TestProgram.Frames(() => probe.localPosition.magnitude > 0);
+				// (1040, 500, 0) km equatorial at the time 2.5, in the viewer's axes.
+				Vector3d expected = new Vector3d(-0.9174821315715176d * 500, -0.3977769956231563d * 500, 1040d);
+				Assert.Equal(0d, (probe.localPosition - expected).magnitude, 1e-6);
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

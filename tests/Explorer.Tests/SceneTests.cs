@@ -152,6 +152,35 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void SceneCameraConstraintsHoldTheFarSideAtTheOuterRadius()
+		{
+			Camera.Camera main = Application.Get().mainCamera;
+			try
+			{
+				// Asked to orbit 260 away on the side opposite the surface object, inside the outer
+				// radius: there the limit is the outer radius, so each constraint pushes the camera
+				// along the surface direction, round to its inner radius above.
+				foreach (string constraint in new[] { "radialSigmoidConstraint inner='150' angle='0.5", "radialCubicConstraint inner='120' angle='2" })
+				{
+					string body = SceneStart.Unique("farBody"), surface = SceneStart.Unique("farSurface");
+					main.ClearConstraints();
+					ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", TestProgram.WriteFile(body + ".xml",
+						"<scene><systemObject id='" + body + "' radius='100'><systemObject id='" + surface + "' position='0,100,0'/></systemObject>"
+						+ "<camera target='" + body + "' zoomLevel='2.6' pitch='-90'><" + constraint + "' outer='300' center='" + body + "' surface='" + surface + "'/></camera></scene>"));
+					TestProgram.Frames(() => main.lookTarget == Application.Get().GetObjectById(body) && main.lookTarget != null);
+					TestProgram.Frames(2);
+					double inner = constraint.Contains("150") ? 150.0 : 120.0;
+					Assert.True(main.position.y > 0, constraint + ": camera at " + main.position);
+					Assert.InRange(main.position.magnitude, inner, inner + 0.01);
+				}
+			}
+			finally
+			{
+				main.ClearConstraints();
+			}
+		}
+
+		[Fact]
 		public void ContextCameraPlacesItselfAboveItsSubject()
 		{
 			Camera.Camera subject = new Camera.Camera(SceneStart.Unique("subject"));

@@ -184,9 +184,11 @@ namespace Explorer.Animation
 				time += compareOffsetTime;
 			}
 
+			// Velocity is the one-second displacement, not a derivative; the later position comes
+			// first, so the anomaly fields are left at the current time.
+			parent.localVelocity = CalculatePositionAtTime(time + 1d);
 			parent.localPosition = CalculatePositionAtTime(time);
-			// Velocity is the one-second displacement, not a derivative.
-			parent.localVelocity = CalculatePositionAtTime(time + 1d) - parent.localPosition;
+			parent.localVelocity -= parent.localPosition;
 		}
 
 		[ExposedFunction]
@@ -196,11 +198,12 @@ namespace Explorer.Animation
 			double currentTime = TimeManager.Get().time;
 
 			// Steps forward in one-second increments until the chord to the current position
-			// reaches the given distance; a distance larger than the orbit's diameter never ends
-			// the loop. Zero or negative returns 0.
+			// reaches the given distance, for at most one turn of the mean anomaly; a distance
+			// larger than the orbit's widest chord returns about one period. Zero or negative
+			// returns 0.
 			if(distnace > 0d)
 			{
-				while((CalculatePositionAtTime(currentTime) - CalculatePositionAtTime(currentTime + estimatedTime)).magnitude < distnace)
+				while((CalculatePositionAtTime(currentTime) - CalculatePositionAtTime(currentTime + estimatedTime)).magnitude < distnace && meanMotion * estimatedTime * 60d < 2d * Math.PI)
 				{
 					estimatedTime += 1d;
 				}

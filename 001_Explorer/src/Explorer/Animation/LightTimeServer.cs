@@ -1,6 +1,7 @@
 namespace Explorer.Animation
 {
 	using System;
+	using System.Globalization;
 
 	using Common.Xml;
 	using Explorer.Objects;
@@ -112,9 +113,9 @@ namespace Explorer.Animation
 
 				// Columns 7 to 9 of the comma-separated line hold RA, Dec in degrees and distance
 				// in kilometers.
-				double RA = double.Parse(args[7]) * Math.PI / 180d;    // right ascension
-				double Dec = double.Parse(args[8]) * Math.PI / 180d;   // declination
-				double midDist = double.Parse(args[9]);                 // kilometers
+				double RA = double.Parse(args[7], CultureInfo.InvariantCulture) * Math.PI / 180d;    // right ascension
+				double Dec = double.Parse(args[8], CultureInfo.InvariantCulture) * Math.PI / 180d;   // declination
+				double midDist = double.Parse(args[9], CultureInfo.InvariantCulture);                 // kilometers
 
 				// Spherical to Cartesian: distance times the unit vector built from RA and Dec on
 				// the tilted axes.

@@ -88,9 +88,9 @@ namespace Explorer.Animation
 				// lie in the plane perpendicular to the axis.
 				Vector3 bothPlaneProjectionVector = plane1ProjectionVector - Vector3.Project(plane1ProjectionVector, rotationAxisVector);
 
-				// Vector3.Angle is unsigned, from 0 to 180 degrees, so the rotation always goes
-				// the same way about the axis.
-				float delta = Vector3.Angle(plane2ProjectionVector, bothPlaneProjectionVector);
+				// Vector3.Angle is unsigned, from 0 to 180 degrees; it takes the sign of the turn
+				// that brings the plane-normal projection onto the target's about the axis.
+				float delta = Vector3.Angle(plane2ProjectionVector, bothPlaneProjectionVector) * Mathf.Sign(Vector3.Dot(Vector3.Cross(bothPlaneProjectionVector, plane2ProjectionVector), rotationAxisVector));
 
 				// The local axis is used because the rotation is post-multiplied, which applies it
 				// in local space.

@@ -96,9 +96,9 @@ namespace Explorer.Camera
 			// camera is within outerRadius.
 			_escape = f;
 			
-			// The cross-product length is sin of the angle, 0 along the surface direction and 1 at
-			// right angles, so positions opposite it also read as 0.
-			double theta = Vector3d.Cross(f.normalized, toPos.normalized).magnitude;
+			// The angle in radians from the cross-product length (its sine) and the dot product (its
+			// cosine): 0 along the surface direction, pi opposite it.
+			double theta = Math.Atan2(Vector3d.Cross(f.normalized, toPos.normalized).magnitude, Vector3d.Dot(f.normalized, toPos.normalized));
 			
 			if(theta <= innerR)
 			{
@@ -156,10 +156,9 @@ namespace Explorer.Camera
 			range = outer - inner;
 			r = angle;
 			
-			// With c1 0.4/r³ and c2 0.6/r³, x = r gives 0.4 + 0.6/r; scaler reaches 1 at that edge
-			// only when r is 1.
+			// With c1 0.4/r³ and c2 0.6/r², x = r gives 0.4 + 0.6, so scaler reaches 1 at that edge.
 			c1 = 0.4 / Math.Pow(r, 3);
-			c2 = 0.6 / Math.Pow(r, 3);
+			c2 = 0.6 / Math.Pow(r, 2);
 			c3 = 0;
 			c4 = 0; 
 			

@@ -74,18 +74,18 @@ namespace Explorer.Camera {
 		private CameraState endingState;
 		
 		/// <summary>
-		/// These delegates are static, so building a new transition switches the interpolation used
-		/// by every transition still running.
+		/// Each transition keeps its own interpolation, so building a new one leaves those still
+		/// running as they are.
 		/// </summary>
-		public static OrientationInterpolationDelegate orientationInterpolationDelegate;
-		public static PositionInterpolationDelegate positionInterpolationDelegate = null;
+		public OrientationInterpolationDelegate orientationInterpolationDelegate;
+		public PositionInterpolationDelegate positionInterpolationDelegate = null;
 		
 		
-		private static WeakSystemObject _greatCircleInterpolationParent;
-		private static SystemObject greatCircleInterpolationParent {
+		private WeakSystemObject _greatCircleInterpolationParent;
+		private SystemObject greatCircleInterpolationParent {
 			get { return _greatCircleInterpolationParent; }
 		}
-		private static void GreatCirclePositionInterpolation(CameraState startingState, CameraState endingState, double t, ref Vector3d position) {
+		private void GreatCirclePositionInterpolation(CameraState startingState, CameraState endingState, double t, ref Vector3d position) {
 			Vector3d s = startingState.GetPosition() - greatCircleInterpolationParent.worldPosition;
 			Vector3d e = endingState.GetPosition() - greatCircleInterpolationParent.worldPosition;
 			Vector3d sd = s.normalized;
@@ -122,7 +122,7 @@ namespace Explorer.Camera {
 			GreatCircleOrientationInterpolation(startingState, endingState, t * 2, position, ref rotation);
 		}
 		
-		private static void OutAndInGreatCirclePositionInterpolation(CameraState startingState, CameraState endingState, double t, ref Vector3d position) {
+		private void OutAndInGreatCirclePositionInterpolation(CameraState startingState, CameraState endingState, double t, ref Vector3d position) {
 			Vector3d s = startingState.GetPosition() - greatCircleInterpolationParent.worldPosition;
 			Vector3d e = endingState.GetPosition() - greatCircleInterpolationParent.worldPosition;
 			Vector3d sd = s.normalized;
@@ -177,7 +177,7 @@ namespace Explorer.Camera {
 			endingState = endingCamera;
 			transitionEaseLevel = parameters.transitionEaseLevel;
 			transitionSpeedMultiplier = parameters.transitionSpeedMultiplier;
-			// Any other TransitionType leaves the delegates as the previous transition set them.
+			// Any other TransitionType leaves the delegates unset.
 			switch(parameters.transitionType) {
 				case CameraTransitionParameters.TransitionType.Traditional: {
 					UseTraditionInterpolation();	

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 using Ranger;
@@ -28,9 +29,9 @@ namespace Precise.Animation
 				} else if (header.StartsWith("'data_point_count',")) {
 					dataPointCount = int.Parse(header.Remove(0, "'data_point_count',".Length));
 				} else if (header.StartsWith("'start_time_j2000',")) {
-					startTime = Double.Parse(header.Remove(0, "'start_time_j2000',".Length));
+					startTime = Double.Parse(header.Remove(0, "'start_time_j2000',".Length), CultureInfo.InvariantCulture);
 				} else if (header.StartsWith("'end_time_j2000',")) {
-					endTime = Double.Parse(header.Remove(0, "'end_time_j2000',".Length));
+					endTime = Double.Parse(header.Remove(0, "'end_time_j2000',".Length), CultureInfo.InvariantCulture);
 				}
 			}
 			// Every data point starts with at least one Double (its time)
