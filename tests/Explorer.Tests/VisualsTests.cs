@@ -384,6 +384,20 @@ namespace Explorer.Tests
 				Assert.True(mesh.colors[2].a < mesh.colors[100].a, k.name + " fades " + mesh.colors[2].a + " -> " + mesh.colors[100].a);
 			}
 		}
+		[Fact]
+		public void OrbitLineDrawsTheSegmentsAScriptSetsAfterItsStart()
+		{
+			VisualsStart.Ensure();
+			string sun = Unique("olSegSun");
+			VisualsStart.LoadScene(sun, "<systemObject id='" + sun + "' radius='696000' mass='1.989e30'><systemObject id='" + sun + "Planet' radius='6000' position='1.496e8,0,0' velocity='0,0,35.746'>"
+				+ "<orbitLine id='line' segments='60' neverTooClose='true' orbitType='osculating'/></systemObject></systemObject>");
+			Explorer.Application app = Explorer.Application.Get();
+			TestProgram.Frames(() => app.GetObjectById(sun + "Planet") != null);
+			((Explorer.Objects.OrbitLine)app.GetObjectById(sun + "Planet").GetComponentById("line")).segments = 90;
+			TestProgram.Frames(30);
+			Assert.Equal(180, GameObject.Find(sun + "Planet LineMesh line").GetComponent<MeshFilter>().mesh.vertices.Length);
+		}
+
 			[Fact]
 		public void PlacemarksSitOnTheSurfaceRunTheirScriptsOnHoverAndClickAndAreDrivenFromTheDocument()
 		{

@@ -23,7 +23,7 @@ namespace Explorer.Objects
     public int segments
     {
       get { return _segments; }
-      set { _segments = value; }
+      set { _segments = value; this.vertices = new Vector3[value * 2]; this.colors = new Color[this.vertices.Length]; }
     }
 
     public float period = 10.0f;
@@ -79,7 +79,7 @@ namespace Explorer.Objects
       this.orbit = new OsculatingOrbit();
       this.lineMesh = new LineMesh(parent, id);
       // Two vertices per segment, one for each end, so the line is a list of separate segments.
-      // The arrays are sized here only, so later changes to segments do not resize them.
+      // Setting segments sizes them again.
       this.vertices = new Vector3[segments * 2];
       this.colors = new Color[this.vertices.Length];
     }
