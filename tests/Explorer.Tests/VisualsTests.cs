@@ -303,6 +303,24 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void DataPatchAlphaSetBeforeItsTextureArrivesIsKeptForItsObject()
+		{
+			VisualsStart.Ensure();
+			string dir = VisualsStart.TempDir;
+			File.WriteAllBytes(Path.Combine(dir, "patch.png"), VisualsStart.Png(new Color32(255, 0, 0, 255), new Color32(0, 0, 255, 255)));
+			string body = Unique("alphaEarth"), doc = Unique("alphadoc"), patchId = Unique("alphaIce");
+			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' radius='6371'><spheroidBody/></systemObject>");
+			TestProgram.Frames(() => Explorer.Application.Get().GetObjectById(body) != null);
+			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
+			File.WriteAllText(docPath, "<document><dataPatch id='" + patchId + "' targetBody='" + body + "' date='2012-07-31' lowerLeft='0,10' lowerRight='20,10' upperLeft='0,30' upperRight='20,30' texUrl='" + dir + "/patch.png'/>"
+				+ "<onReady>var p = document.GetDataPatchById('" + patchId + "'); p.alpha = 0.5; console.Write('" + doc + " alpha ' + p.alpha); p.NewGenerateMesh();</onReady></document>");
+			Explorer.Application.Get().AddDocument(doc, docPath);
+			TestProgram.Frames(() => GameObject.Find(patchId) != null);
+			Assert.Contains(doc + " alpha 0.5", Explorer.Console.Get().lines);
+			Assert.Equal(0.5f, GameObject.Find(patchId).GetComponent<MeshRenderer>().material.color.a);
+		}
+
+		[Fact]
 		public void SpheroidTexturePatchBuildsItsLatLonMeshAboveTheSurfaceWithItsDocumentsVideoAndMovesBySetGeoDegrees()
 		{
 			VisualsStart.Ensure();

@@ -361,16 +361,20 @@ namespace Explorer.Document.Content
 			}
 		}		
 		
+		private float _alpha = 1f;
+		
 		[ExposedMember]
 		public float alpha 
 		{ 
 			get
 			{
-				return gO.renderer.material.color.a;
+				return gO != null ? gO.renderer.material.color.a : _alpha;
 			}
 			set
 			{
-				gO.renderer.material.color = new Color (gO.renderer.material.color.r, gO.renderer.material.color.g, gO.renderer.material.color.b, value);
+				_alpha = value;
+				if (gO != null)
+					gO.renderer.material.color = new Color (gO.renderer.material.color.r, gO.renderer.material.color.g, gO.renderer.material.color.b, value);
 			} 
 		}
 		
@@ -657,6 +661,7 @@ namespace Explorer.Document.Content
 			
 			meshRenderer.material = new Material (Shader.Find ("Explorer/DataPatch"));
 			meshRenderer.material.SetColor ("_SpecColor", Color.black);
+			alpha = _alpha;
 			meshRenderer.material.mainTexture = webObject.texture;
 			// Clamping keeps edge texels from wrapping onto the opposite border of the patch.
 			meshRenderer.material.mainTexture.wrapMode = TextureWrapMode.Clamp;
@@ -680,6 +685,7 @@ namespace Explorer.Document.Content
 			
 			meshRenderer.material = new Material (Shader.Find ("Explorer/DataPatch"));
 			meshRenderer.material.SetColor ("_SpecColor", Color.black);
+			alpha = _alpha;
 			
 			// The texture inside the bundle is named after the last URL segment up to its first
 			// dot, e.g. ".../sea_ice.unity3d" gives "sea_ice".
