@@ -32,11 +32,11 @@ class SpheroidTexturePatchCollection : MonoBehaviour
 			}
 			patches[s] = vl;	
 	}
-	public static void RemovePatch(string s)
+	public static void RemovePatch(string s, SpheroidTexturePatch vl)
 	{
 			if (s == null || s == string.Empty) return;
 			
-			if (ContainsPatch(s))
+			if (ContainsPatch(s) && patches[s] == vl)
 			{
 				patches.Remove (s);
 			}
@@ -53,9 +53,8 @@ class SpheroidTexturePatchCollection : MonoBehaviour
 	public static void SetGeoDegrees(string name, float minLon, float maxLon, float minLat, float maxLat)
 	{
 		
-		// GetPatch throws on an unknown name, so the null check below only sees a null stored
-		// value.
-		SpheroidTexturePatch stp = GetPatch(name);
+		// GetPatch throws on an unknown name, so it is asked only for a name it holds.
+		SpheroidTexturePatch stp = ContainsPatch(name) ? GetPatch(name) : null;
 		if (stp == null) { L.LogError ("SetGeoDegrees(" + name + " is not found"); return; }
 		
 		stp.longmin = minLon;

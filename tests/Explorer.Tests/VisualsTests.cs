@@ -360,6 +360,54 @@ namespace Explorer.Tests
 			Assert.True((v[960] - LatLon(-10, -20)).magnitude < 2e-3f, "moved corner " + v[960]);
 		}
 
+		/// <summary>Loads a body with a texture patch and a second, smaller body, then runs the document script on the patch and the second body.</summary>
+		static (GameObject go, string doc, string mars) ReparentTexturePatch(string script)
+		{
+			string body = Unique("rpEarth"), patchName = Unique("rp"), doc = Unique("rpdoc"), mars = Unique("rpMars");
+			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' radius='6371'><spheroidBody equatorialRadius='6371' polarRadius='6357'/>"
+				+ "<spheroidTexturePatch name='" + patchName + "' docID='" + doc + "'/></systemObject>"
+				+ "<systemObject id='" + mars + "' radius='3390' position='1e5,0,0'><spheroidBody equatorialRadius='3396' polarRadius='3376'/></systemObject>");
+			Explorer.Application app = Explorer.Application.Get();
+			TestProgram.Frames(() => app.GetObjectById(mars) != null);
+			GameObject go = GameObject.Find(body + " Spheroid");
+			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
+			File.WriteAllText(docPath, "<document><onReady>var patch = application.GetObjectById('" + body + "').GetComponentById('" + patchName + "');"
+				+ " var mars = application.GetObjectById('" + mars + "'); " + script + " console.Write('" + doc + " reparented');</onReady></document>");
+			app.AddDocument(doc, docPath);
+			TestProgram.Frames(() => DocumentManager.Get().activeDocuments.Any(d => d.id == doc));
+			TestProgram.Frames(3);
+			return (go, doc, mars);
+		}
+
+		[Fact]
+		public void SpheroidTexturePatchReparentedToASmallerBodyIsScaledToThatBody()
+		{
+			VisualsStart.Ensure();
+			var (go, doc, mars) = ReparentTexturePatch("patch.Reparent(mars);");
+			Assert.Contains(doc + " reparented", Explorer.Console.Get().lines);
+			Assert.Same(Explorer.Application.Get().GetObjectById(mars).transform, go.transform.parent);
+			Assert.Equal(3396f / 3390f * 1.01101f, go.transform.localScale.x, 4);
+			Assert.Equal(3376f / 3390f * 1.01101f, go.transform.localScale.y, 4);
+		}
+
+		[Fact]
+		public void SpheroidTexturePatchReparentedAfterItsObjectIsDestroyedStaysWithoutOne()
+		{
+			VisualsStart.Ensure();
+			var (go, doc, _) = ReparentTexturePatch("patch.DestroyGameObject(); patch.Reparent(mars);");
+			Assert.Contains(doc + " reparented", Explorer.Console.Get().lines);
+			Assert.True(go == null);
+		}
+
+		[Fact]
+		public void SetGeoDegreesOfAnUnknownPatchNameIsReportedAsNotFound()
+		{
+			VisualsStart.Ensure();
+			string name = Unique("noPatch");
+			SpheroidTexturePatchCollection.SetGeoDegrees(name, -40f, -20f, -30f, -10f);
+			Assert.Contains("Error: SetGeoDegrees(" + name + " is not found", Explorer.Console.Get().lines);
+		}
+
 		[Fact]
 		public void OrbitLinesLieOnTheirConicForEllipticalParabolicAndHyperbolicStates()
 		{
@@ -402,6 +450,7 @@ namespace Explorer.Tests
 				Assert.True(mesh.colors[2].a < mesh.colors[100].a, k.name + " fades " + mesh.colors[2].a + " -> " + mesh.colors[100].a);
 			}
 		}
+
 		[Fact]
 		public void OrbitLineDrawsTheSegmentsAScriptSetsAfterItsStart()
 		{

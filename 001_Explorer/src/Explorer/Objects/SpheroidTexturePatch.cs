@@ -125,8 +125,8 @@ namespace Explorer.Objects
 		
 		~SpheroidTexturePatch()
 		{
-			//Remove the reference from the collection.
-			SpheroidTexturePatchCollection.RemovePatch( name );
+			//Remove the reference from the collection, unless a newer patch of this name replaced it.
+			SpheroidTexturePatchCollection.RemovePatch( name, this );
 		}
 		
 		
@@ -194,7 +194,7 @@ namespace Explorer.Objects
 			newPatch.longmin = XmlParser.ParseFloatAttribute ("longmin", rootElem, -180f);
 			newPatch.longmax = XmlParser.ParseFloatAttribute ("longmax", rootElem, 180f );
 			
-			newPatch.imageId = XmlParser.ParseStringAttribute ("image", rootElem, null);
+			newPatch.imageId = XmlParser.ParseStringAttribute ("image", rootElem, string.Empty);
 			
 			newPatch.Parse ( rootElem );
             // docid has to be set before anything reads baseImage, because Connect depends on it.
@@ -209,8 +209,8 @@ namespace Explorer.Objects
 			// Stretches the unit mesh into the body's ellipsoid. For example, polar 6357,
 			// equatorial 6378 and objectRadius 6378 give y ≈ 0.9967 and xz = 1, each then
 			// multiplied by 1.01101 to sit just above the surface.
-			float scaleY = ( _polarRadius / parent.objectRadius );
-			float scaleXZ = ( _equatorialRadius / parent.objectRadius);
+			float scaleY = ( _polarRadius / targetObject.objectRadius );
+			float scaleXZ = ( _equatorialRadius / targetObject.objectRadius);
 			gameObject.transform.localScale = new Vector3 ( scaleXZ, scaleY, scaleXZ ) * DISTANCE_ABOVE_SURFACE;
 		}
 		
@@ -310,13 +310,12 @@ namespace Explorer.Objects
 			//Change parents
 			if ( gameObject != null )
 			{
-				// _targetObject changes only when a gameObject exists. The scale is still
-				// recomputed from the current target.
+				// _targetObject changes, and the scale is recomputed from it, only when a
+				// gameObject exists.
 				gameObject.transform.parent = targetObject.gameObject.transform;
 				_targetObject = targetObject;
+				RegenerateScaleOffset();
 			}
-
-            RegenerateScaleOffset();
 
             Debug.Log("Reparent SPHEROIDTEXTUREPATCH");
 
@@ -354,7 +353,7 @@ namespace Explorer.Objects
 			if (video != null)
 			{
 				video.Update ();
-				if (video.videoBase != null )
+				if (video.videoBase != null && renderer != null)
 					renderer.material.mainTexture = texture;
         		if (video.videoBase != null)
 					video.UpdateOpacity(renderer);
@@ -365,6 +364,8 @@ namespace Explorer.Objects
 		{
 			// Runs after every camera update and sets the renderer from doRender. Any Show or Hide
 			// call only holds until the next pass.
+			if ( renderer == null )
+				return;
 			if ( doRender )
 				renderer.enabled = true;		
 			else 
