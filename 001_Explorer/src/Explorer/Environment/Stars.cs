@@ -212,8 +212,8 @@ namespace Explorer.Environment
 
                         color = particles[i * 2].color;
                         // star is a copy taken before lerp was written, so this alpha and the dot
-                        // alpha below use the previous pass's lerp.
-                        color.a = Mathf.Clamp01(star.lerp * 0.015f + 0.1f * brightness) * glowAlphaMultiplier;
+                        // alpha below read the array's lerp of this pass.
+                        color.a = Mathf.Clamp01(stars[i].lerp * 0.015f + 0.1f * brightness) * glowAlphaMultiplier;
                         particles[i * 2].position = position;
                         // Positions are always updated, but alpha changes only for the main
                         // camera, so other cameras reuse the main camera's brightness.
@@ -224,7 +224,7 @@ namespace Explorer.Environment
                         color = particles[i * 2 + 1].color;
                         // With brightness 1 the dot is hidden while lerp is below about 4.7 (0.7 /
                         // 0.15), so faint stars show only their glow.
-                        color.a = Mathf.Clamp01(star.lerp * 0.15f - 0.7f + 0.1f * (brightness - 1.0f)) * dotAlphaMultiplier;
+                        color.a = Mathf.Clamp01(stars[i].lerp * 0.15f - 0.7f + 0.1f * (brightness - 1.0f)) * dotAlphaMultiplier;
                         particles[i * 2 + 1].position = position;
                         if (explorerCamera.id == "main") {
                             particles[i * 2 + 1].color = color;

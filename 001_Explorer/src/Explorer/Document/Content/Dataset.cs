@@ -159,13 +159,13 @@ namespace Explorer.Document.Content
 			
 			DataMap dataMap = null;
 			string dataTextUrl = XmlParser.ParseUrlAttribute("dataTexUrl", rootElem, string.Empty);
-			if ( dataTextUrl != string.Empty )
+			if ( dataTextUrl != string.Empty && id != string.Empty && targetBodyId != string.Empty && cubeMap != null )
 			{
 				dataMap = new DataMap(dataTextUrl);
 			}
 
-			// Returns null unless id, targetBody and a cube map are all present. A data map parsed
-			// without these is dropped.
+			// Returns null unless id, targetBody and a cube map are all present. Without these no
+			// data map is made, so none starts a download.
 			if (id != string.Empty && targetBodyId != string.Empty && cubeMap != null)
 			{
 				Dataset dataset = new Dataset(id, document, targetBodyId, cubeMap);
@@ -207,8 +207,8 @@ namespace Explorer.Document.Content
 		public float downloadProgress {
 			get {
 				// Weights are 6/7 for the cube map and 1/7 for the data map. With both complete
-				// the total is 1.0; without a data map it peaks at about 0.857.
-				float p = _cubeMap.downloadProgress * 0.857142857f;
+				// the total is 1.0; without a data map the cube map counts alone.
+				float p = _cubeMap.downloadProgress * (_dataMap != null ? 0.857142857f : 1f);
 				
 				if (_dataMap != null)
 				{
