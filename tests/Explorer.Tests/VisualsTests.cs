@@ -303,6 +303,24 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void DataPatchAlphaSetBeforeItsTextureArrivesIsKeptForItsObject()
+		{
+			VisualsStart.Ensure();
+			string dir = VisualsStart.TempDir;
+			File.WriteAllBytes(Path.Combine(dir, "patch.png"), VisualsStart.Png(new Color32(255, 0, 0, 255), new Color32(0, 0, 255, 255)));
+			string body = Unique("alphaEarth"), doc = Unique("alphadoc"), patchId = Unique("alphaIce");
+			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' radius='6371'><spheroidBody/></systemObject>");
+			TestProgram.Frames(() => Explorer.Application.Get().GetObjectById(body) != null);
+			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
+			File.WriteAllText(docPath, "<document><dataPatch id='" + patchId + "' targetBody='" + body + "' date='2012-07-31' lowerLeft='0,10' lowerRight='20,10' upperLeft='0,30' upperRight='20,30' texUrl='" + dir + "/patch.png'/>"
+				+ "<onReady>var p = document.GetDataPatchById('" + patchId + "'); p.alpha = 0.5; console.Write('" + doc + " alpha ' + p.alpha); p.NewGenerateMesh();</onReady></document>");
+			Explorer.Application.Get().AddDocument(doc, docPath);
+			TestProgram.Frames(() => GameObject.Find(patchId) != null);
+			Assert.Contains(doc + " alpha 0.5", Explorer.Console.Get().lines);
+			Assert.Equal(0.5f, GameObject.Find(patchId).GetComponent<MeshRenderer>().material.color.a);
+		}
+
+		[Fact]
 		public void SpheroidTexturePatchBuildsItsLatLonMeshAboveTheSurfaceWithItsDocumentsVideoAndMovesBySetGeoDegrees()
 		{
 			VisualsStart.Ensure();
@@ -340,6 +358,54 @@ namespace Explorer.Tests
 			v = go.GetComponent<MeshFilter>().mesh.vertices;
 			Assert.True((v[0] - LatLon(-30, -40)).magnitude < 2e-3f, "moved corner " + v[0]);
 			Assert.True((v[960] - LatLon(-10, -20)).magnitude < 2e-3f, "moved corner " + v[960]);
+		}
+
+		/// <summary>Loads a body with a texture patch and a second, smaller body, then runs the document script on the patch and the second body.</summary>
+		static (GameObject go, string doc, string mars) ReparentTexturePatch(string script)
+		{
+			string body = Unique("rpEarth"), patchName = Unique("rp"), doc = Unique("rpdoc"), mars = Unique("rpMars");
+			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' radius='6371'><spheroidBody equatorialRadius='6371' polarRadius='6357'/>"
+				+ "<spheroidTexturePatch name='" + patchName + "' docID='" + doc + "'/></systemObject>"
+				+ "<systemObject id='" + mars + "' radius='3390' position='1e5,0,0'><spheroidBody equatorialRadius='3396' polarRadius='3376'/></systemObject>");
+			Explorer.Application app = Explorer.Application.Get();
+			TestProgram.Frames(() => app.GetObjectById(mars) != null);
+			GameObject go = GameObject.Find(body + " Spheroid");
+			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
+			File.WriteAllText(docPath, "<document><onReady>var patch = application.GetObjectById('" + body + "').GetComponentById('" + patchName + "');"
+				+ " var mars = application.GetObjectById('" + mars + "'); " + script + " console.Write('" + doc + " reparented');</onReady></document>");
+			app.AddDocument(doc, docPath);
+			TestProgram.Frames(() => DocumentManager.Get().activeDocuments.Any(d => d.id == doc));
+			TestProgram.Frames(3);
+			return (go, doc, mars);
+		}
+
+		[Fact]
+		public void SpheroidTexturePatchReparentedToASmallerBodyIsScaledToThatBody()
+		{
+			VisualsStart.Ensure();
+			var (go, doc, mars) = ReparentTexturePatch("patch.Reparent(mars);");
+			Assert.Contains(doc + " reparented", Explorer.Console.Get().lines);
+			Assert.Same(Explorer.Application.Get().GetObjectById(mars).transform, go.transform.parent);
+			Assert.Equal(3396f / 3390f * 1.01101f, go.transform.localScale.x, 4);
+			Assert.Equal(3376f / 3390f * 1.01101f, go.transform.localScale.y, 4);
+		}
+
+		[Fact]
+		public void SpheroidTexturePatchReparentedAfterItsObjectIsDestroyedStaysWithoutOne()
+		{
+			VisualsStart.Ensure();
+			var (go, doc, _) = ReparentTexturePatch("patch.DestroyGameObject(); patch.Reparent(mars);");
+			Assert.Contains(doc + " reparented", Explorer.Console.Get().lines);
+			Assert.True(go == null);
+		}
+
+		[Fact]
+		public void SetGeoDegreesOfAnUnknownPatchNameIsReportedAsNotFound()
+		{
+			VisualsStart.Ensure();
+			string name = Unique("noPatch");
+			SpheroidTexturePatchCollection.SetGeoDegrees(name, -40f, -20f, -30f, -10f);
+			Assert.Contains("Error: SetGeoDegrees(" + name + " is not found", Explorer.Console.Get().lines);
 		}
 
 		[Fact]
@@ -384,6 +450,21 @@ namespace Explorer.Tests
 				Assert.True(mesh.colors[2].a < mesh.colors[100].a, k.name + " fades " + mesh.colors[2].a + " -> " + mesh.colors[100].a);
 			}
 		}
+
+		[Fact]
+		public void OrbitLineDrawsTheSegmentsAScriptSetsAfterItsStart()
+		{
+			VisualsStart.Ensure();
+			string sun = Unique("olSegSun");
+			VisualsStart.LoadScene(sun, "<systemObject id='" + sun + "' radius='696000' mass='1.989e30'><systemObject id='" + sun + "Planet' radius='6000' position='1.496e8,0,0' velocity='0,0,35.746'>"
+				+ "<orbitLine id='line' segments='60' neverTooClose='true' orbitType='osculating'/></systemObject></systemObject>");
+			Explorer.Application app = Explorer.Application.Get();
+			TestProgram.Frames(() => app.GetObjectById(sun + "Planet") != null);
+			((Explorer.Objects.OrbitLine)app.GetObjectById(sun + "Planet").GetComponentById("line")).segments = 90;
+			TestProgram.Frames(30);
+			Assert.Equal(180, GameObject.Find(sun + "Planet LineMesh line").GetComponent<MeshFilter>().mesh.vertices.Length);
+		}
+
 			[Fact]
 		public void PlacemarksSitOnTheSurfaceRunTheirScriptsOnHoverAndClickAndAreDrivenFromTheDocument()
 		{
