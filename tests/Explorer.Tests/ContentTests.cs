@@ -115,6 +115,28 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void EventListTriggerReadsADecimalTimeUnderACommaCulture()
+		{
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Document document = Open(
+					"<onStart>application.clock.time = 0; application.clock.timeRate = 10;</onStart>"
+					+ "<documentTimer id='arm' startingTime='0' endingTime='0.2' onFinish=\"document.GetEventListTriggerById('half').Activate();\"/>"
+					+ "<eventListTrigger id='half'><data><row><time>6.5</time></row></data>"
+					+ "<onEvent>document.PutIdentifier('fired', Math.floor(application.clock.time));</onEvent></eventListTrigger>");
+				TestProgram.Frames(() => Explorer.Application.Get().clock.time > 10);
+
+				Assert.Equal(7.0, document.GetIdentifier("fired"));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void ConstantTimeStepArrayGivesTheRowOfTheClocksStepAndKeepsTheEdgeRowOutside()
 		{
 			Document document = Open(

@@ -102,9 +102,7 @@ namespace Explorer.Document.Content {
                         eventTime = TimeUtil.UtcToJ2000((string)dynamicObject.GetAttribute("timeStamp")) + timeOffset;
                     }
                     if (dynamicObject.HasAttribute("time")) {
-                        // Uses culture-dependent parsing, so the decimal separator follows the
-                        // current locale.
-                        eventTime = double.Parse((string)dynamicObject.GetAttribute("time"));
+                        eventTime = double.Parse((string)dynamicObject.GetAttribute("time"), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     // Entries with neither attribute get no eventTime, and the later (double)
