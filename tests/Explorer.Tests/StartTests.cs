@@ -52,6 +52,21 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void AFailedOrEmptyAssetBundleDownloadStillEndsTheBundleCount()
+		{
+			string text = TestProgram.WriteFile("notABundle.txt", "text");
+			string url = TestProgram.WriteFile("bundles.xml",
+				"<document onStart=\"document.AddAssetBundle('" + text + ".missing'); document.AddAssetBundle('" + text + "')\"/>");
+			Application.Get().AddDocument("bundles", url);
+			Document.Document document = DocumentManager.Get().GetDocumentById("bundles");
+			string failed = "Failed to download an asset bundle for bundles from: " + text + ".missing";
+			TestProgram.Frames(() => Has(failed) && document.isFinishedDownloadingAssetBundles);
+
+			Assert.True(Has(failed));
+			Assert.True(document.isFinishedDownloadingAssetBundles);
+		}
+
+		[Fact]
 		public void GlobalVariablesReachEveryDocumentsScripts()
 		{
 			TestProgram.agent.SendMessage("AddDocumentGlobalVariable", "greetingForAll=a%20b");

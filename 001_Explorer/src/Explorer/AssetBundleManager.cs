@@ -31,7 +31,11 @@ namespace Explorer
 			AssetBundle assetBundle
 			)
 		{
-			// Reusing a name replaces the old entry without unloading the bundle it held.
+			// Reusing a name unloads the bundle it held; objects already loaded from it stay.
+			if (assetBundles.ContainsKey(assetBundleName) && assetBundles[assetBundleName] != assetBundle)
+			{
+				assetBundles[assetBundleName].Unload(false);
+			}
 			assetBundles[assetBundleName] = assetBundle;
 			Console.Log("Loaded Asset Bundle: " + assetBundleName);
 		}

@@ -76,6 +76,7 @@ namespace Explorer.Document
 						if (tempr.isDisposed)
 						{
 							// This object has been disposed since being added. Just ignore it.
+							P.F.End();
 							continue;
 						}
 						// Datasets are skipped, so a dataset that is not ready never holds the
@@ -85,6 +86,7 @@ namespace Explorer.Document
 							// Don't bother checking datasets - They're massively numerous and
 							// rarely take any time to become ready. We got a performance increase
 							// by not doing this.
+							P.F.End();
 							continue;
 						}
 						if (tempr.isReady == false)
@@ -98,11 +100,6 @@ namespace Explorer.Document
 									+ (tempr is Content.Content ? ": " + (tempr as Content.Content).id : string.Empty)
 									, false);
 							}
-							// The two Ends close both the per-item profiler section and the "Check
-							// Ready" section before the loop carries on, so the Ends after the
-							// loop run once more than the Starts when an item is not ready.
-							P.F.End();
-							P.F.End();
 							foundOneNotReady = true;
 						}
 						P.F.End();
@@ -227,7 +224,7 @@ namespace Explorer.Document
 		}
 
 		/// <summary>
-		/// This becomes true only when every requested bundle has arrived and loaded.
+		/// This becomes true once every requested bundle download has ended, loaded or failed.
 		/// </summary>
 		[ExposedMember]
 		public bool isFinishedDownloadingAssetBundles
@@ -667,11 +664,10 @@ namespace Explorer.Document
 				}
 				if (obj is Explorer.Document.Interface.Element)
 				{
-					// The element table is searched by wrapper state, not by object identity; the
-					// id is removed as soon as any live wrapper is found.
+					// The id is removed only when the table holds this very element.
 					foreach (WeakDocumentComponent component in elementsById.Values)
 					{
-						if (component.isGood)
+						if ((Component)component == obj)
 						{
 							elementsById.Remove(theId.id);
 							break;
@@ -1346,17 +1342,15 @@ namespace Explorer.Document
 				var bundleName = urlParts[urlParts.Length - 1].Split('.')[0];
 				Application.Get().assetBundles.loadAssetBundle(bundleName, assetBundle);
 				assetBundleNames.Add(bundleName);
-				// The count goes down only when the download returns a bundle. A null bundle, or a
-				// failure, leaves it above zero, so isFinishedDownloadingAssetBundles and
-				// ForceReady stay blocked.
-				remainingBundleDownloads--;
 			}
+			// The count goes down for a null bundle too, as it does for a failure.
+			remainingBundleDownloads--;
 		}
 
 		private void AssetBundleDownloadFailed(Download download)
 		{
-			// Failures are counted here but never lower remainingBundleDownloads.
 			failedBundleDownloads++;
+			remainingBundleDownloads--;
 			Console.Get().Write(
 				"Failed to download an asset bundle for " + id + " from: " + download.url,
 				false);

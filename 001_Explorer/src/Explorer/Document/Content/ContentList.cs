@@ -62,8 +62,9 @@ namespace Explorer.Document.Content
 
 		public void OnRssDownloadDone(Download download, WWW webObject)
 		{
-			// The URL is only passed for parse messages; all items share the list.
-			ParseRss(webObject.text, DownloadManager.Get().GetURL(webObject));
+			// The URL is only passed for parse messages; all items share the list, which is gone
+			// once the list is disposed.
+			if (!disposed) { ParseRss(webObject.text, DownloadManager.Get().GetURL(webObject)); }
 		}
 
 		public static ContentList Parse(XmlElement rootElem, Document parentDocument)

@@ -231,6 +231,14 @@ namespace Explorer.Document.Content {
 
         [ExposedFunction]
         public void Reset() {
+            // A shown frame other than the first is removed, since advancing from the first
+            // frame removes only that one.
+            if (_currentFrameIndex > 0 && _currentFrameIndex < animatableContentIds.Count) {
+                IAnimatableContent currContent = parentDocument.GetAnimatableContentById(animatableContentIds[_currentFrameIndex]);
+                if (currContent != null) {
+                    currContent.Remove();
+                }
+            }
             _currentFrameIndex = 0;
             _isPlaying = false;
         }
