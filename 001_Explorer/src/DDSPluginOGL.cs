@@ -78,7 +78,9 @@ public class DDSPluginOGL {
         Init();
     }
 
-    ~DDSPluginOGL() {
+    // Unity objects may only be destroyed on the main thread, so the owner calls this, not the
+    // garbage collector.
+    public void Destroy() {
         if(tex) {
             UnityEngine.Object.Destroy(tex);
             L.LogError("Destroy plugin memory");

@@ -170,6 +170,7 @@ public abstract class VideoBase {
 		} catch(Exception) {
 			loadingTextureValid = false;
 		}
+		wwwloader.Dispose();
 	}
  
 	public virtual Texture texture {

@@ -19,15 +19,16 @@ public class VideoBaseProxy : MonoBehaviour
 	{
 		vb.Update();	
 	}
-	void Disable ()
+	void OnDisable ()
 	{
 		vb.Disable();	
 	}
-	void Enable ()
+	void OnEnable ()
 	{
-		vb.Enable();	
+		// Unity calls this inside AddComponent too, before the adder can set vb.
+		if (vb != null) vb.Enable();	
 	}
-	void Destroy (){
+	void OnDestroy (){
 
 		vb.Destroy();	
 	}

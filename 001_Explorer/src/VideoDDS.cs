@@ -427,11 +427,12 @@ private int lastFrameIndex = -1;
 	public override void Destroy ()
 	{
 		base.Destroy();
-		if (hasAudio) 
+		if (audioSource) 
 		{
 			GameObject.Destroy(audioSource);
 			audioSource = null;
 		}
+		if (myDDSPluginOGL != null) myDDSPluginOGL.Destroy();
 	}
 	
 	public override void Start ()

@@ -48,8 +48,8 @@ public class VideoOGV : VideoBase {
     }
 
     /// <summary>
-    /// The sound restarts from 0 on each Play, while the movie resumes where it was, so after a
-    /// pause they can drift apart.
+    /// The sound resumes where it was, as the movie does; Rewind and the end of the movie set it
+    /// back to 0.
     /// </summary>
     public override void Play() {
         base.Play();
@@ -63,7 +63,6 @@ public class VideoOGV : VideoBase {
         }
 
         if (audioSource) {
-            audioSource.time = 0.0f;
             if (audioSource.clip) {
                 audioSource.Play();
             }
@@ -249,8 +248,7 @@ public class VideoOGV : VideoBase {
 
         OnTextureChange();
 
-        // Only one AudioSource is made per instance and used again. Its clip is set only when it
-        // is first created.
+        // Only one AudioSource is made per instance and used again.
         if (audioSource == null) {
             if (movieTexture.audioClip) {
                 audioSource = AudioExtensions.mainAudioListenerGameObject.AddComponent<AudioSource>();
@@ -259,11 +257,9 @@ public class VideoOGV : VideoBase {
         }
 
         if (audioSource) {
-            // Clears the clip of a reused source when the new movie has no sound, so the old track
-            // does not play.
-            if (movieTexture.audioClip == null) {
-                audioSource.clip = null;
-            }
+            // A reused source takes the new movie's clip, or none when it has no sound, so the old
+            // track does not play.
+            audioSource.clip = movieTexture.audioClip;
         }
 
         lastLoaded = filename;

@@ -113,8 +113,8 @@ namespace Explorer.Tests
 			return m.ToArray();
 		}
 
-		/// <summary>An Ogg file with a Theora stream of width x height, frames at fps (granule shift 6).</summary>
-		public static byte[] Ogv(int width, int height, int fps, int frames)
+		/// <summary>An Ogg file with a Theora stream of width x height, frames at fps (granule shift 6), and a Vorbis stream of soundSeconds when above 0.</summary>
+		public static byte[] Ogv(int width, int height, int fps, int frames, int soundSeconds = 0)
 		{
 			byte[] id = new byte[42];
 			id[0] = 0x80; Encoding.ASCII.GetBytes("theora").CopyTo(id, 1);
@@ -126,6 +126,14 @@ namespace Explorer.Tests
 			var m = new MemoryStream();
 			m.Write(OggPage(2, 0, 7, 0, id));
 			m.Write(OggPage(4, (long)frames << 6, 7, 1, new byte[] { 0 }));
+			if (soundSeconds > 0)
+			{
+				byte[] vorbis = new byte[30];
+				vorbis[0] = 1; Encoding.ASCII.GetBytes("vorbis").CopyTo(vorbis, 1);
+				vorbis[11] = 1; BitConverter.GetBytes(1000).CopyTo(vorbis, 12);
+				m.Write(OggPage(2, 0, 8, 0, vorbis));
+				m.Write(OggPage(4, 1000L * soundSeconds, 8, 1, new byte[] { 0 }));
+			}
 			return m.ToArray();
 		}
 
@@ -167,6 +175,12 @@ namespace Explorer.Tests
 	public class VideoTests
 	{
 		static string Esc(string s) { return System.Security.SecurityElement.Escape(s); }
+
+		/// <summary>The soundtrack source on the listener whose clip comes from the named file.</summary>
+		static AudioSource SoundOf(string clipName)
+		{
+			return AudioExtensions.mainAudioListenerGameObject.GetComponents<AudioSource>().FirstOrDefault(s => s.clip != null && s.clip.name == clipName);
+		}
 
 		[Fact]
 		public void FactoryPicksEngineFromFolderTypeAndExtension()
@@ -227,6 +241,90 @@ namespace Explorer.Tests
 			ping.loopMode = VideoDDS.LoopMode.REPEAT;
 			bool wrapped = false; last = 0;
 			Assert.True(TestProgram.Frames(() => { int f = ping.timeFrames; wrapped |= last == 3 && f == 0; last = f; return wrapped; }));
+			document.Close();
+		}
+
+		[Fact]
+		public void DdsAtAHighRateStopsOnTheLastFrame()
+		{
+			Document document = VideoStart.Open("videoDdsFast", "<document>"
+				+ "<video id='ddsFast' url='" + Esc(Path.Combine(VideoMedia.WriteExamples(), "playlist", "clipB")) + "' baseFPS='20' video.rate='10' video.loop='false' video.state='Playing'/>"
+				+ "</document>");
+			VideoDDS fast = (VideoDDS)document.GetVideoById("ddsFast").videoBase;
+			// One frame at ten times the speed runs past the end of the three frames.
+			Assert.True(TestProgram.Frames(() => fast.loadingState == VideoBase.LOADINGSTATE.LOADEDSUCCESS && fast.state == VideoBase.State.Paused));
+			Assert.Equal(2, fast.timeFrames);
+			Assert.EndsWith("frame002.dds", fast.myDDSPluginOGL.currentFrame);
+			document.Close();
+		}
+
+		[Fact]
+		public void ClosingADdsVideoReleasesItsFrameTexture()
+		{
+			Document document = VideoStart.Open("videoDdsClose", "<document>"
+				+ "<video id='ddsClose' url='" + Esc(Path.Combine(VideoMedia.WriteExamples(), "playlist", "clipD")) + "' baseFPS='4'/>"
+				+ "</document>");
+			Texture2D frames = ((VideoDDS)document.GetVideoById("ddsClose").videoBase).myDDSPluginOGL.tex;
+			Assert.True(frames != null);
+			document.Close();
+			TestProgram.Frames(1);
+			Assert.True(frames == null);
+		}
+
+		[Fact]
+		public void DestroyingTheProxyDestroysItsVideo()
+		{
+			Document document = VideoStart.Open("videoProxy", "<document>"
+				+ "<video id='proxied' url='" + Esc(Path.Combine(VideoMedia.WriteExamples(), "clip.ogv")) + "' video.state='Playing'/>"
+				+ "</document>");
+			VideoBase vb = document.GetVideoById("proxied").videoBase;
+			Assert.True(TestProgram.Frames(() => vb.isPlaying && vb.isReadyToPlay));
+			GameObject holder = new GameObject("video proxy");
+			holder.AddComponent<VideoBaseProxy>().vb = vb;
+			TestProgram.Frames(1);
+			UnityEngine.Object.Destroy(holder);
+			TestProgram.Frames(1);
+			// The video stops and lets its movie go.
+			Assert.False(vb.isPlaying);
+			Assert.False(vb.isReadyToPlay);
+			document.Close();
+		}
+
+		[Fact]
+		public void OgvSoundResumesWhereItWasPaused()
+		{
+			string file = Path.Combine(VideoMedia.WriteExamples(), "pausedSound.ogv");
+			File.WriteAllBytes(file, VideoMedia.Ogv(32, 16, 4, 16, 4));
+			Document document = VideoStart.Open("videoOgvPause", "<document>"
+				+ "<video id='ogvPause' url='" + Esc(file) + "' video.state='Playing'/>"
+				+ "</document>");
+			VideoBase ogv = document.GetVideoById("ogvPause").videoBase;
+			AudioSource sound = null;
+			Assert.True(TestProgram.Frames(() => (sound = SoundOf("pausedSound")) != null && sound.time > 0.5f));
+			ogv.Pause();
+			float at = sound.time;
+			ogv.Play();
+			TestProgram.Frames(1);
+			Assert.InRange(sound.time, at, at + 0.1f);
+			document.Close();
+		}
+
+		[Fact]
+		public void OgvLaunchedOverAnotherPlaysTheNewSoundtrack()
+		{
+			string root = VideoMedia.WriteExamples();
+			File.WriteAllBytes(Path.Combine(root, "firstSound.ogv"), VideoMedia.Ogv(32, 16, 4, 8, 2));
+			File.WriteAllBytes(Path.Combine(root, "secondSound.ogv"), VideoMedia.Ogv(32, 16, 4, 12, 3));
+			Document document = VideoStart.Open("videoOgvSwap", "<document>"
+				+ "<video id='ogvSwap' url='" + Esc(Path.Combine(root, "firstSound.ogv")) + "' video.state='Playing'/>"
+				+ "</document>");
+			VideoBase ogv = document.GetVideoById("ogvSwap").videoBase;
+			AudioSource sound = null;
+			Assert.True(TestProgram.Frames(() => (sound = SoundOf("firstSound")) != null && sound.isPlaying));
+			Application.Get().OSCLocalCallback("/Video/Launch ogvSwap " + Path.Combine(root, "secondSound.ogv"));
+			Assert.True(TestProgram.Frames(() => ogv.durationSeconds == 3f));
+			Assert.Equal("secondSound", sound.clip.name);
+			Assert.True(sound.isPlaying);
 			document.Close();
 		}
 
