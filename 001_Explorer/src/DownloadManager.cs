@@ -617,7 +617,7 @@ public class DownloadManager
 	
 	public bool HasAnyBlobHandlers()
 	{
-		return fetchBlobHandlers.Count != 0;
+		return fetchBlobHandlers.Count != 0 || blobHandlers.Count != 0;
 	}
 	
 	public void AddBlobHandler( string replace, string store )

@@ -71,8 +71,8 @@ public class FetchBlobDownload : BlobDownload
 		
 		try
 		{
-			HttpWebResponse res = fbd.blobIdRequest.EndGetResponse(ar) as HttpWebResponse;
-			
+			// Closed when done so the connection goes back to the pool.
+			using ( HttpWebResponse res = fbd.blobIdRequest.EndGetResponse(ar) as HttpWebResponse )
 			if ( res.StatusCode == HttpStatusCode.OK )
 			{
 				// The cache location comes from the x-amz-meta-blob header. A 200 response without
@@ -98,6 +98,8 @@ public class FetchBlobDownload : BlobDownload
 		}
 		catch (Exception e)
 		{
+			// A 404 arrives as a WebException that still holds its response, closed here too.
+			if ( e is WebException && ((WebException)e).Response != null ) ((WebException)e).Response.Close();
 			Console.Get().Write("Caught exception while fetching blob info for `" + fbd.actualUrl + "': " + e, false);
 		}
 
