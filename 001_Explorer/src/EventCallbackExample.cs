@@ -22,6 +22,15 @@ public class EventCallbackExample : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        Omnity.onReloadStartCallback -= StartCallback;
+        Omnity.onReloadEndCallback -= EndCallback;
+        Omnity.onLoadInMemoryConfigStart -= OnLoadInMemoryConfigStart;
+        Omnity.onResizeWindowFunctionCallback -= OnResizeWindowFunctionCallback;
+        if (Omnity.anOmnity != null) Omnity.anOmnity.onGUIEnd -= OnGUIEnd;
+    }
+
     void StartCallback(Omnity om)
     {
         Debug.Log("StartCallback");

@@ -18,67 +18,66 @@ namespace omnitymono.DLLExports
             {
                 // The pass draws the texture with no depth test, no depth write, no culling and no
                 // blending.
-                return "Shader \"Mitebex/Omnity/FinalPass6\" { " +
-"Properties {" +
-"    _MainTex (\"Base (RGB)\", 2D) = \"white\" {}" +
-"}" +
-"}" +
-"" +
-"" +
-"// ------------------------------------------------------------------------------" +
-"// Fragment Shader" +
-"// ------------------------------------------------------------------------------" +
-"" +
-"CGINCLUDE" +
-"// shader parameters" +
-"" +
-"// Shader properties" +
-"	sampler2D _MainTex;" +
-"" +
-"	struct appdata {" +
-"		float4 vertex : POSITION;" +
-"		half2 texcoord : TEXCOORD0;" +
-"	};" +
-"" +
-"	struct v2f" +
-"	{" +
-"		float4 pos : POSITION;" +
-"		half2 uv : TEXCOORD0;" +
-"	};" +
-"" +
-"	v2f VertexProgram(appdata IN){" +
-"		v2f o;" +
-"		o.pos = mul(UNITY_MATRIX_MVP, IN.vertex);" +
-"		o.uv = IN.texcoord;" +
-"		return o;" +
-"	}" +
-"" +
-"	half4 FragmentProgram(v2f i) : COLOR{" +
-"		return  tex2D(_MainTex, i.uv);" +
-"	}" +
-"" +
-"ENDCG" +
-"" +
-"// ------------------------------------------------------------------------------" +
-"// SHADER DEFINITION" +
-"// ------------------------------------------------------------------------------" +
-"" +
-"SubShader {" +
-"	Tags {\"Queue\"=\"Background\"  \"IgnoreProjector\"=\"True\"}" +
-"	// ------- PASS 0" +
-"	Pass {" +
-"	    ZTest Always Cull Off ZWrite Off Fog { Mode off } Blend Off " +
-"" +
-"" +
-"		CGPROGRAM // ------- CGPROGRAM" +
-"" +
-"		#pragma vertex VertexProgram" +
-"		#pragma fragment FragmentProgram" +
-"		" +
-"		ENDCG // ------- ENDCGPROGRAM" +
-"	} // ------- end PASS" +
-"}" +
-"}";
+                return "Shader \"Mitebex/Omnity/FinalPass6\" { \n" +
+"Properties {\n" +
+"    _MainTex (\"Base (RGB)\", 2D) = \"white\" {}\n" +
+"}\n" +
+"\n" +
+"\n" +
+"// ------------------------------------------------------------------------------\n" +
+"// Fragment Shader\n" +
+"// ------------------------------------------------------------------------------\n" +
+"\n" +
+"CGINCLUDE\n" +
+"// shader parameters\n" +
+"\n" +
+"// Shader properties\n" +
+"	sampler2D _MainTex;\n" +
+"\n" +
+"	struct appdata {\n" +
+"		float4 vertex : POSITION;\n" +
+"		half2 texcoord : TEXCOORD0;\n" +
+"	};\n" +
+"\n" +
+"	struct v2f\n" +
+"	{\n" +
+"		float4 pos : POSITION;\n" +
+"		half2 uv : TEXCOORD0;\n" +
+"	};\n" +
+"\n" +
+"	v2f VertexProgram(appdata IN){\n" +
+"		v2f o;\n" +
+"		o.pos = mul(UNITY_MATRIX_MVP, IN.vertex);\n" +
+"		o.uv = IN.texcoord;\n" +
+"		return o;\n" +
+"	}\n" +
+"\n" +
+"	half4 FragmentProgram(v2f i) : COLOR{\n" +
+"		return  tex2D(_MainTex, i.uv);\n" +
+"	}\n" +
+"\n" +
+"ENDCG\n" +
+"\n" +
+"// ------------------------------------------------------------------------------\n" +
+"// SHADER DEFINITION\n" +
+"// ------------------------------------------------------------------------------\n" +
+"\n" +
+"SubShader {\n" +
+"	Tags {\"Queue\"=\"Background\"  \"IgnoreProjector\"=\"True\"}\n" +
+"	// ------- PASS 0\n" +
+"	Pass {\n" +
+"	    ZTest Always Cull Off ZWrite Off Fog { Mode off } Blend Off \n" +
+"\n" +
+"\n" +
+"		CGPROGRAM // ------- CGPROGRAM\n" +
+"\n" +
+"		#pragma vertex VertexProgram\n" +
+"		#pragma fragment FragmentProgram\n" +
+"		\n" +
+"		ENDCG // ------- ENDCGPROGRAM\n" +
+"	} // ------- end PASS\n" +
+"}\n" +
+"}\n";
             }
         }
 

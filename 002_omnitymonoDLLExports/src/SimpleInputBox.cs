@@ -101,8 +101,9 @@ namespace omnitymono.DLLExports
 		void Start ()
 		{
 			// Centres the window at half the screen, capped at 600 per side; for 1920x1080 it is
-			// 600x540 at (480, 270).
-			windowRect = new Rect (Screen.width / 4, Screen.height / 4, Mathf.Min (Screen.width / 2f, 600f), Mathf.Min (Screen.height / 2f, 600f));
+			// 600x540 at (660, 270).
+			float width = Mathf.Min (Screen.width / 2f, 600f), height = Mathf.Min (Screen.height / 2f, 600f);
+			windowRect = new Rect ((Screen.width - width) / 2f, (Screen.height - height) / 2f, width, height);
 		}
 
 		void Update ()
