@@ -119,6 +119,7 @@ namespace Explorer.Unique {
 						catch(Exception e) {
 							Console.Get().Write("Failed to connect to " + target + ":" + port + ": " + e, false);
 							this.connecting = false;
+							this.socket.Close();
 							this.socket = null;
 						}
 					}
@@ -148,6 +149,8 @@ namespace Explorer.Unique {
 					}
 					catch(Exception e) {
 						Console.Get().Write("Failed to connect to " + state.target + ":" + state.port + ": " + e, false);
+						if(state.socket != null)
+							state.socket.Close();
 						state.socket = null;
 					}
 					state.connecting = false;
@@ -185,6 +188,8 @@ namespace Explorer.Unique {
 					}
 					catch(Exception e) {
 						Console.Get().Write("Failed to send sync message to " + state.target + ": " + e, false);
+						if(state.socket != null)
+							state.socket.Close();
 						state.socket = null;
 						state.sending = false;
 					}
@@ -200,7 +205,7 @@ namespace Explorer.Unique {
 
 			protected virtual void Dispose(bool disposing) {
 				if(!disposed) {
-					if((this.socket != null) && (this.socket.Connected))
+					if(this.socket != null)
 						this.socket.Close();
 					if(disposing) {
 						this.socket = null;
