@@ -22,8 +22,8 @@ namespace Explorer.Tests
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
 			w.Write((uint)1163415344);
-			string[] names = { "count", "displayName", "alt_name", "commonName", "mag", "dist", "v2", "v2d", "position", "v3d", "q", "qd", "color", "hasPlanets", "starType" };
-			sbyte[] types = { 0, 1, 1, 2, 3, 4, 5, 6, 1, 8, 9, 10, 11, 12, -1 };
+			string[] names = { "count", "displayName", "alt_name", "commonName", "mag", "dist", "v2", "v2d", "position", "v3d", "q", "qd", "color", "hasPlanets", "starType", "pl_name" };
+			sbyte[] types = { 0, 1, 1, 2, 3, 4, 5, 6, 1, 8, 9, 10, 11, 12, -1, 1 };
 			w.Write((ushort)names.Length);
 			for (int i = 0; i < names.Length; i++) { w.Write(types[i]); w.Write((byte)names[i].Length); w.Write(Encoding.UTF8.GetBytes(names[i])); }
 			void Str(string s) { w.Write((byte)s.Length); w.Write(Encoding.UTF8.GetBytes(s)); }
@@ -33,13 +33,23 @@ namespace Explorer.Tests
 				w.Write(1.5f); w.Write(2.25); w.Write(1f); w.Write(2f); w.Write(3.0); w.Write(4.0); Str(pos);
 				w.Write(1.0); w.Write(2.0); w.Write(3.0); w.Write(0f); w.Write(0f); w.Write(0f); w.Write(1f);
 				w.Write(0.0); w.Write(0.0); w.Write(0.0); w.Write(1.0); w.Write((byte)255); w.Write((byte)128); w.Write((byte)0);
-				w.Write((byte)1); Str(type);
+				w.Write((byte)1); Str(type); Str(display + " b");
 			}
 			Row("SIRIUS", "Sirius", "(0, 0, 0)", "A");
 			Row("VEGA", "Vega", "(3, 4, 0)", "A");
-			Row("ALTAIR", "Altair", "(0, 0, 12)", "G");
+			Row("ALTAIR", "Altair", "(0, 0, 12.5)", "G");
 			w.Flush();
 			return ms.ToArray();
+		}
+
+		/// <summary>Parses a document whose metaDatabase tag (id and document id alike) loads MakeCatalogue's data; the download is only started.</summary>
+		public static Explorer.Utility.MetaDatabase Catalogue(string id)
+		{
+			string db = TestProgram.WriteFile("earthdata/" + id + ".db", "");
+			File.WriteAllBytes(db, MakeCatalogue());
+			var document = new Document(id, Path.ChangeExtension(db, ".xml"));
+			Explorer.Document.Parser.Parse(document, "<document><metaDatabase id='" + id + "' url='file://" + db + "'/></document>", id);
+			return (Explorer.Utility.MetaDatabase)document.GetIdentifier(id);
 		}
 
 		/// <summary>Opens a document from the given text as the page would, and waits for it.</summary>
@@ -98,7 +108,7 @@ namespace Explorer.Tests
 			Assert.Null(eyes.GetDataInventoryByUrl(bad));
 
 			document.ExecuteScript("use");
-			Assert.Contains(Console.Get().lines, l => l.EndsWith("valid 7 exists true"));
+			Assert.Contains(Console.Get().lines, l => l.EndsWith("valid 8 exists true"));
 			Assert.Contains(Console.Get().lines, l => l.EndsWith("gallery 041107,041108,041109"));
 			var shown = new System.Collections.Generic.List<string>();
 			Assert.True(TestProgram.Frames(() =>
@@ -115,6 +125,17 @@ namespace Explorer.Tests
 			Assert.True(calendar.IsDateValid(new DateTime(2004, 11, 4)));
 			Assert.False(calendar.IsDateValid(new DateTime(2004, 11, 11)));
 		}
+		[Fact]
+		public void DataInventoryWithWindowsLineEndsAndAFinalNewlineIsStored()
+		{
+			TestProgram.Start();
+			string url = "file://" + TestProgram.WriteFile("earthdata/crlf.txt", EarthDataStart.InventoryPrefix + "\r\n2004-11-01-2004-11-10\r\n2004-11-03\r\n");
+			EyesOnTheEarth eyes = Explorer.Application.Get().eyesOnTheEarth;
+			eyes.UpdateDataInventory(url);
+			Assert.True(TestProgram.Frames(() => eyes.GetDataInventoryByUrl(url) != null));
+			Assert.Equal(new[] { new DateTime(2004, 11, 3) }, eyes.GetDataInventoryByUrl(url).missingDates);
+		}
+
 		[Fact]
 		public void DatasetsForAnimationAreAddedPerValidDateAndTheTrashCanRemovesOnePerCall()
 		{
@@ -173,7 +194,7 @@ namespace Explorer.Tests
 			Assert.Equal("car", Explorer.ComparisonManager.Get().GetCompareObject().id);
 			string uri = Console.Get().lines.Last(l => l.StartsWith("http://viewer.example/launch?"));
 			Assert.StartsWith("http://viewer.example/launch?&utc=2000-01-01T11:58:55.81&timerate=0&objectid=shortcutEarth&zoomlevel=", uri);
-			Assert.EndsWith("&objectid=shortcutEarth&activeDatasetExlink=reef #2 & kelp&flags=111", uri);
+			Assert.EndsWith("&eulerz=0&activeDatasetExlink=reef #2 & kelp&flags=111", uri);
 			Assert.StartsWith("http://127.0.0.1:" + shortener.port + "/", application.shortcutURI);
 			using (var direct = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = false }))
 			{
@@ -266,6 +287,40 @@ namespace Explorer.Tests
 			Assert.Contains("_Seed", database.ReturnShaderString("gas giant", "Vega"));
 			database.Print(dir);
 			Assert.Contains("Max Length = 6 AVG(16, 3) = 5", File.ReadAllText(Path.Combine(dir, "databasecatalogue.txt")));
+		}
+
+		[Fact]
+		public void MetaDatabaseSearchBeforeTheCatalogueIsLoadedFindsNothing()
+		{
+			TestProgram.Start();
+			var database = EarthDataStart.Catalogue("earlyCatalogue");
+			Assert.Empty(database.Search("Vegq", 1));
+			Assert.True(TestProgram.Frames(() => database.ObjectCount() == 3));
+		}
+
+		[Fact]
+		public void MetaDatabaseKnowsANameThatIsAnIdOrAPlanetNameAndNoOther()
+		{
+			TestProgram.Start();
+			var database = EarthDataStart.Catalogue("planetCatalogue");
+			Assert.True(TestProgram.Frames(() => database.ObjectCount() == 3));
+			Assert.True(database.DoesExist("Vega b"));
+			Assert.False(database.DoesExist("Polaris"));
+		}
+
+		[Fact]
+		public void MetaDatabaseDistanceReadsDotDecimalPositionsUnderACommaLocale()
+		{
+			TestProgram.Start();
+			var database = EarthDataStart.Catalogue("localeCatalogue");
+			Assert.True(TestProgram.Frames(() => database.ObjectCount() == 3));
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				Assert.Equal("12.5", database.DistanceBetweenTwoDBEntries("SIRIUS", "ALTAIR"));
+			}
+			finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Fact]

@@ -260,9 +260,8 @@ namespace Explorer.Unique
 			if (dataInventory == null) {
 				return validDates;
 			}
-			// The strict > comparison leaves rangeStart itself uncounted, unlike the gallery walk
-			// that uses >=.
-			for (DateTime i=dataInventory.rangeEnd; i > dataInventory.rangeStart; i=i.AddDays(-1)){
+			// The >= comparison counts rangeStart itself, as the gallery walk does.
+			for (DateTime i=dataInventory.rangeEnd; i >= dataInventory.rangeStart; i=i.AddDays(-1)){
 				if(!dataInventory.IsDateMissing(i))validDates++;
 			}
 			return validDates;
@@ -272,7 +271,7 @@ namespace Explorer.Unique
 			DataInventory dataInventory = GetDataInventoryByUrl(url);
 			int validDates = 0;
 			if(dataInventory!=null){
-				for (DateTime i=dataInventory.rangeEnd; i > dataInventory.rangeStart; i=i.AddDays(-1)){
+				for (DateTime i=dataInventory.rangeEnd; i >= dataInventory.rangeStart; i=i.AddDays(-1)){
 					if(!dataInventory.IsDateMissing(i)) {
 						// An empty year counts every year.
 						if(i.Year.ToString() == year || year == string.Empty){
@@ -365,9 +364,10 @@ namespace Explorer.Unique
 			if (txt.StartsWith(DataInventory.VALID_FILE_PREFIX)) {
 				
 				DataInventory dataInventory = new DataInventory();
-				string[] lines = webObject.text.Split('\n');
+				string[] lines = webObject.text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 				// Line 0 is the prefix line. Line 1 holds six dash-separated fields for start and
-				// end, as in "2004-11-01-2005-11-01". Each later line holds one missing date.
+				// end, as in "2004-11-01-2005-11-01". Each later line holds one missing date. Empty
+				// lines are dropped, so "\r\n" endings and a final newline add none.
 				string[] rangeSelection = lines[1].Split('-');
 				dataInventory.rangeStart = new DateTime(int.Parse(rangeSelection[0]), int.Parse(rangeSelection[1]), int.Parse(rangeSelection[2]));
 				dataInventory.rangeEnd = new DateTime(int.Parse(rangeSelection[3]), int.Parse(rangeSelection[4]), int.Parse(rangeSelection[5]));
@@ -448,10 +448,9 @@ namespace Explorer.Unique
 				Quaternion q = orbitCamera.freeLook.GetOrientation();
 				Vector3 eulerAngles = q.eulerAngles;
 				uri += "&eulerx=" + eulerAngles.x + "&eulery=" + eulerAngles.y + "&eulerz=" + eulerAngles.z;
+			} else {
+				uri += "&objectid=" + Application.Get().mainCamera.followTarget.id;
 			}
-			// The objectid parameter is added again outside the orbit branch, so orbit views carry
-			// it twice.
-			uri += "&objectid=" + Application.Get().mainCamera.followTarget.id;
 			
 			//Document.objectid is used to track the current view, but Camera.followTarget.id was chosen to be able to 
 			// follow modified object lists.
@@ -930,6 +929,7 @@ namespace Explorer.Unique
 				baseURL = Application.Get().ProcessUrl(baseURL);
 				
 				countTotalDownloads = 0;
+				remainingDownloadsURL.Clear();
 				
 				string i = rangeStart;
 				

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Common;
@@ -146,7 +147,7 @@ namespace Explorer.Utility {
 		/// </summary>
 		private List<string> SearchWithDistance(string searchEntry, int distance, int minResultCount) {
 			List<string> results = new List<string>();
-			string usedNames = string.Empty;
+			List<string> usedNames = new List<string>();
 			string[] fieldsTo = new string[] {"displayName", "id", "alt_name", "commonName"};
 			// For this database a single hit stops the widening, whatever the caller asked for.
 			if(id == "halfstars")
@@ -155,11 +156,9 @@ namespace Explorer.Utility {
 				DynamicObject dynamicObject = (DynamicObject) entry.Value;
 				foreach (string fieldTo in fieldsTo) {
 					string name = dynamicObject.GetAttribute(fieldTo).ToString();
-					// usedNames is one concatenated string, so a name that is a substring of an
-					// earlier match is skipped too.
 					if(name != string.Empty && !usedNames.Contains(name) && Levenshtein(name, searchEntry) == distance) {
 						 results.Add(dynamicObject.GetAttribute("displayName").ToString()); //Concat results + object name (At the end DeleteRedundantEntries will be called)
-						 usedNames += name; //Concat object names
+						 usedNames.Add(name); //Remember object names
 					}
 				}
 			}
@@ -173,9 +172,9 @@ namespace Explorer.Utility {
 				results.Add("Kepler-16-B");
 			results = DeleteRedundantEntries(results);
 			results = SortObjectNames(results);
-			// There is no upper bound; if nothing can reach the minimum, the distance keeps
-			// growing until every field is within it.
-			if (results.Count < minResultCount) //If there are not enaugh search results, repeat function with greater distance.
+			// The distance grows at most to 1000, the distance Levenshtein gives when nothing
+			// matches, so a minimum that nothing can reach ends the widening there.
+			if (results.Count < minResultCount && distance < 1000) //If there are not enaugh search results, repeat function with greater distance.
 				results.AddRange(SearchWithDistance(searchEntry, distance + 1, minResultCount)); 
 			return results;
 		}
@@ -199,7 +198,7 @@ namespace Explorer.Utility {
 				return true;
 			foreach(DictionaryEntry dict in items) {
 				DynamicObject dynObj = (DynamicObject) dict.Value;
-				if(dynObj.GetAttribute("pl_name") != null) {
+				if(objName.Equals(dynObj.GetAttribute("pl_name"))) {
 					return true;
 				}
 			}
@@ -401,17 +400,17 @@ namespace Explorer.Utility {
             vectorS = vectorS.Replace(")", string.Empty);
             vectorS = vectorS.Replace(" ", string.Empty);
             string[] vectorA1 = vectorS.Split(',');
-            // The values are parsed as float with the current culture, so large coordinates lose
+            // The values are parsed as float with the invariant culture, so large coordinates lose
             // precision before the distance is taken.
-            UnityEngine.Vector3 vector1 = new UnityEngine.Vector3(float.Parse(vectorA1[0]), float.Parse(vectorA1[1]), float.Parse(vectorA1[2]));
+            UnityEngine.Vector3 vector1 = new UnityEngine.Vector3(float.Parse(vectorA1[0], CultureInfo.InvariantCulture), float.Parse(vectorA1[1], CultureInfo.InvariantCulture), float.Parse(vectorA1[2], CultureInfo.InvariantCulture));
             
             vectorS = dynamicObjectTo.GetAttribute("position").ToString();
             vectorS = vectorS.Replace("(", string.Empty);
             vectorS = vectorS.Replace(")", string.Empty);
             vectorS = vectorS.Replace(" ", string.Empty);
             string[] vectorA2 = vectorS.Split(',');
-            UnityEngine.Vector3 vector2 = new UnityEngine.Vector3(float.Parse(vectorA2[0]), float.Parse(vectorA2[1]), float.Parse(vectorA2[2]));
-            return UnityEngine.Vector3.Distance(vector1, vector2).ToString();
+            UnityEngine.Vector3 vector2 = new UnityEngine.Vector3(float.Parse(vectorA2[0], CultureInfo.InvariantCulture), float.Parse(vectorA2[1], CultureInfo.InvariantCulture), float.Parse(vectorA2[2], CultureInfo.InvariantCulture));
+            return UnityEngine.Vector3.Distance(vector1, vector2).ToString(CultureInfo.InvariantCulture);
         }
 
 		[ExposedFunction]
@@ -567,9 +566,9 @@ namespace Explorer.Utility {
 					default:
 						throw new ApplicationException("Unsupported MetaDatabase header type: " + h.type);
 					}
-					// Each row is indexed before the duplicate-id check, so rows that are dropped
-					// as duplicates still appear in the column indexes.
-					if (h.index != null) {
+					// A row whose id is already loaded is dropped below, so it is kept out of the
+					// column indexes too.
+					if (h.index != null && !items.Contains(dynObj["id"])) {
 						if (!h.index.Contains(dynObj[h.name])) {
 							h.index[dynObj[h.name]] = new List<DynamicObject>();
 						}
