@@ -130,43 +130,19 @@ namespace Explorer.Tests
 			Camera.Camera main = Application.Get().mainCamera;
 			try
 			{
-				// Asked to orbit at half the radius, right above the surface object: each constraint
-				// holds the camera at its inner radius.
-				foreach (string constraint in new[] { "radialSigmoidConstraint inner='150", "radialCubicConstraint inner='120" })
+				// Asked to orbit at half the radius, right above the surface object (zoom 0.5, pitch 90),
+				// or 260 away on the opposite side inside the outer radius (zoom 2.6, pitch -90), where
+				// the limit is the outer radius: each constraint holds the camera at its inner radius
+				// above the surface object.
+				foreach (var (constraint, camera) in new[] { ("radialSigmoidConstraint inner='150' angle='0.5", "zoomLevel='0.5' pitch='90'"),
+					("radialCubicConstraint inner='120' angle='0.5", "zoomLevel='0.5' pitch='90'"),
+					("radialSigmoidConstraint inner='150' angle='0.5", "zoomLevel='2.6' pitch='-90'"), ("radialCubicConstraint inner='120' angle='2", "zoomLevel='2.6' pitch='-90'") })
 				{
 					string body = SceneStart.Unique("constrainedBody"), surface = SceneStart.Unique("surface");
 					main.ClearConstraints();
 					ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", TestProgram.WriteFile(body + ".xml",
 						"<scene><systemObject id='" + body + "' radius='100'><systemObject id='" + surface + "' position='0,100,0'/></systemObject>"
-						+ "<camera target='" + body + "' zoomLevel='0.5' pitch='90'><" + constraint + "' outer='300' angle='0.5' center='" + body + "' surface='" + surface + "'/></camera></scene>"));
-					TestProgram.Frames(() => main.lookTarget == Application.Get().GetObjectById(body) && main.lookTarget != null);
-					TestProgram.Frames(2);
-					double inner = constraint.Contains("150") ? 150.0 : 120.0;
-					Assert.InRange(main.position.magnitude, inner, inner + 0.01);
-				}
-			}
-			finally
-			{
-				main.ClearConstraints();
-			}
-		}
-
-		[Fact]
-		public void SceneCameraConstraintsHoldTheFarSideAtTheOuterRadius()
-		{
-			Camera.Camera main = Application.Get().mainCamera;
-			try
-			{
-				// Asked to orbit 260 away on the side opposite the surface object, inside the outer
-				// radius: there the limit is the outer radius, so each constraint pushes the camera
-				// along the surface direction, round to its inner radius above.
-				foreach (string constraint in new[] { "radialSigmoidConstraint inner='150' angle='0.5", "radialCubicConstraint inner='120' angle='2" })
-				{
-					string body = SceneStart.Unique("farBody"), surface = SceneStart.Unique("farSurface");
-					main.ClearConstraints();
-					ApplicationAgent.socketApplication.SendMessage("SetSceneDefinition", TestProgram.WriteFile(body + ".xml",
-						"<scene><systemObject id='" + body + "' radius='100'><systemObject id='" + surface + "' position='0,100,0'/></systemObject>"
-						+ "<camera target='" + body + "' zoomLevel='2.6' pitch='-90'><" + constraint + "' outer='300' center='" + body + "' surface='" + surface + "'/></camera></scene>"));
+						+ "<camera target='" + body + "' " + camera + "><" + constraint + "' outer='300' center='" + body + "' surface='" + surface + "'/></camera></scene>"));
 					TestProgram.Frames(() => main.lookTarget == Application.Get().GetObjectById(body) && main.lookTarget != null);
 					TestProgram.Frames(2);
 					double inner = constraint.Contains("150") ? 150.0 : 120.0;

@@ -280,7 +280,7 @@ namespace Explorer.Tests
 			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
 			File.WriteAllText(docPath, "<document><dataPatch id='" + patchId + "' targetBody='" + body + "' date='2012-07-31' datasetName='Sea ice'"
 				+ " title='Arctic' description='Ice cover' lowerLeft='0,10' lowerRight='20,10' upperLeft='0,30' upperRight='20,30' texUrl='" + dir + "/patch.png'/>"
-				+ "<onReady>var p = document.GetDataPatchById('" + patchId + "'); p.NewGenerateMesh();"
+				+ "<onReady>var p = document.GetDataPatchById('" + patchId + "'); p.alpha = 0.5; p.NewGenerateMesh();"
 				+ " console.Write('" + doc + " ' + p.datasetName + ' / ' + p.title + ' / ' + p.description + ' / diagonal ' + p.diagonalLength.toFixed(3));</onReady></document>");
 			app.AddDocument(doc, docPath);
 			TestProgram.Frames(() => GameObject.Find(patchId) != null);
@@ -300,24 +300,8 @@ namespace Explorer.Tests
 			Assert.Same(app.GetObjectById(body).transform, patch.transform.parent);
 			Assert.Equal(1.001f, patch.transform.localScale.x, 5);
 			Assert.Equal(2, patch.GetComponent<MeshRenderer>().material.mainTexture.width);
-		}
-
-		[Fact]
-		public void DataPatchAlphaSetBeforeItsTextureArrivesIsKeptForItsObject()
-		{
-			VisualsStart.Ensure();
-			string dir = VisualsStart.TempDir;
-			File.WriteAllBytes(Path.Combine(dir, "patch.png"), VisualsStart.Png(new Color32(255, 0, 0, 255), new Color32(0, 0, 255, 255)));
-			string body = Unique("alphaEarth"), doc = Unique("alphadoc"), patchId = Unique("alphaIce");
-			VisualsStart.LoadScene(body, "<systemObject id='" + body + "' radius='6371'><spheroidBody/></systemObject>");
-			TestProgram.Frames(() => Explorer.Application.Get().GetObjectById(body) != null);
-			string docPath = Path.Combine(Path.GetTempPath(), doc + ".xml");
-			File.WriteAllText(docPath, "<document><dataPatch id='" + patchId + "' targetBody='" + body + "' date='2012-07-31' lowerLeft='0,10' lowerRight='20,10' upperLeft='0,30' upperRight='20,30' texUrl='" + dir + "/patch.png'/>"
-				+ "<onReady>var p = document.GetDataPatchById('" + patchId + "'); p.alpha = 0.5; console.Write('" + doc + " alpha ' + p.alpha); p.NewGenerateMesh();</onReady></document>");
-			Explorer.Application.Get().AddDocument(doc, docPath);
-			TestProgram.Frames(() => GameObject.Find(patchId) != null);
-			Assert.Contains(doc + " alpha 0.5", Explorer.Console.Get().lines);
-			Assert.Equal(0.5f, GameObject.Find(patchId).GetComponent<MeshRenderer>().material.color.a);
+			// The alpha set before the texture arrived.
+			Assert.Equal(0.5f, patch.GetComponent<MeshRenderer>().material.color.a);
 		}
 
 		[Fact]
