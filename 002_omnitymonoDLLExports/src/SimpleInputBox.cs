@@ -18,7 +18,7 @@ namespace omnitymono.DLLExports
 		void OnGUI ()
 		{
 			// Window id 0 is fixed, so two boxes open at once share the same id.
-			windowRect = GUILayout.Window (0, windowRect, OnGUI2, title, new GUILayoutOption[0]);
+			windowRect = GUILayout.Window (0, windowRect, DrawWindow, title);
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace omnitymono.DLLExports
 
 		public static void LINEStart ()
 		{
-			GUILayout.BeginHorizontal (new GUILayoutOption[0]);
+			GUILayout.BeginHorizontal ();
 		}
 
 		public static void LINEEnd ()
@@ -60,10 +60,10 @@ namespace omnitymono.DLLExports
 		public static void LINENext ()
 		{
 			GUILayout.EndHorizontal ();
-			GUILayout.BeginHorizontal (new GUILayoutOption[0]);
+			GUILayout.BeginHorizontal ();
 		}
 
-		void OnGUI2 (int id)
+		void DrawWindow (int id)
 		{
 			LINEStart();
 			if (onGUICallback != null)
@@ -78,7 +78,7 @@ namespace omnitymono.DLLExports
 			LINENext ();
 			if (onCancel != null)
 			{
-				if (GUILayout.Button ("Cancel",  new GUILayoutOption[0]))
+				if (GUILayout.Button ("Cancel"))
 				{
 					onCancel ();
 				}
@@ -88,7 +88,7 @@ namespace omnitymono.DLLExports
 			// handler.
 			if (onOk != null && allowOK)
 			{
-				if (GUILayout.Button ("OK",new GUILayoutOption[0]))
+				if (GUILayout.Button ("OK"))
 				{
 					onOk ();
 				}
