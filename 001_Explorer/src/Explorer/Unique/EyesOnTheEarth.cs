@@ -295,13 +295,13 @@ namespace Explorer.Unique
 			DataInventory dataInventory = GetDataInventoryByUrl(url);
 			Stack<string> stack = new Stack<string>();
 			if (dataInventory != null) {
-				DateTime date1 = dataInventory.rangeEnd;
-				DateTime date2 = dataInventory.rangeStart;
+				DateTime newestDate = dataInventory.rangeEnd;
+				DateTime oldestDate = dataInventory.rangeStart;
 				int galleryImages = 0;
 				// The walk runs from newest to oldest. The stack reverses this, so nodes are
 				// output oldest first. The first daysBack matching dates are skipped before
 				// collection starts.
-				for (DateTime i=date1; i>=date2; i=i.AddDays(-1)){
+				for (DateTime i=newestDate; i>=oldestDate; i=i.AddDays(-1)){
 					if(!dataInventory.IsDateMissing(i)){
 						//skip the first x dates because we want to display previous images and not too many current event images
 						if(daysBack > 0){
@@ -649,7 +649,7 @@ namespace Explorer.Unique
 				get { return _videoLayer; }
 				set {
 					_videoLayer = value;
-					video = (Video)document.GetVideoById(videoLayer);
+					video = document.GetVideoById(videoLayer);
 				}
 			}
 			
@@ -658,7 +658,7 @@ namespace Explorer.Unique
 				get { return _videoLayerBackup; }
 				set {
 					_videoLayerBackup = value;
-					videoBackup = (Video)document.GetVideoById(videoLayerBackup);
+					videoBackup = document.GetVideoById(videoLayerBackup);
 				}
 			}
 			
@@ -732,7 +732,7 @@ namespace Explorer.Unique
 				
 				video = document.GetVideoById(videoLayer);
 				
-				video.videoBase.SetRate((float)rate);
+				video.videoBase.SetRate(rate);
 				// Looping is forced off so that playback can actually reach the last frame that
 				// triggers the swap.
 				if (video.videoBase.loop){ video.videoBase.loop = false; }
@@ -879,15 +879,15 @@ namespace Explorer.Unique
 				string[] parts = url.Split('/');
 				string date = string.Empty;
 				if (parts.Length > 2) {
-					string[] parts2 = parts[parts.Length - 1].Split('.');
-					if(parts2[0].ToString().Length != 4){
+					string[] fileNameParts = parts[parts.Length - 1].Split('.');
+					if(fileNameParts[0].Length != 4){
 						date = string.Empty;
 					}
 					else{
 						// Inverse of ConvertDateToURL. For example, ".../05/0301.ext" gives
 						// "03/01/2005". The century is always taken as 20xx, and the file name
 						// must be exactly four characters.
-						date = parts2[0].ToString().Substring(0, 2) + "/" + parts2[0].ToString().Substring(2, 2) + "/20" + parts[parts.Length - 2];
+						date = fileNameParts[0].Substring(0, 2) + "/" + fileNameParts[0].Substring(2, 2) + "/20" + parts[parts.Length - 2];
 					}
 				}
 				if (date == string.Empty || date.Length != 10)
@@ -899,18 +899,16 @@ namespace Explorer.Unique
 				if (date.Length != 10) { UnityEngine.Debug.Log("ConvertDateToInt takes ***mm/dd/yyyy format"); return 0; }
 				// Reorders "mm/dd/yyyy" into yyyymmdd so that integer comparison follows date
 				// order. For example, "03/15/2005" becomes 20050315. A malformed string gives 0.
-				int ret = int.Parse(date.Substring(6, 4) + date.Substring(0, 2) + date.Substring(3, 2));
-				return ret;
+				return int.Parse(date.Substring(6, 4) + date.Substring(0, 2) + date.Substring(3, 2));
 			}
 			
 			private string ConvertDateToString(int date) {
 				// Reverses the yyyymmdd packing. For example, 20050315 gives yy 2005, mm 3 and dd
 				// 15, which is formatted as "03/15/2005".
-				int yy = (int)(date / 10000);
-				int mm = (int)((date - yy * 10000) / 100);
+				int yy = date / 10000;
+				int mm = (date - yy * 10000) / 100;
 				int dd = date % 100;
-				string ret = (mm < 10 ? "0" + mm.ToString() : mm.ToString()) + "/" + (dd < 10 ? "0" + dd.ToString() : dd.ToString()) + "/" + yy;
-				return ret;
+				return (mm < 10 ? "0" + mm.ToString() : mm.ToString()) + "/" + (dd < 10 ? "0" + dd.ToString() : dd.ToString()) + "/" + yy;
 			}
 			
 			[EcmaScript.ExposedFunction]
@@ -982,11 +980,11 @@ namespace Explorer.Unique
 				}
 			}
 			
-			private void NextDowloadingVideo(Download k, WWW l) {
+			private void NextDowloadingVideo(Download download, WWW webObject) {
 				// Maps the local date URL to the URL the download actually came from. Each date is
 				// entered once.
 				if (!activeURL.ContainsKey(currentDownloadingURL)) { 
-					activeURL.Add(currentDownloadingURL, k.url); 
+					activeURL.Add(currentDownloadingURL, download.url); 
 				}
 				
 				if(currentDownloadingURL == ConvertDateToURL(currentDate)){ StartPlaying(currentDownloadingURL, videoLayer); }

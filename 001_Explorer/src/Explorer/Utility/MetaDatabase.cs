@@ -106,7 +106,7 @@ namespace Explorer.Utility {
 				if(max < planetId.Length)
 					max = planetId.Length;
 				DynamicObject dobj = (DynamicObject) entry.Value;
-				IDictionary dict = (IDictionary) dobj.GetDictionary();
+				IDictionary dict = dobj.GetDictionary();
 				foreach (DictionaryEntry item in dict) {
 					val += "\n   " + item.Key.ToString() + "=" + item.Value.ToString();
 				}
@@ -184,12 +184,12 @@ namespace Explorer.Utility {
 		/// the list length.
 		/// </summary>
 		public List<string> DeleteRedundantEntries(List<string> list) {
-			List<string> list2 = new List<string>();
+			List<string> unique = new List<string>();
 			foreach (string s in list) {
-				if (!list2.Contains(s))
-					list2.Add(s);
+				if (!unique.Contains(s))
+					unique.Add(s);
 			}
-			return list2;
+			return unique;
 		}
 
 		[ExposedFunction]
@@ -234,8 +234,8 @@ namespace Explorer.Utility {
 				return distance;
 			a = ReadyForSearch(a);
 			b = ReadyForSearch(b);
-			string[] a1 = a.Split(',');
-			foreach(string s in a1) {
+			string[] parts = a.Split(',');
+			foreach(string s in parts) {
 				if(s != string.Empty) {
 					// This never holds, because empty parts are skipped by the check above.
 					if (string.IsNullOrEmpty(s)) {
@@ -249,10 +249,10 @@ namespace Explorer.Utility {
 					    } else return 0;
 					}
 					int[,] arrI = new int[s.Length + 1,b.Length + 1];
-					int num;
-					int num2;
-					int num3;
-					int num4;
+					int substitutionCost;
+					int deletion;
+					int insertion;
+					int substitution;
 					for (int i = 0; i <= arrI.GetUpperBound(0); i++) {
 						arrI[i, 0] = i;
 					}
@@ -263,13 +263,13 @@ namespace Explorer.Utility {
 						for (int j = 1; j <= arrI.GetUpperBound(1); j++) {
 							// The substitution cost is 0 when the characters match and 1 when they
 							// differ.
-							num = Convert.ToInt32(!(s[i - 1] == b[j - 1]));
-							num2 = arrI[i - 1, j] + 1;
-							num3 = arrI[i, j - 1] + 1;
-							num4 = arrI[i - 1, j - 1] + num;
+							substitutionCost = Convert.ToInt32(!(s[i - 1] == b[j - 1]));
+							deletion = arrI[i - 1, j] + 1;
+							insertion = arrI[i, j - 1] + 1;
+							substitution = arrI[i - 1, j - 1] + substitutionCost;
 							// Takes the cheapest of deletion, insertion and substitution. For
 							// example, "KEPLER16" against "KEPLER16A" is 1.
-							arrI[i, j] = Math.Min(Math.Min(num2, num3), num4);
+							arrI[i, j] = Math.Min(Math.Min(deletion, insertion), substitution);
 						}
 					}
 					distance = arrI[arrI.GetUpperBound(0), arrI.GetUpperBound(1)] < distance ? arrI[arrI.GetUpperBound(0), arrI.GetUpperBound(1)] : distance;
@@ -383,7 +383,7 @@ namespace Explorer.Utility {
 		[ExposedFunction]
 		public SystemObject GetBinObject(string name, Dictionary<string,WeakSystemObject> systemObjectLibrary){
 			if (systemObjectLibrary.ContainsKey(name)){
-				return (SystemObject)systemObjectLibrary[name];
+				return systemObjectLibrary[name];
 			}
 			return null;
 		}
@@ -470,8 +470,7 @@ namespace Explorer.Utility {
 					type = "DesertNoAtmos";
 				}
 				builder.BuildShaderString(type);
-				string result = builder.output;
-				return result;
+				return builder.output;
             }
             return string.Empty;
         }
@@ -518,7 +517,7 @@ namespace Explorer.Utility {
 						if(sLength < 1) {
 							dynObj[h.name] = String.Empty; 
 						} else {
-							dynObj[h.name] = Encoding.UTF8.GetString(reader.ReadBytes((int)sLength));	
+							dynObj[h.name] = Encoding.UTF8.GetString(reader.ReadBytes(sLength));	
 						}
 						break;
 					case 2:
