@@ -294,13 +294,13 @@ class BaseImageCollection : MonoBehaviour
 	void Start ()
 	{
 		// Falls back to a fixed folder when the placeholder is left unresolved by ProcessUrl.
-		string sud = "$EARTHAUTOPLAYLIST";
+		string playlistFolder = "$EARTHAUTOPLAYLIST";
 		
 		
-		sud =DirectoryExtensions.SanitizeDirectoryNameTURL( Explorer.Application.Get().ProcessUrl(sud) );
-		if (sud.Contains("$EARTHAUTOPLAYLIST")) sud = "file:///E:/Mitebex/EarthAutoPlayListDDS";
+		playlistFolder =DirectoryExtensions.SanitizeDirectoryNameTURL( Explorer.Application.Get().ProcessUrl(playlistFolder) );
+		if (playlistFolder.Contains("$EARTHAUTOPLAYLIST")) playlistFolder = "file:///E:/Mitebex/EarthAutoPlayListDDS";
 		
-		autoPlayListDDS.AddRange(DirectoryExtensions.SanitizeAndFindSubDirectoriesWitFilesOfType(sud, "*.dds"));
+		autoPlayListDDS.AddRange(DirectoryExtensions.SanitizeAndFindSubDirectoriesWitFilesOfType(playlistFolder, "*.dds"));
 		
 	}
 	

@@ -693,12 +693,12 @@ public class DownloadManager
 			blobHandler = s;
 		}
 		
-		string blobHandler2 = null;
+		string replaceHandler = null;
 		if ( !neverCache && cache != null )
 		foreach ( string s in blobHandlers.Keys )
 			if ( url.StartsWith(s) )
 		{
-			blobHandler2 = s;
+			replaceHandler = s;
 		}
 		#endregion
 
@@ -734,7 +734,7 @@ public class DownloadManager
 			
 			// Front moves it ahead of the current head of the sorted queue. The head is taken from
 			// the last UpdateDownloadQueue, so it may be one frame old.
-			if ( (int) location == (int) DownloadQueueLocation.Front )
+			if ( location == DownloadQueueLocation.Front )
 				normalQueue[url].priorityValue = GetHighestPriorityValue() + 1;
 		}
 		#endregion
@@ -752,7 +752,7 @@ public class DownloadManager
 			if ( doneDelegate != null )		waitingBlobs[url].doneDelegates += doneDelegate;
 			if ( failDelegate != null )		waitingBlobs[url].failDelegates += failDelegate;
 			
-			if ( (int) location == (int) DownloadQueueLocation.Front )
+			if ( location == DownloadQueueLocation.Front )
 				waitingBlobs[url].priorityValue = GetHighestPriorityValue() + 1;
 		}
 		#endregion
@@ -770,7 +770,7 @@ public class DownloadManager
 			if ( doneDelegate != null )		waitingFetches[url].doneDelegates += doneDelegate;
 			if ( failDelegate != null )		waitingFetches[url].failDelegates += failDelegate;
 			
-			if ( (int) location == (int) DownloadQueueLocation.Front )
+			if ( location == DownloadQueueLocation.Front )
 				waitingFetches[url].priorityValue = GetHighestPriorityValue() + 1;
 		}
 		#endregion
@@ -783,9 +783,9 @@ public class DownloadManager
 			#region Create new Download or BlobDownload or FetchBlobDownload
 			// Replace handlers are checked before fetch handlers. The handler prefix is removed
 			// from the URL before the download is built.
-			if ( blobHandler2 != null )
-				d = new BlobDownload(url.Replace(blobHandler2, string.Empty), blobHandler2, cache,
-					blobHandlers[blobHandler2], retries);
+			if ( replaceHandler != null )
+				d = new BlobDownload(url.Replace(replaceHandler, string.Empty), replaceHandler, cache,
+					blobHandlers[replaceHandler], retries);
 				
 			else if ( blobHandler != null )
 				d = new FetchBlobDownload(url.Replace(blobHandler, string.Empty), blobHandler, cache,
@@ -901,7 +901,7 @@ public class DownloadManager
 	
 	public bool RemoveFromQueue( string url )
 	{
-		bool test = false;
+		bool removed = false;
 		
 		if ( detailedLogs )
 		{
@@ -925,7 +925,7 @@ public class DownloadManager
 			activeDownloads[url].Cancel();
 			activeDownloads[url].Dispose();
 			activeDownloads.Remove(url);
-			test = true;
+			removed = true;
 		}
 		
 		if ( normalQueue.ContainsKey(url) )
@@ -933,24 +933,24 @@ public class DownloadManager
 			normalQueue[url].Cancel();
 			normalQueue[url].Dispose();
 			normalQueue.Remove(url);
-			test = true;
+			removed = true;
 		}
 		
 		if ( waitingBlobs.ContainsKey(url) )
 		{
 			waitingBlobs[url].Cancel();
 			waitingBlobs.Remove(url);
-			test = true;
+			removed = true;
 		}
 		
 		if ( waitingFetches.ContainsKey(url) )
 		{
 			waitingFetches[url].Cancel();
 			waitingFetches.Remove(url);
-			test = true;
+			removed = true;
 		}
 		
-		return test;
+		return removed;
 	}
 	
 	public bool IsDownloadRequested( string url )
@@ -982,9 +982,9 @@ public class DownloadManager
 		UpdateDownloadQueue();
 		
 		// Work with a copy, because active may be modified by each iteration.
-		var d = new List<string>( activeDownloads.Keys );
+		var urls = new List<string>( activeDownloads.Keys );
 		
-		foreach ( string url in d )
+		foreach ( string url in urls )
 		{
 			bool remove = false;
 			

@@ -24,19 +24,19 @@ class SpheroidTexturePatchCollection : MonoBehaviour
 	{
 		return patches[s];
 	}
-	public static void SetPatch(string s, SpheroidTexturePatch vl)
+	public static void SetPatch(string s, SpheroidTexturePatch patch)
 	{
 			if ( ContainsPatch(s) ) 
 			{
 				L.LogWarning("Warning, overwriting SpheroidTexturePatch in hash .  Make sure BaseImageLayer names are unique" + s);
 			}
-			patches[s] = vl;	
+			patches[s] = patch;	
 	}
-	public static void RemovePatch(string s, SpheroidTexturePatch vl)
+	public static void RemovePatch(string s, SpheroidTexturePatch patch)
 	{
 			if (s == null || s == string.Empty) return;
 			
-			if (ContainsPatch(s) && patches[s] == vl)
+			if (ContainsPatch(s) && patches[s] == patch)
 			{
 				patches.Remove (s);
 			}

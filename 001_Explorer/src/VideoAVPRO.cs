@@ -6,7 +6,6 @@ using System.Collections;
 
 using System;
 
-using bs = Common.Xml.XmlParser;
 
 using Common.Xml;
 

@@ -285,16 +285,13 @@ private int lastFrameIndex = -1;
 		{
 			// The file name minus ".dds" is the frame folder; every .dds file in it becomes a
 			// frame, in name order.
-			string[] trySecondFiles = System.IO.Directory.GetFiles( DirectoryExtensions.SanitizeDirectoryNameToNonURL(filenameStripDDSExtension), "*.dds");
-			System.Array.Sort(trySecondFiles, System.StringComparer.Ordinal);
+			string[] files = System.IO.Directory.GetFiles( DirectoryExtensions.SanitizeDirectoryNameToNonURL(filenameStripDDSExtension), "*.dds");
+			System.Array.Sort(files, System.StringComparer.Ordinal);
 			
-			string[] _files = null;
-			_files = trySecondFiles;
-			
-			if (_files.Length > 0) 
+			if (files.Length > 0) 
 			{
 				success = true;	
-				ddsFrames = _files;	
+				ddsFrames = files;	
 			}		
 		}
 		catch
