@@ -15,6 +15,3 @@ namespace Explorer.Document
 		}
 	}
 }
-
-// Document.cs imports this namespace; the download classes it uses live in the global namespace.
-namespace Explorer.Downloads { }
