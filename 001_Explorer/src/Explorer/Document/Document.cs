@@ -68,12 +68,12 @@ namespace Explorer.Document
 						&& readyableItems[i].IsAlive
 						&& readyableItems[i].Target != null)
 					{
-						IReadyable tempr = (IReadyable) readyableItems[i].Target;
+						IReadyable readyable = (IReadyable) readyableItems[i].Target;
 						if (P.F.enabled)
 						{
-							P.F.Start(tempr.GetType().Name);
+							P.F.Start(readyable.GetType().Name);
 						}
-						if (tempr.isDisposed)
+						if (readyable.isDisposed)
 						{
 							// This object has been disposed since being added. Just ignore it.
 							P.F.End();
@@ -81,7 +81,7 @@ namespace Explorer.Document
 						}
 						// Datasets are skipped, so a dataset that is not ready never holds the
 						// document back.
-						if (tempr is Dataset)
+						if (readyable is Dataset)
 						{
 							// Don't bother checking datasets - They're massively numerous and
 							// rarely take any time to become ready. We got a performance increase
@@ -89,15 +89,15 @@ namespace Explorer.Document
 							P.F.End();
 							continue;
 						}
-						if (tempr.isReady == false)
+						if (readyable.isReady == false)
 						{
 							if (debugReady)
 							{
 								Console.Get().Write(
 									Time.frameCount + ": "
 									+ _id + ": "
-									+ tempr + " (" + tempr.GetType() + ")"
-									+ (tempr is Content.Content ? ": " + (tempr as Content.Content).id : string.Empty)
+									+ readyable + " (" + readyable.GetType() + ")"
+									+ (readyable is Content.Content ? ": " + (readyable as Content.Content).id : string.Empty)
 									, false);
 							}
 							foundOneNotReady = true;
@@ -683,7 +683,7 @@ namespace Explorer.Document
 				}
 			}
 
-			RemoveInterfaces(obj as object, true);
+			RemoveInterfaces(obj, true);
 		}
 
 		/// <summary>
@@ -1126,11 +1126,10 @@ namespace Explorer.Document
 			{
 				// When there is no exact match, the id is retried with every "event" replaced by
 				// "image"; only that one fallback is tried.
-				var fix = id;
-				fix = fix.Replace("event", "image");
-				if (dataPatchesById.Contains(fix))
+				string imageId = id.Replace("event", "image");
+				if (dataPatchesById.Contains(imageId))
 				{
-					return (DataPatch)dataPatchesById[fix];
+					return (DataPatch)dataPatchesById[imageId];
 				}
 
 				return null;
@@ -1293,8 +1292,8 @@ namespace Explorer.Document
 		{
 			// URLs are normalised when added so that IsDocumentOnImportList, which normalises the
 			// same way, compares like with like.
-			DocumentToImport del = new DocumentToImport(Application.Get().ProcessUrl(url));
-			documentsToImport.Add(del);
+			DocumentToImport documentToImport = new DocumentToImport(Application.Get().ProcessUrl(url));
+			documentsToImport.Add(documentToImport);
 		}
 
 		[ExposedFunction]

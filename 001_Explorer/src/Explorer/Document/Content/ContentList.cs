@@ -56,7 +56,7 @@ namespace Explorer.Document.Content
 		/// <summary>
 		/// Returns an IEnumerator object of the contentList.
 		/// </summary>
-		public IEnumerator GetEnumerator() { return (IEnumerator)this.contentList.GetEnumerator(); }
+		public IEnumerator GetEnumerator() { return this.contentList.GetEnumerator(); }
 
 		#endregion
 

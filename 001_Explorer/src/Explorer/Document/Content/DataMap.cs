@@ -72,8 +72,7 @@ namespace Explorer.Document.Content
 				// the low part. For g = 1/255 and b = 2/255 the raw value is 255 + 2 = 257 before
 				// scaling and offset.
 				float value = (((int)(color.g * 255f* 255f)) + ((int)(color.b * 255f))) * vD.scalingFactor + vD.numOffset;
-				string tempStr = value.ToString(vD.formatString) + " " + vD.units;
-				return tempStr;
+				return value.ToString(vD.formatString) + " " + vD.units;
 			}
 			return string.Empty;
 		}

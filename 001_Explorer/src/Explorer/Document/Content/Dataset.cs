@@ -154,8 +154,7 @@ namespace Explorer.Document.Content
 		{
 			string id = XmlParser.ParseStringAttribute("id", rootElem, string.Empty);
 			string targetBodyId = XmlParser.ParseUrlAttribute ("targetBody", rootElem, string.Empty);
-			CubeMap cubeMap = null;
-			cubeMap = CubeMap.Parse(rootElem);
+			CubeMap cubeMap = CubeMap.Parse(rootElem);
 			
 			DataMap dataMap = null;
 			string dataTextUrl = XmlParser.ParseUrlAttribute("dataTexUrl", rootElem, string.Empty);

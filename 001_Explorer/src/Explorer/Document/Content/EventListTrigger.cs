@@ -63,7 +63,7 @@ namespace Explorer.Document.Content {
             if (rootElem != null) {
                 if (rootElem.HasElem("data")) {
                     XmlElement datasourceElement = rootElem.GetFirstElem("data");
-                    dataSourceDescription = DocumentListDataSource.Parse(datasourceElement, this.parentDocument as Document);
+                    dataSourceDescription = DocumentListDataSource.Parse(datasourceElement, this.parentDocument);
                 }
 
                 // Normally triggering stops once every event has been crossed; alwaysTriggerEvents
@@ -143,7 +143,7 @@ namespace Explorer.Document.Content {
         public override void Update() {
             if (_doTriggerEvents) {
                 if (onUpdateScriptId != "") {
-                    Helper.ExecuteScriptWithVariable(onUpdateScriptId, (Document) this.parentDocument, "eventListTrigger", this);
+                    Helper.ExecuteScriptWithVariable(onUpdateScriptId, this.parentDocument, "eventListTrigger", this);
                 }
 
                 double currentTime = TimeManager.Get().time;
@@ -187,7 +187,7 @@ namespace Explorer.Document.Content {
                     foreach (DynamicObject dynamicObject in eventsToFire.Values) {
                         Helper.ExecuteScriptWithVariable(
                             onEventScriptId,
-                            (Document) this.parentDocument,
+                            this.parentDocument,
                             "event",
                             dynamicObject
                             );

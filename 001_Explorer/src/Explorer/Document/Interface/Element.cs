@@ -540,16 +540,16 @@ namespace Explorer.Document.Interface {
 		/// modifier 0.8 and colour alpha 0.5 give GUI.color = _color * 0.4 and aggregateAlpha 0.2.
 		/// </summary>
 		protected void SetColor(float modifier) {
-			float modifier1 = 1f;
+			float totalModifier = 1f;
 			if (_parent != null) {
-				modifier1 = parent.aggregateAlpha;
+				totalModifier = parent.aggregateAlpha;
 			}
 
-			modifier1 *= modifier;
+			totalModifier *= modifier;
 
-			GUI.color = _color * modifier1;
+			GUI.color = _color * totalModifier;
 
-			aggregateAlpha = modifier1 * _color.a;
+			aggregateAlpha = totalModifier * _color.a;
 		}
 
         protected override void Dispose(bool disposing) {

@@ -21,7 +21,7 @@ namespace Explorer.Document.Interface
         /// <summary>
         /// Loaded from Resources on first access and cached afterwards.
         /// </summary>
-        [EcmaScript.ExposedMember] public static GUISkin tempSkin { get { if (_tempSkin == (GUISkin)null) { _tempSkin = (GUISkin)(Resources.Load("Common/Gui/temp"));} return _tempSkin; } }
+        [EcmaScript.ExposedMember] public static GUISkin tempSkin { get { if (_tempSkin == null) { _tempSkin = (GUISkin)(Resources.Load("Common/Gui/temp"));} return _tempSkin; } }
         #endregion
 
         private GUIStyle style;

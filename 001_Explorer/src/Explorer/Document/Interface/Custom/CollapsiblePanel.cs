@@ -92,14 +92,14 @@ namespace Explorer.Document.Interface.Custom {
 		public static CollapsiblePanel Parse(XmlElement rootElem, Document parentDocument, Element parentElement) {
 			string id = XmlParser.ParseStringAttribute("id", rootElem, string.Empty);
 
-			CollapsiblePanel marquee = new CollapsiblePanel(id, parentDocument, parentElement);
-			marquee.Parse(rootElem);
+			CollapsiblePanel collapsiblePanel = new CollapsiblePanel(id, parentDocument, parentElement);
+			collapsiblePanel.Parse(rootElem);
 
 			if (id != string.Empty) {
-				parentDocument.AddToDocument(marquee);
+				parentDocument.AddToDocument(collapsiblePanel);
 			}
 
-			return marquee;
+			return collapsiblePanel;
 		}
 
 		public override void Parse(XmlElement rootElem) {

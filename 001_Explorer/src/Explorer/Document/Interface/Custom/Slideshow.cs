@@ -137,7 +137,7 @@ namespace Explorer.Document.Interface.Custom {
 				else
 					GUI.BeginGroup(_rectComponent.rect, _contentComponent.content);
 
-				bool didShow = true;
+				bool showNothing = true;
 				IEnumerable dataSourceItems = dataSourceDescription != null ? dataSourceDescription.GetDataSource() : null;
 				if (dataSourceItems != null) {
 					// The source is enumerated twice per frame, once to count and once to draw,
@@ -148,19 +148,19 @@ namespace Explorer.Document.Interface.Custom {
 						float alpha = fadeAlpha.GetValue();
 						// The current item is drawn at alpha and the next at 1 - alpha. Example: 3
 						// items with frameIndex 4 gives items 1 and 2.
-						int frameIndex1 = frameIndex % itemCount;
-						int frameIndex2 = (frameIndex + 1) % itemCount;
+						int currentIndex = frameIndex % itemCount;
+						int nextIndex = (frameIndex + 1) % itemCount;
 
 						// With a single item both indices match, so alpha is forced to 1 to keep
 						// that item from fading out.
-						if (frameIndex1 == frameIndex2) { // items < 2
+						if (currentIndex == nextIndex) { // items < 2
 							alpha = 1f;
 						}
 
-						int findex = -1;
+						int itemIndex = -1;
 						foreach (object obj in dataSourceItems) {
-							findex++;
-							if (findex == frameIndex1) {
+							itemIndex++;
+							if (itemIndex == currentIndex) {
 								SetColor(alpha);
 
 								// Scripts and templates see the current data object as "item" only
@@ -177,8 +177,8 @@ namespace Explorer.Document.Interface.Custom {
 
 								Helper.RemoveNotSoLocalVariable("item");
 
-								didShow = false;
-							} else if (findex == frameIndex2 && alpha != 1f) {
+								showNothing = false;
+							} else if (itemIndex == nextIndex && alpha != 1f) {
 								SetColor(1f - alpha);
 
 								Helper.AddNotSoLocalVariable("item", obj);
@@ -190,7 +190,7 @@ namespace Explorer.Document.Interface.Custom {
 
 								Helper.RemoveNotSoLocalVariable("item");
 
-								didShow = false;
+								showNothing = false;
 							}
 						}
 					}
@@ -198,7 +198,7 @@ namespace Explorer.Document.Interface.Custom {
 
 				// Still true when the source is null, empty, or no index matched. The nothing
 				// template is then shown.
-				if (didShow) {
+				if (showNothing) {
 					_nothingContainerComponent.UpdateAll();
 					_nothingContainerComponent.RenderAll();
 				}
