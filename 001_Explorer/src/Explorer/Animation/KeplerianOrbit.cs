@@ -100,7 +100,7 @@ namespace Explorer.Animation
 			// The quarter-turn offset rotates the node angle into the world's axis convention
 			// before it is used.
 			double node = rightAscension + Math.PI / 2;    // longitude of the ascending node, offset by a quarter turn
-			double node2 = argumentOfPeriapsis;  // angle from ascending node to periapsis
+			double periapsisArgument = argumentOfPeriapsis;  // angle from ascending node to periapsis
 
 			// b = a * sqrt(1 - e^2); for a = 10 and e = 0.6 this gives 8. Only meaningful for e
 			// below 1.
@@ -119,7 +119,7 @@ namespace Explorer.Animation
 			Vector3d HHat = Vector3d.Cross(rHat, r2).normalized;	// orbital plane normal
 			// The negative rHat term sets the sense of the periapsis angle within the orbital
 			// plane.
-			periapsisDirection = (r2 * Math.Cos(node2) + -rHat * Math.Sin(node2)).normalized;					// direction toward periapsis from the focus
+			periapsisDirection = (r2 * Math.Cos(periapsisArgument) + -rHat * Math.Sin(periapsisArgument)).normalized;					// direction toward periapsis from the focus
 
 			semiLatusRectumDirection = Vector3d.Cross(periapsisDirection, HHat).normalized;
 		}
@@ -272,11 +272,9 @@ namespace Explorer.Animation
 		/// </summary>
 		public Vector3d CalculatePositionAtAngle(double angle)
 		{
-			double ang = angle;
-
 			//offset from the ellipse center to the focus, then position on the ellipse
-			Vector3d pos = periapsisDirection * (-semiMajorAxis * eccentricity) + periapsisDirection * semiMajorAxis * Math.Cos(ang) +
-							semiLatusRectumDirection * semiMinorAxis * Math.Sin(ang);					// position of object relative to the focus
+			Vector3d pos = periapsisDirection * (-semiMajorAxis * eccentricity) + periapsisDirection * semiMajorAxis * Math.Cos(angle) +
+							semiLatusRectumDirection * semiMinorAxis * Math.Sin(angle);					// position of object relative to the focus
 
 			return pos;
 		}

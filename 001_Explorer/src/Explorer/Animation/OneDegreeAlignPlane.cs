@@ -32,7 +32,7 @@ namespace Explorer.Animation
 		}
 
 		[ExposedMember]
-		public SystemObject lookTarget { get { return (SystemObject)this._lookTarget; } }
+		public SystemObject lookTarget { get { return this._lookTarget; } }
 
 		public static OneDegreeAlignPlane Parse(XmlElement rootElem, SystemObject parentSystemObject)
 		{
@@ -71,7 +71,7 @@ namespace Explorer.Animation
 			{
 				// The target is looked up again each frame until it exists, so it may be created
 				// after this source.
-				_lookTarget = (WeakSystemObject)Explorer.Application.Get().GetObjectById(lookTargetId);
+				_lookTarget = Explorer.Application.Get().GetObjectById(lookTargetId);
 			}
 
 			if(lookTarget != null)

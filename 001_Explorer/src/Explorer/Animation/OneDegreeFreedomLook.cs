@@ -44,7 +44,7 @@ namespace Explorer.Animation
 		}
 
 		[ExposedMember]
-		public SystemObject lookTarget { get { return (SystemObject)this._lookTarget; } }
+		public SystemObject lookTarget { get { return this._lookTarget; } }
 		
 		[ExposedMember]
 		public Vector3 axisVector
@@ -129,7 +129,7 @@ namespace Explorer.Animation
 		{
 			if (this.lookTarget == null)
 			{
-				_lookTarget = (WeakSystemObject)Explorer.Application.Get().GetObjectById(lookTargetId);
+				_lookTarget = Explorer.Application.Get().GetObjectById(lookTargetId);
 			}
 
 			if(this.lookTarget != null)

@@ -99,7 +99,7 @@ namespace Explorer.Animation
 			float sine = Mathf.Sin(rotation);
 			float cosine = Mathf.Cos(rotation);
 
-			parent.localPosition = (this.v1 * (double)sine + this.v2 * (double)cosine) * (double)this.radius;
+			parent.localPosition = (this.v1 * sine + this.v2 * cosine) * this.radius;
 		}
 		#endregion
 	}

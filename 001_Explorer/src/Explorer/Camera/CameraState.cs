@@ -323,9 +323,7 @@ namespace Explorer.Camera {
         CreateCameraTransitionParameters(
 		)
 		{
-			CameraTransitionParameters acc = new CameraTransitionParameters();
-
-			return acc;
+			return new CameraTransitionParameters();
 		}
 
 		// MARK: Disposal
@@ -473,8 +471,8 @@ namespace Explorer.Camera {
 		public void Reset(T value) {
 			// The keys are copied first because assigning while iterating the dictionary would
 			// break the enumeration.
-			var line = new List<Camera>(valueMap.Keys);
-			foreach(Camera c in line) {
+			var cameras = new List<Camera>(valueMap.Keys);
+			foreach(Camera c in cameras) {
 				valueMap[c] = value;	
 			}
 		}

@@ -112,7 +112,7 @@ namespace Explorer.Environment
         {
             MemoryStream memoryStream = new MemoryStream(byteArray);
             BinaryReader reader = new BinaryReader(memoryStream);
-            int numStars = (int)reader.ReadInt32();
+            int numStars = reader.ReadInt32();
             // Each star record holds two magnitudes, three color bytes and a position: 23 bytes
             const int starRecordSize = 4 + 4 + 3 + 12;
             // Rejects a negative count, and any count needing more 23-byte records than the bytes

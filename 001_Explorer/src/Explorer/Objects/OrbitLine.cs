@@ -65,7 +65,7 @@ namespace Explorer.Objects
     private OsculatingOrbit orbit;
 
     private WeakSystemObject _orbitParent;
-    private SystemObject orbitParent { get { return (SystemObject)_orbitParent; } set { _orbitParent = (WeakSystemObject)value; } }
+    private SystemObject orbitParent { get { return _orbitParent; } set { _orbitParent = value; } }
 
     private LineMesh lineMesh;
     private Vector3[] vertices;
@@ -99,10 +99,10 @@ namespace Explorer.Objects
       // minimum usable count is 4.
       if ((parentSystemObject != null) && (segments > 3))
       {
-        OrbitLine spheroidBody = new OrbitLine(parentSystemObject, id, segments);
-        spheroidBody.Parse(rootElem);
+        OrbitLine orbitLine = new OrbitLine(parentSystemObject, id, segments);
+        orbitLine.Parse(rootElem);
 
-        return spheroidBody;
+        return orbitLine;
       }
       return null;
     }
@@ -297,9 +297,9 @@ namespace Explorer.Objects
           {
             // Only angles beyond acos(1/e) are sampled. For e = 2 that is π/3, leaving 4π/3 split
             // into segments.
-            double cosAngle = System.Math.Acos(1.0 / orbit.eccentricity);
-            double dAngle = (2.0 * Math.PI - 2 * cosAngle) / this._segments;
-            double angle = cosAngle;
+            double asymptoteAngle = System.Math.Acos(1.0 / orbit.eccentricity);
+            double dAngle = (2.0 * Math.PI - 2 * asymptoteAngle) / this._segments;
+            double angle = asymptoteAngle;
             for (int segmentIndex = 0; segmentIndex < this._segments; ++segmentIndex)
             {
               Vector3d v = orbitParent.worldPosition - parent.worldPosition;

@@ -93,10 +93,10 @@ namespace Explorer.Objects
       return null;
     }
 
-    public TextPlacemark AddTextPlacemark(string id, Vector3 location, string filename, Document.Document parentDocument, string onClickScriptId, string onHoverScriptId, string onHoverExitScriptId)
+    public TextPlacemark AddTextPlacemark(string id, Vector3 location, string text, Document.Document parentDocument, string onClickScriptId, string onHoverScriptId, string onHoverExitScriptId)
     {
       // onHoverScriptId is not passed on here, so a text placemark never runs a hover script.
-      TextPlacemark newPlacemark = new TextPlacemark(id, filename, location, parentDocument, onClickScriptId, onHoverExitScriptId);
+      TextPlacemark newPlacemark = new TextPlacemark(id, text, location, parentDocument, onClickScriptId, onHoverExitScriptId);
       newPlacemark.label.isActive = this._isActive;
       this.textPlacemarks.Add(newPlacemark);
 

@@ -182,7 +182,7 @@ namespace Explorer.Objects
 			
 			ShaderDefinition shaderDefinition = null;
 			if ( rootElem.HasElem ("shader") )
-				shaderDefinition = ShaderDefinition.Parse ( (XmlElement)rootElem.GetFirstElem ("shader") );
+				shaderDefinition = ShaderDefinition.Parse ( rootElem.GetFirstElem ("shader") );
 			
 			// No document is passed here, so the image is found later, on first access, through
 			// docid.
