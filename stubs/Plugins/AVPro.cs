@@ -153,7 +153,7 @@ public class AVProWindowsMedia
 				long size = BigEndian(d, p, 4);
 				string type = Ascii(d, p + 4, 4);
 				int header = 8;
-				if (size == 1 && p + 16 <= end) { size = (long)BigEndian(d, p + 8, 8); header = 16; }
+				if (size == 1 && p + 16 <= end) { size = BigEndian(d, p + 8, 8); header = 16; }
 				else if (size == 0) size = end - p;
 				if (size < header || p + size > end) return;
 				int body = p + header, stop = (int)(p + size);

@@ -190,8 +190,8 @@ namespace Explorer.Tests
 			Directory.CreateDirectory(Path.Combine(dir, "content/templates"));
 			File.WriteAllText(Path.Combine(dir, "content/templates/link_opener.xml"), "<document onStart=\"console.Write('opened ' + document.id + ' with ' + linkUrl); document.Close();\"/>");
 			list.contentList[1].Open();
-			string opened = "opened http://127.0.0.1/comet with http://127.0.0.1/comet";
-			Assert.True(TestProgram.Frames(() => Console.Get().lines.Contains(opened)));
+			string expected = "opened http://127.0.0.1/comet with http://127.0.0.1/comet";
+			Assert.True(TestProgram.Frames(() => Console.Get().lines.Contains(expected)));
 		}
 
 		[Fact]
